@@ -1,0 +1,15 @@
+namespace Zalnovel.Meta
+{
+    /// <summary>
+    /// Values are not ranked by seriousness: Debug and Suggestion sort above Fatal.
+    /// </summary>
+    public enum Severity
+    {
+        Regular = 0,
+        Warning = 1,
+        Error = 2,
+        Fatal = 3,
+        Debug = 4,
+        Suggestion = 5
+    }
+}

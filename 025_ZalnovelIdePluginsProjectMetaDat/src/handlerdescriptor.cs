@@ -1,0 +1,13 @@
+using Zalnovel.Model;
+using Zalnovel.Validator;
+namespace Zalnovel.Ide.Plugins.ProjectMetaData
+{
+	/// <summary>
+	/// Handler descriptor with a line number.
+	/// </summary>
+	public class HandlerDescriptor : Descriptor
+	{
+		
+		public int Line{get;set;}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Zalnovel.Model
+{
+	public interface IQuickFixActionFactory
+	{
+		/// <summary>
+		/// Builds a fix bound to the given line.
+		/// </summary>
+		IQuickFixAction Create(MetaTextLine root);
+	}
+}

@@ -1,0 +1,53 @@
+using System;
+
+namespace Zalnovel.StateMachine
+{
+    public class EnvironmentMachine<MachineContext, OperationContext>
+        : InferenceMachine<MachineContext, OperationContext>
+        where MachineContext : InferenceEnvironment<MachineContext, OperationContext>
+        where OperationContext : IInferenceMachineOperationContext
+    {
+        public EnvironmentMachine()
+            : base()
+        { }
+
+        /// <summary>
+        /// Registers the variable in the context, then subscribes. A duplicate name throws before
+        /// the handler is attached.
+        /// </summary>
+        public void AddVariable(GlobalVariable<MachineContext, OperationContext> v, MachineContext c)
+        {
+            c.AddVariable(v);
+            v.ValueChanged += new EventHandler<EventArgs>(v_ValueChanged);
+        }
+
+        /// <summary>
+        /// Uses the contexts saved by the latest run, which hold default values before Run is first
+        /// called. Queues the affected rules that can fire and runs a nested pass, re-entering the
+        /// machine if the change happened during an action.
+        /// </summary>
+        void v_ValueChanged(object sender, EventArgs e)
+        {
+            GlobalVariable<MachineContext, OperationContext> v
+                = (GlobalVariable<MachineContext, OperationContext>)sender;
+            // Если переменная изменилась то затрагиваются только правила имеющие с ней общие свяьзи
+
+            foreach (IRule<MachineContext, OperationContext> r in v.AffectedRules)
+            {
+                if (r.CanFire(FMachineContext, FOperationContext))
+                {
+                    FWorkingSet.Add(r);
+                }
+            }
+            FOperationContext = InternalFireRules(FMachineContext, FOperationContext, 0);
+        }
+
+        private ICondition<MachineContext, OperationContext> ParseCondition(string s)
+        {
+            ScriptCondition<MachineContext, OperationContext> r
+                = new ScriptCondition<MachineContext, OperationContext>();
+            return null;
+        }
+
+    }
+}

@@ -1,0 +1,4 @@
+namespace Zalnovel.StateMachine
+{ public interface IAction<MachineContext, OperationContext>
+  {  OperationContext Perform(MachineContext c, OperationContext e);
+} }

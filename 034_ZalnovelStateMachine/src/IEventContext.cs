@@ -1,0 +1,4 @@
+namespace Zalnovel.StateMachine
+{ public interface IEventContext<out EventKind>
+  { EventKind Kind { get; }
+} }

@@ -1,0 +1,5 @@
+namespace Zalnovel.StateMachine
+{ public interface IInferenceMachineOperationContext
+   : IOperationContext
+  { InferenceStage Stage { get; set; }
+} }

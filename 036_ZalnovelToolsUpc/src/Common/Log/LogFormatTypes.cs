@@ -1,0 +1,13 @@
+namespace Zalnovel.Tools.Upc.Common.Log
+{
+  /// <summary>
+  /// These are the format kinds a LogFormatRecord can carry.
+  /// </summary>
+  public enum LogFormatTypes
+  {
+    Class,
+    Code,
+    Length,
+    Text
+  }
+}
