@@ -36,17 +36,18 @@ namespace Zalnovel.Diagnostics
 				case Severity.Error:
 					Console.WriteLine(this.FileName + ": error " + error);
 					break;
-				// Failure is printed with the same "error" label as Error, so console output
-				// cannot tell the two apart.
+				// Failure and Fatal are printed with the same "error" label as Error, so console
+				// output cannot tell them apart.
 				case Severity.Failure:
+				case Severity.Fatal:
 					Console.WriteLine(this.FileName + ": error " + error);
-					break;
-				// Information messages are dropped without output, so only warnings, errors and
-				// hints reach the console.
-				case Severity.Information:
 					break;
 				case Severity.Hint:
 					Console.WriteLine(this.FileName + ": style " + error);
+					break;
+				// Every other severity is informational and printed with the "info" label.
+				default:
+					Console.WriteLine(this.FileName + ": info " + error);
 					break;
 			}
 		}
@@ -65,12 +66,14 @@ namespace Zalnovel.Diagnostics
 					Console.WriteLine(this.FileName + " (" + line + "): error " + error);
 					break;
 				case Severity.Failure:
+				case Severity.Fatal:
 					Console.WriteLine(this.FileName + " (" + line + "): error " + error);
-					break;
-				case Severity.Information:
 					break;
 				case Severity.Hint:
 					Console.WriteLine(this.FileName + " (" + line + "): style " + error);
+					break;
+				default:
+					Console.WriteLine(this.FileName + " (" + line + "): info " + error);
 					break;
 			}
 		}
@@ -88,12 +91,14 @@ namespace Zalnovel.Diagnostics
 					Console.WriteLine(FileName + " (" + (node.Index) + "): error " + message);
 					break;
 				case Severity.Failure:
+				case Severity.Fatal:
 					Console.WriteLine(FileName + " (" + (node.Index) + "): error " + message);
-					break;
-				case Severity.Information:
 					break;
 				case Severity.Hint:
 					Console.WriteLine(FileName + " (" + (node.Index) + "): style " + message);
+					break;
+				default:
+					Console.WriteLine(FileName + " (" + (node.Index) + "): info " + message);
 					break;
 			}
 		}

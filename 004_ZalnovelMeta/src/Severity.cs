@@ -10,6 +10,19 @@ namespace Zalnovel.Meta
         Error = 2,
         Fatal = 3,
         Debug = 4,
-        Suggestion = 5
+        Suggestion = 5,
+        Info,
+        Information,
+        Informational,
+        Trace,
+        Verbose,
+        Hint,
+        Failure,
+        Message,
+        Message_Normal,
+        Message_Suggestion,
+        Normal,
+        Ok,
+        Chat
     }
 }

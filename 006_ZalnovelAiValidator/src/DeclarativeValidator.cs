@@ -5,6 +5,7 @@ using System.Reflection;
 using Zalnovel.Diagnostics;
 using Zalnovel.Model;
 using Zalnovel.Parsing;
+using Zalnovel.Ai;
 
 namespace Zalnovel.Ai.Validator
 {

@@ -57,7 +57,7 @@ namespace Zalnovel.Ai.Validator
     protected void ReportErrorIfKeyValueNotEmpty(MetaTextLine l, string error, IQuickFixAction action = null)
     {
       if (!string.IsNullOrEmpty(l.KeyValue.Trim()))
-        Reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.KeyValue, l, error, action);
+        Reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Value, l, error, action);
     }
 
 

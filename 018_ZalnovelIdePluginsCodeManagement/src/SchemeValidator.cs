@@ -135,7 +135,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 						    && !MetaText.IsExpression (child.KeyValue)
 						    && !MetaText.IsLink (child.KeyValue)
 						) {
-							reporter.RegisterMessage (Severity.Error, MetaTextSelectionMode.KeyValue, child, GetErrorText ("Error", "09000017"));
+							reporter.RegisterMessage (Severity.Error, MetaTextSelectionMode.Value, child, GetErrorText ("Error", "09000017"));
 						}
 						ReportErrorOnAllChildren (child, MetaTextSelectionMode.Default, reporter, GetErrorText ("Error", "09000018"));
 						break;
@@ -146,7 +146,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 						    && !MetaText.IsExpression (child.KeyValue)
 						    && !MetaText.IsLink (child.KeyValue)
 						) {
-							reporter.RegisterMessage (Severity.Error, MetaTextSelectionMode.KeyValue, child, GetErrorText ("Error", "09000017"));
+							reporter.RegisterMessage (Severity.Error, MetaTextSelectionMode.Value, child, GetErrorText ("Error", "09000017"));
 						}
 						ReportErrorOnAllChildren (child, MetaTextSelectionMode.Default, reporter, GetErrorText ("Error", "09000018"));
 						break;

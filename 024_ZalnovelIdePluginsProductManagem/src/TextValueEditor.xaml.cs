@@ -22,7 +22,7 @@ namespace Zalnovel.Ide.Plugins.ProductManagement
                         
         }
 
-        public void Attach(string name, MetaTextLine l, MetaTextSelectionMode mode = MetaTextSelectionMode.keyValue)
+        public void Attach(string name, MetaTextLine l, MetaTextSelectionMode mode = MetaTextSelectionMode.Value)
         {
             lLabel.Text = name;
             // On null the label still changes, but the text box and FLine keep their previous
@@ -32,7 +32,7 @@ namespace Zalnovel.Ide.Plugins.ProductManagement
 
                 FLine = l;
                 // Only key mode shows the bare key; every other mode shows KeyValue.
-                edValue.Text = mode == MetaTextSelectionMode.key ? FLine.Key : FLine.KeyValue;
+                edValue.Text = mode == MetaTextSelectionMode.Key ? FLine.Key : FLine.KeyValue;
             }
         }
 

@@ -8,6 +8,18 @@ namespace Zalnovel.Model
 		Key,
 		Value,
 		AllText,
-		Ident
+		Ident,
+		None,
+		Line,
+		Default,
+		Everything,
+		All,
+		AllChildren,
+		Construction,
+		GetValue,
+		MessageMode,
+		StringPoint,
+		Current,
+		Next
 	}
 }
