@@ -8,7 +8,7 @@ namespace Zalnovel.Refactoring
 {
  public static class Refactor
  {
-  public static string MakeVariableName(string var)
+  public static string MakeVariableName(this string var)
   {
    // Names already in angle brackets or starting with '?' are returned unchanged, so wrapping is
    // never doubled.
@@ -68,7 +68,7 @@ namespace Zalnovel.Refactoring
    return result;
   }
 
-  public static string GetVariableName(string s)
+  public static string GetVariableName(this string s)
   {
    var var = s.Trim();
    if (var.StartsWith("<", StringComparison.InvariantCulture) && var.EndsWith(">", StringComparison.InvariantCulture))
@@ -92,7 +92,7 @@ namespace Zalnovel.Refactoring
   /// last letter advances and after 'z' an "a" is appended ("az" becomes "aza"). An empty string
   /// throws.
   /// </summary>
-  public static string IncreaseStep(string step)
+  public static string IncreaseStep(this string step)
   {
    {
     int number;
@@ -161,7 +161,7 @@ namespace Zalnovel.Refactoring
   /// <summary>
   /// Инвертирование до НЕ (не) первой буквы 
   /// </summary>
-  public static string DecapitalizeFirstLetter(string p)
+  public static string DecapitalizeFirstLetter(this string p)
   {
    // Single-character strings are left unchanged.
    if(p.Length > 1)
@@ -337,7 +337,7 @@ namespace Zalnovel.Refactoring
    return pResult.ToArray();
   }
 
-  public static string SimplifyString(string pattern)
+  public static string SimplifyString(this string pattern)
   {
    // Strips one pair of surrounding double quotes; a lone '"' stays as it is.
    if(pattern.Length > 1 && pattern.StartsWith("\"")&&pattern.EndsWith("\""))
@@ -391,7 +391,7 @@ namespace Zalnovel.Refactoring
    return var;
   }
 
-  public static string CapitalizeFirstLetter(string p)
+  public static string CapitalizeFirstLetter(this string p)
   {
    if(p.Length > 1)
    {

@@ -11,6 +11,7 @@ namespace Zalnovel.Console
         /// </summary>
         Ok,
         Cancel,
-        Exit
+        Exit,
+        Close = Exit
     }
 }

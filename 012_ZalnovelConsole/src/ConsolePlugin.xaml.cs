@@ -368,9 +368,7 @@ namespace Zalnovel.Console
 
     private void UpdateReadOnly()
     {
-      // Only sets read-only; assigning false does not clear IsReadOnly on the box.
-      if (FReadOnly)
-        lLog.IsReadOnly = true;
+      lLog.IsReadOnly = FReadOnly;
     }
 
     /// <summary>

@@ -913,6 +913,11 @@ namespace Zalnovel.Console
         public void Close()
         { }
 
+        public bool? ShowDialog()
+        {
+            return null;
+        }
+
         /// <summary>
         /// Takes a level in the same units as AddToPlan margins, where 10 means the top. Each unit
         /// above 10 scrolls 25 pixels, the row height, so level 13 scrolls to 75.

@@ -106,6 +106,7 @@ public class PlanStep : State<IConsoleContext, DialogEventArgs>, SOLVEVANPlanSte
                     NameLabel.Foreground = Brushes.Black;
                     break;
                 case PlanStepStatus.Planned:
+                case PlanStepStatus.Unknown:
                     var bullet = new BitmapImage( new Uri( "pack://application:,,,/Zalnovel.Console;component/bullet.png" ) );
                     StatusImage.Source = bullet;
                     NameLabel.FontWeight = FontWeights.Normal;

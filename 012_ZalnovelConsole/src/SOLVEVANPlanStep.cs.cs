@@ -29,7 +29,13 @@ namespace Zalnovel.Console
         Skipped,
         Failed,
         Warning,
-        Running
+        Running,
+        Unknown,
+        Success = Completed,
+        Active = Running,
+        Error = Failed,
+        Fail = Failed,
+        NotApplicable = Warning
     }
 
     /// <summary>

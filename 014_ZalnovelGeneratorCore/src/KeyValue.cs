@@ -1,6 +1,6 @@
 namespace Zalnovel.Generator.Core {
     public static class KeyValue {
-        public static bool ToBool(IRegistryKey key) {
+        public static bool ToBool(this IRegistryKey key) {
             var obj = key.Value;
             if (obj is bool) return (bool)obj;
             var str = obj as string;
@@ -13,12 +13,12 @@ namespace Zalnovel.Generator.Core {
             return i.GetValueOrDefault() > 0 && i.HasValue;
         }
 
-        public static string ToString(IRegistryKey key) {
+        public static string ToString(this IRegistryKey key) {
             var value = key.Value;
             return value != null ? value.ToString() : string.Empty;
         }
 
-        public static int ToInt(IRegistryKey key) {
+        public static int ToInt(this IRegistryKey key) {
             var obj = key.Value;
             if (obj is int) return (int)obj;
             var str = obj as string;

@@ -370,6 +370,14 @@ namespace Zalnovel.Generator.Core
                     continue;
                 }
 
+                // With no operator, "(x)" tests the value the way ifdef does.
+                if (template[pos] == ')')
+                {
+                    condition.Kind = ConditionKind.Defined;
+                    condition.LValue = lvalue;
+                    return new Pair<Condition, int>(condition, pos);
+                }
+
                 lvalue += template[pos];
                 pos++;
             }
@@ -502,7 +510,7 @@ namespace Zalnovel.Generator.Core
                         // A line break straight after a closing tag is swallowed. The empty Text
                         // token it leaves behind is a marker, which an enclosing if uses to move
                         // the swallowed line break outside its then part.
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                         {
                             tokenpos += 2;
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -520,7 +528,7 @@ namespace Zalnovel.Generator.Core
                             if (tokens.Last.Value.Kind == TokenKind.If)
                             {
                                 tokenpos += 8;
-                                if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                                if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                                     tokenpos += 2;
                                 var t = (IfThenElseTokenParam)tokens.Last.Value.Param;
                                 var nested = SelectTokens(template, tokenpos, length);
@@ -555,7 +563,7 @@ namespace Zalnovel.Generator.Core
                         tokenpos += 3;
 
                         //Отбрасываем перевод строки после скобки.
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -568,9 +576,8 @@ namespace Zalnovel.Generator.Core
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
                         // The empty marker left by a swallowed line break is moved from the end of
-                        // the then part to the outer token list. This assumes the then part is not
-                        // empty.
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        // the then part to the outer token list.
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -591,7 +598,7 @@ namespace Zalnovel.Generator.Core
                         // SelectToBrace leaves the position on the closing ")". Adding 2 skips ")"
                         // and "{"; the "%" that follows is consumed later.
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -600,7 +607,7 @@ namespace Zalnovel.Generator.Core
                         tokenpos = nested.Second;
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -618,7 +625,7 @@ namespace Zalnovel.Generator.Core
                         kind.ConditionSection = new Condition(ConditionKind.Notdefined, exp.Item1);
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -628,7 +635,7 @@ namespace Zalnovel.Generator.Core
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
 
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -647,7 +654,7 @@ namespace Zalnovel.Generator.Core
                         kind.ConditionSection = new Condition(ConditionKind.Empty, exp.Item1);
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -657,7 +664,7 @@ namespace Zalnovel.Generator.Core
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
 
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -676,7 +683,7 @@ namespace Zalnovel.Generator.Core
                         kind.ConditionSection = new Condition(ConditionKind.NotEmpty, exp.Item1);
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -685,7 +692,7 @@ namespace Zalnovel.Generator.Core
                         tokenpos = nested.Second;
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -704,7 +711,7 @@ namespace Zalnovel.Generator.Core
                         kind.ConditionSection = new Condition(ConditionKind.Definedatleastoneof, exp.Item1);
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -713,7 +720,7 @@ namespace Zalnovel.Generator.Core
                         tokenpos = nested.Second;
 
                         tokens.AddLast(new Token(TokenKind.If, kind));
-                        if (kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
+                        if (kind.ThenSection.Last != null && kind.ThenSection.Last.Value.Kind == TokenKind.Text && string.IsNullOrEmpty(kind.ThenSection.Last.Value.Param.ToString()))
                         {
                             kind.ThenSection.RemoveLast();
                             tokens.AddLast(new Token(TokenKind.Text, string.Empty));
@@ -732,7 +739,7 @@ namespace Zalnovel.Generator.Core
                         kind.CollectionName = exp.Item1;
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -755,7 +762,7 @@ namespace Zalnovel.Generator.Core
                         kind.CollectionName = exp.Item1;
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -778,7 +785,7 @@ namespace Zalnovel.Generator.Core
                         kind.CollectionName = exp.Item1;
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -807,7 +814,7 @@ namespace Zalnovel.Generator.Core
                             kind.AddCollection(col.Trim());
 
                         tokenpos += 2;
-                        if (template.Length >= tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
+                        if (template.Length > tokenpos + 1 && template[tokenpos] == '\r' && template[tokenpos + 1] == '\n')
                             tokenpos += 2;
 
                         var nested = SelectTokens(template, tokenpos, length);
@@ -1078,12 +1085,11 @@ namespace Zalnovel.Generator.Core
 		
         private static string ConvertToCamelCase(string innerText)
         {
-            // Spaces, dots and colons are removed before title casing. Because the separators are
-            // gone, a multi-word input like "my item" becomes "Myitem", with only the first letter
-            // raised.
-            innerText = innerText.Replace(" ", "").Replace(".", "").Replace(":", "");
+            // Each word is title-cased, then spaces, dots and colons are removed: "my item.x"
+            // becomes "MyItemX".
+            innerText = FTextInfo.ToTitleCase(innerText);
 
-            return FTextInfo.ToTitleCase(innerText);
+            return innerText.Replace(" ", "").Replace(".", "").Replace(":", "");
         }
 
         /// <summary>
@@ -1215,20 +1221,20 @@ namespace Zalnovel.Generator.Core
 
                 case ConditionKind.Definedatleastoneof:
                     {
-                        // "Coll.Prop" is true when any item of Main.Coll has a true Prop. With no
+                        // "Coll.Prop" is true when any item of Main[0].Coll has a true Prop. With no
                         // dot, the single property is tested instead.
                         var dot = cond.LValue.LastIndexOf('.');
                         if (dot != -1)
                         {
                             var collection = cond.LValue.Substring(0, dot);
-                            var output = GetProperty("Main."+collection);
+                            var output = GetProperty("Main[0]."+collection);
                             var count = output!=null? output.NodesCount : 0;
 
                             var propName = cond.LValue.Substring(dot);
                             for (var i = 0; i < count; ++i)
                             {
                                 var subName = collection + '[' + i.ToString() + ']' + propName;
-                                if (IsTrue(Preprocess("%main." + subName + '%')))
+                                if (IsTrue(Preprocess("%Main[0]." + subName + '%')))
                                 {
                                     return true;
                                 }
@@ -1249,7 +1255,7 @@ namespace Zalnovel.Generator.Core
             return double.TryParse(expr, out result) ? result : 0.0;
         }
 
-        private static bool IsTrue(string p)
+        internal static bool IsTrue(string p)
         {
             // "true", "t" and "defined" count as true in any letter case; everything else,
             // including an empty string, is false.

@@ -21,9 +21,9 @@ namespace Zalnovel.Ide.Core
 		{
 			switch((ChangeKind)value)
 			{
-				case ChangeKind.NewFeature:
+				case ChangeKind.Improvement:
 					return new BitmapImage(new Uri(@"pack://application:,,,/Zalnovel.Ide.Core;component/improvement.png"));
-				case ChangeKind.Bugfix:
+				case ChangeKind.FixedBug:
 					return new BitmapImage(new Uri(@"pack://application:,,,/Zalnovel.Ide.Core;component/bug.png"));
 				default:
 					return new BitmapImage(new Uri(@"pack://application:,,,/Zalnovel.Ide.Core;component/performance.png"));

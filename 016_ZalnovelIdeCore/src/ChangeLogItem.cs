@@ -12,7 +12,7 @@ namespace Zalnovel.Ide.Core
 		/// <summary>
 		/// If no component or kind is given, the item is for "Core" and is a new feature.
 		/// </summary>
-		public ChangeLogItem(string dt, string text, string component = "Core", ChangeKind kind = ChangeKind.NewFeature)
+		public ChangeLogItem(string dt, string text, string component = "Core", ChangeKind kind = ChangeKind.Improvement)
 		{
 			Date = dt;
 			Text = text;

@@ -526,7 +526,7 @@ namespace Zalnovel.Model
                     commentPosition = fValue.Length;
                 }
                 int num = fValue.LastIndexOf("|", StringComparison.Ordinal);
-                int num2 = (num < 0 || commentPosition < num) ? commentPosition : num;
+                int num2 = (num < 0 || num < commentPosition) ? commentPosition : num;
                 return fValue.Substring(num2).Trim();
             }
         }

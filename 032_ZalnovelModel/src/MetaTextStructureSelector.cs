@@ -7,8 +7,8 @@ namespace Zalnovel.Model
     {
         /// <summary>
         /// For each public property: an attribute with a selector fills it from root. Otherwise a
-        /// child whose key is the property name supplies either the line itself or its value
-        /// string. Properties with no matching child keep their defaults.
+        /// child whose key is the property name supplies either the line itself or its value,
+        /// converted to the property's type. Properties with no matching child keep their defaults.
         /// </summary>
         public object Select(Type t, MetaTextLine root, IMetaTextLoggingStream reporter)
         {
@@ -42,9 +42,7 @@ namespace Zalnovel.Model
                         }
                         else
                         {
-                            // The value is a string, so a non-string property that is not a
-                            // MetaTextLine fails here instead of being converted.
-                            propertyInfo.SetValue(obj, metaTextLine.KeyValue);
+                            propertyInfo.SetValue(obj, MetaTextTypeConverter.Convert(propertyInfo.PropertyType, metaTextLine.KeyValue));
                         }
                     }
                 }

@@ -32,7 +32,7 @@ namespace Zalnovel.Parsing
             }
         }
 
-        public static MetaTextLine ParseFile(string file, IMetaTextLoggingStream reporter)
+        public static MetaTextLine ParseFile(string file, IMetaTextLoggingStream reporter = null)
         {
             // A null reporter falls back to Terminator.Instance, so the string parser below never
             // receives null from this path.
@@ -83,7 +83,8 @@ namespace Zalnovel.Parsing
             MetaTextLine root = new MetaTextLine(0, "") { Parent = new MetaTextLine(0, "") };
             MetaTextLine parent = root;
             int lines = data.Count;
-            int prev_position = 0;
+            // The root sits one level above column 0, so top-level lines become its children.
+            int prev_position = -2;
             bool was_empty = false;
             for (int line = 0; line < lines; line++)
             {
@@ -208,7 +209,8 @@ namespace Zalnovel.Parsing
             MetaTextLine root = new MetaTextLine(0, "") { Parent = new MetaTextLine(0, "") };
             MetaTextLine parent = root;
             int vl = source.Length;
-            int prev_position = 0;
+            // The root sits one level above column 0, so top-level lines become its children.
+            int prev_position = -2;
             bool was_empty = false;
 
             int p = 0;

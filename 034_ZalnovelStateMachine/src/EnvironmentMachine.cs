@@ -42,11 +42,21 @@ namespace Zalnovel.StateMachine
             FOperationContext = InternalFireRules(FMachineContext, FOperationContext, 0);
         }
 
-        private ICondition<MachineContext, OperationContext> ParseCondition(string s)
+        /// <summary>
+        /// Builds a condition from text; names are looked up among the variables of c. Returns null
+        /// when a bracket does not match.
+        /// </summary>
+        public ICondition<MachineContext, OperationContext> ParseCondition(MachineContext c, string s)
         {
             ScriptCondition<MachineContext, OperationContext> r
                 = new ScriptCondition<MachineContext, OperationContext>();
-            return null;
+            TokenList root = new Scaner().Scan(s);
+            if (root == null)
+            {
+                return null;
+            }
+            r.Expression = VirtualMachine<MachineContext, OperationContext>.Build(root, name => c.FindVariable(name));
+            return r;
         }
 
     }

@@ -12,6 +12,7 @@ namespace Zalnovel.StateMachine
 	{
 		public void Enter2Log(Action d)
 		{
+			d();
 		}
 		
 		/// <summary>

@@ -14,7 +14,8 @@ namespace Zalnovel.StateMachine
 
         public bool CanFire(MachineContext c, OperationContext e)
         { 
-            return (Condition.Check(c, e) != null);
+            object r = Condition.Check(c, e);
+            return r is bool ? (bool)r : r != null;
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace Zalnovel.StateMachine
     public class Scaner
     {
         /// <summary>
-        /// Returns the root token list, or null when a bracket is left open. Any closing bracket
-        /// closes the innermost list, whatever bracket opened it.
+        /// Returns the root token list, or null when a bracket is left open or closed without being
+        /// opened. Any closing bracket closes the innermost list, whatever bracket opened it.
         /// </summary>
         public TokenList Scan(string s)
         {
@@ -55,6 +55,18 @@ namespace Zalnovel.StateMachine
                             break;
                         }
                     case ')':
+                    case '}':
+                    case ']':
+                        if (!string.IsNullOrEmpty(t))
+                        {
+                            stack.Peek().Items.Add(new Token(t));
+                            t = "";
+                        }
+                        // A closing bracket with no open one makes the text invalid.
+                        if (stack.Count == 1)
+                        {
+                            return null;
+                        }
                         stack.Pop();
                         i++;
                         break;
@@ -90,10 +102,6 @@ namespace Zalnovel.StateMachine
                             i++;
                             break;
                         }
-                    case '}':
-                        stack.Pop();
-                        i++;
-                        break;
                     case '[':
                         {
                             if (!string.IsNullOrEmpty(t))
@@ -108,10 +116,6 @@ namespace Zalnovel.StateMachine
                             i++;
                             break;
                         }
-                    case ']':
-                        stack.Pop();
-                        i++;
-                        break;
                     // A range runs to the next '%', and a doubled %% stands for one '%'. An
                     // unclosed range runs to the end of the text.
                     case '%':
@@ -204,6 +208,11 @@ namespace Zalnovel.StateMachine
                         i++;
                         break;
                 }
+            }
+
+            if (!string.IsNullOrEmpty(t))
+            {
+                stack.Peek().Items.Add(new Token(t));
             }
 
             // A bracket still open at the end leaves extra lists on the stack.

@@ -63,7 +63,7 @@ namespace Zalnovel.StateMachine
         // Конструктор (пустой)
         public State()
         {
-            // EMPTY
+            StateTimeOut = -1;
         }
 
         /// <summary>

@@ -104,13 +104,13 @@ namespace Zalnovel.StateMachine
 		public IState<MachineContext, OperationContext> AddState(string name, 
 			IStatePresenter<MachineContext, OperationContext> presenter)
 		{
-			// The created state is neither added to FStates nor subscribed; it has to be passed to
-			// the other AddState overload to take part.
-			return new BasicState<MachineContext, OperationContext>()
+			IState<MachineContext, OperationContext> state = new BasicState<MachineContext, OperationContext>()
 			{
 				Name = name,
 				Presenter = presenter
 			};
+			AddState(state);
+			return state;
 		}
 
 		/// <summary>

@@ -67,9 +67,9 @@ namespace Zalnovel.StateMachine
       { int n = arglist.Items.Count;
         int i = 2;
         // A single operand is returned unchanged; a list with only the head throws at this index.
-        IVmItem<MachineContext, OperationContext> old = arglist.Items[1];
+        IVmItem<MachineContext, OperationContext> old = arglist.Items[1].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
         for (; i < n; i++)
-          old = Add(old, arglist.Items[i]);
+          old = Add(old, arglist.Items[i].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil));
         return old;
       }
       return new VmType<MachineContext, OperationContext, int>(0);

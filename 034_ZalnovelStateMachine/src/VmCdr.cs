@@ -4,8 +4,8 @@ namespace Zalnovel.StateMachine
             : IVmItem<MachineContext, OperationContext>
     {
         /// <summary>
-        /// Returns a new list of the items from index 3 onward, unevaluated, with the item objects
-        /// shared. For example, five items give a list of two. Fewer than four items give Nil.
+        /// Returns a new list of the items from index 2 onward, unevaluated, with the item objects
+        /// shared. For example, five items give a list of three. Fewer than three items give Nil.
         /// </summary>
         public IVmItem<MachineContext, OperationContext> Eval(MachineContext c, OperationContext e, bool reference, IVmItem<MachineContext, OperationContext> args)
         {
@@ -13,11 +13,11 @@ namespace Zalnovel.StateMachine
             if (list != null)
             {
                 int n = list.Items.Count;
-                if (n > 3)
+                if (n > 2)
                 {
                     VmList<MachineContext, OperationContext> lst
-                        = new VmList<MachineContext, OperationContext>(n - 3);
-                    int i = 3;
+                        = new VmList<MachineContext, OperationContext>(n - 2);
+                    int i = 2;
                     while (i < n)
                     {
                         lst.Items.Add(list.Items[i]);

@@ -67,9 +67,9 @@ namespace Zalnovel.StateMachine
       { int n = arglist.Items.Count;
         int i = 2;
         // Item 0 is the head; at least one operand is required or this index throws.
-        IVmItem<MachineContext, OperationContext> old = arglist.Items[1];
+        IVmItem<MachineContext, OperationContext> old = arglist.Items[1].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
         for (; i < n; i++)
-        { if (!IsEqual(old, arglist.Items[i]))
+        { if (!IsEqual(old, arglist.Items[i].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil)))
             return VmAtom<MachineContext, OperationContext>.False;
         }
         return VmAtom<MachineContext, OperationContext>.True;

@@ -70,11 +70,12 @@ namespace Zalnovel.StateMachine
         int i = 2;
         // A list holding only the head throws here because index 1 is out of range; one operand
         // yields True.
-        IVmItem<MachineContext, OperationContext> old = arglist.Items[1];
+        IVmItem<MachineContext, OperationContext> old = arglist.Items[1].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
         for (; i < n; i++)
-        { if (!IsLess(old, arglist.Items[i]))
+        { IVmItem<MachineContext, OperationContext> next = arglist.Items[i].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
+          if (!IsLess(old, next))
             return VmAtom<MachineContext, OperationContext>.False;
-          old = arglist.Items[i];
+          old = next;
         }
         return VmAtom<MachineContext, OperationContext>.True;
       }

@@ -67,11 +67,12 @@ namespace Zalnovel.StateMachine
       { int n = arglist.Items.Count;
         int i = 2;
         // The list must hold at least the head and one operand, otherwise indexing item 1 throws.
-        IVmItem<MachineContext, OperationContext> old = arglist.Items[1];
+        IVmItem<MachineContext, OperationContext> old = arglist.Items[1].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
         for (; i < n; i++)
-        { if (!IsLessOrEqual(old, arglist.Items[i]))
+        { IVmItem<MachineContext, OperationContext> next = arglist.Items[i].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
+          if (!IsLessOrEqual(old, next))
             return VmAtom<MachineContext, OperationContext>.False;
-          old = arglist.Items[i];
+          old = next;
         }
         return VmAtom<MachineContext, OperationContext>.True;
       }

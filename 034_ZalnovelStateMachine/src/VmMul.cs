@@ -66,9 +66,9 @@ namespace Zalnovel.StateMachine
       { int n = arglist.Items.Count;
         int i = 2;
         // A list with only the head has no item 1 and throws.
-        IVmItem<MachineContext, OperationContext> old = arglist.Items[1];
+        IVmItem<MachineContext, OperationContext> old = arglist.Items[1].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil);
         for (; i < n; i++)
-          old = Mul(old, arglist.Items[i]);
+          old = Mul(old, arglist.Items[i].Eval(c, e, false, VmAtom<MachineContext, OperationContext>.Nil));
         return old;
       }
       return new VmType<MachineContext, OperationContext, int>(0);

@@ -6,7 +6,7 @@ using Zalnovel.Tools.Upc.Eftpos;
 
 namespace Zalnovel.Tools.Upc.Zaltavex
 {
-    [DataContract(IsReference = true)]
+    [DataContract]
     public class ZaltavexCommand : EftposCommand
     {
         [DataMember(IsRequired = false)]

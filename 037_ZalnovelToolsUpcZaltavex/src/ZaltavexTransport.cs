@@ -92,7 +92,7 @@ namespace Zalnovel.Tools.Upc.Zaltavex
                     {
                         State = Modes.ReadStx;
                         Notify.WriteLog("ACK Expected");
-                        Notify.ReportTransportState(TransportState.Success);
+                        Notify.ReportTransportState(TransportState.Idle);
                     }
                     else
                         State = Modes.WaitNumResp;

@@ -1,3 +1,4 @@
+using Zalnovel.Tools.Upc.Common;
 using Zalnovel.Tools.Upc.Common.Protocol;
 using System;
 using System.Collections.Generic;

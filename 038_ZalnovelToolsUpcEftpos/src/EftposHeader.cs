@@ -106,8 +106,9 @@ namespace Zalnovel.Tools.Upc.Eftpos
             else
             {
                 result = new byte[14];
-                // X2 gives at least two digits; a Length above 255 yields three or more and only
-                // the first two are kept, e.g. 256 ("100") is written as "10".
+                // Two hex digits hold at most 255.
+                if (Length > 255)
+                    throw new EftposException("Неправильная длина данных");
                 var len = Encoding.ASCII.GetBytes($"{Length:X2}");
                 result[12] = len[0];
                 result[13] = len[1];

@@ -244,6 +244,9 @@ namespace Zalnovel.Tools.Upc.Eftpos
                 // Read may return fewer bytes than asked, so the loop repeats until the buffer is
                 // full.
                 var rb = FPort.Read(buf, cursor, buf.Length - cursor);
+                // A closed port gives no more bytes.
+                if (rb <= 0 && !FPort.IsOpen)
+                    throw new System.IO.EndOfStreamException();
                 cursor += rb;
             }
         }

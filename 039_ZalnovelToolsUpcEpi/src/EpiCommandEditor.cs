@@ -9,6 +9,11 @@ namespace Zalnovel.Tools.Upc.Epi
 {
   public class EpiCommandEditor : CommandEditor
   {
+    public EpiCommandEditor()
+    {
+      InitializeComponent();
+    }
+
     public override void SetCurrentCommand(IProtocolCommand command)
     {
       // Only EpiCommand is accepted; any other type throws before the base editor stores it.

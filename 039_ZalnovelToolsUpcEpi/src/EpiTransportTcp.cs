@@ -26,6 +26,7 @@ namespace Zalnovel.Tools.Upc.Epi
         // Reads one byte at a time so nothing after ETX is consumed. The ETX itself, and any STX,
         // end up in Response.
         int size = FStream.Read(buffer, 0, buffer.Length);
+        if (size <= 0) throw new System.IO.EndOfStreamException();
         if (size > 0) result.Response += Encoding.ASCII.GetString(buffer);
       }
       // Пишем ACK

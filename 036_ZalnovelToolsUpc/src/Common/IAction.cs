@@ -34,6 +34,11 @@ namespace Zalnovel.Tools.Upc.Common
   {
     Idle,
     WaitSend,
-    WaitAck
+    WaitAck,
+    Success,
+    Pending,
+    TcoStart,
+    TcoRsDataSend,
+    TcoStop
   }
 }

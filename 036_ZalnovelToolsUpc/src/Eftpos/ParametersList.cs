@@ -32,7 +32,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
         private ToolStripMenuItem menuParamsProperties;
         private IContainer components = null;
 
-        public event Action OnCommandUpdated;
+        public event Action<string> OnCommandUpdated;
 
         public ParametersList()
         {
@@ -138,7 +138,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
         private void UpdateCommand()
         {
             if (OnCommandUpdated != null)
-                OnCommandUpdated();
+                OnCommandUpdated(CommandText);
         }
 
         private void menuParamsDelete_Click(object sender, EventArgs e)
@@ -195,7 +195,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
 
             // Only Value is written here. True from CorrectAfterInput means the value was altered,
             // so NewValue is replaced to show the corrected text in the cell.
-            if (e.Column.AspectName == "Value") {
+            if (e.Column.AspectName == "ParameterValue") {
                 rowObject.ParameterValue = (string)e.NewValue;
                 if (rowObject.CorrectAfterInput()) {
                     e.NewValue = rowObject.ParameterValue;
@@ -298,7 +298,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
             // 
             // olvName
             // 
-            this.olvName.AspectName = "Name";
+            this.olvName.AspectName = "ParameterName";
             this.olvName.AutoCompleteEditor = false;
             this.olvName.AutoCompleteEditorMode = AutoCompleteMode.None;
             this.olvName.Text = "Название";
@@ -306,7 +306,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
             // 
             // olvValue
             // 
-            this.olvValue.AspectName = "Value";
+            this.olvValue.AspectName = "ParameterValue";
             this.olvValue.AutoCompleteEditor = false;
             this.olvValue.AutoCompleteEditorMode = AutoCompleteMode.None;
             this.olvValue.Text = "Значение";

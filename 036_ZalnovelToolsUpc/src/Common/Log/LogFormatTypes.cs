@@ -8,6 +8,16 @@ namespace Zalnovel.Tools.Upc.Common.Log
     Class,
     Code,
     Length,
-    Text
+    Text,
+    Response,
+    Data,
+    Command,
+    ResponseHeader,
+    ZaltavexSource,
+    ZaltavexDest,
+    ResponseParameters,
+    Function,
+    Default,
+    Crc
   }
 }

@@ -47,8 +47,8 @@ namespace Zalnovel.Tools.Upc.Common.Protocol
       while (offset < buf.Length)
       {
         int read = stream.Read(buf, offset, buf.Length - offset);
-        // A read that returns zero at end of stream adds nothing, and the loop then keeps
-        // spinning.
+        if (read <= 0)
+          throw new EndOfStreamException();
         offset += read;
       }
     }

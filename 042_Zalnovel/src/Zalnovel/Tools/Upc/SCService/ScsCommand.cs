@@ -8,6 +8,7 @@ using Zalnovel.Tools.Upc.Common.Protocol;
 
 namespace Zalnovel.Tools.Upc.SCService
 {
+    [DataContract]
     public class ScsCommand : IProtocolCommand
     {
         [DataMember] public byte Command;
@@ -60,6 +61,13 @@ namespace Zalnovel.Tools.Upc.SCService
             var stream = new MemoryStream();
 
             stream.Write(Parameters, 0, Parameters.Length);
+
+            // The parameters edited in the list follow, each hex string as its bytes.
+            foreach (var param in FParameters)
+            {
+                var bytes = Stuff.HexToArray(param.ParameterValue ?? "");
+                stream.Write(bytes, 0, bytes.Length);
+            }
 
             // The APDU block follows the plain parameters and carries its own one-byte length
             // prefix. An empty block adds nothing, not even the prefix.
@@ -115,15 +123,7 @@ namespace Zalnovel.Tools.Upc.SCService
         /// </summary>
         private static byte[] Crc(byte[] cmd)
         {
-            ushort crc = 0xFFFF;
-
-            for (var i = 0; i < cmd.Length; i++)
-            {
-                crc ^= (ushort)((ushort)cmd[i] << 8);
-
-                for (byte j = 0; j < 8; j++)
-                    crc = (ushort)((crc & 0x8000) == 0 ? (crc << 1) : (crc << 1) ^ 0x1021);
-            }
+            var crc = Crc16.ComputeChecksum(cmd);
 
             return new[] { (byte)(crc >> 8), (byte)(crc & 0xFF) };
         }

@@ -24,6 +24,8 @@ namespace Zalnovel.Tools.Upc.SCService
             do
             {
                 retVal = FStream.ReadByte();
+                if (retVal < 0)
+                    throw new EndOfStreamException();
             } while (retVal != SOH);
 
             var stream = new MemoryStream();
