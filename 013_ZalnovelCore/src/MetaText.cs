@@ -47,7 +47,7 @@ namespace Zalnovel.Core
         /// <summary>
         /// A byte-array literal such as "{0x9F, 0x02}" becomes "9F02"; other text is returned as it is.
         /// </summary>
-        public static string ConvertArrayToHexString(string s)
+        public static string ConvertArrayToHexString(this string s)
         {
             if (!IsEnclosed(s, '{', '}')) return s;
             var t = s.Trim();

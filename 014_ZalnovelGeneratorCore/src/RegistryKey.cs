@@ -264,6 +264,7 @@ namespace Zalnovel.Generator.Core
                     tmp = new RegistryKey(this);
                     tmp.Name = this.FNodes.Count.ToString();
                     this.FNodes.Add(tmp);
+                    this.FNodesIndex[tmp.Name] = tmp;
                 }
 
                 return string.IsNullOrEmpty(residue) ? tmp : tmp.GetKey(residue, true);

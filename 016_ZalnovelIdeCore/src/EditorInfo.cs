@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Zalnovel.Controls.FastColoredTextBox;
 using Zalnovel.Diagnostics;
-using Zalnovel.Diagnostics.Debug;
 using Zalnovel.Docking.Layout;
 using Zalnovel.Ide.Common;
 using Zalnovel.Model;

@@ -29,15 +29,15 @@ namespace Zalnovel.Ide.Core
             byte[] ss = r.ReadBytes(i);
             // UTF-8 is tested first, so a file containing only bytes below 0x80 is reported as
             // UTF-8.
-            if (IsUTF8Bytes(ss) || (ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF))
+            if (IsUTF8Bytes(ss) || (ss.Length >= 3 && ss[0] == 0xEF && ss[1] == 0xBB && ss[2] == 0xBF))
             {
                 reVal = System.Text.Encoding.UTF8;
             }
-            else if (ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
+            else if (ss.Length >= 3 && ss[0] == 0xFE && ss[1] == 0xFF && ss[2] == 0x00)
             {
                 reVal = System.Text.Encoding.BigEndianUnicode;
             }
-            else if (ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
+            else if (ss.Length >= 3 && ss[0] == 0xFF && ss[1] == 0xFE && ss[2] == 0x41)
             {
                 reVal = System.Text.Encoding.Unicode;
             }
@@ -80,9 +80,8 @@ namespace Zalnovel.Ide.Core
             }
             if (charByteCounter > 1)
             {
-                // A file that ends partway through a multi-byte sequence throws instead of
-                // returning false.
-                throw new Exception("Error byte format");
+                // A file that ends partway through a multi-byte sequence is not UTF-8.
+                return false;
             }
             return true;
         }

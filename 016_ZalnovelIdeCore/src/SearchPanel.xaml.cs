@@ -38,6 +38,21 @@ namespace Zalnovel.Ide.Core
 
 		public ISearchStrategy SearchStrategy { get; set; }
 
+		public string SearchText
+		{
+			get { return edCriteria.Text; }
+			set { edCriteria.Text = value; }
+		}
+
+		/// <summary>
+		/// Shows or hides the exact-match toggle.
+		/// </summary>
+		public Visibility IsViewExactMatch
+		{
+			get { return btExactMatch.Visibility; }
+			set { btExactMatch.Visibility = value; }
+		}
+
 		private void EdCriteria_OnTextChanged(object sender, TextChangedEventArgs e)
 		{
 			OnTextChanged();
@@ -109,7 +124,7 @@ namespace Zalnovel.Ide.Core
 				LinkedContainer.Select(FNodeSelection[FSelectionIndex]);
 				edCriteria.Foreground = System.Windows.SystemColors.ControlTextBrush;
 			}
-			else edCriteria.Foreground = System.Windows.SystemColors.ControlTextBrush;
+			else edCriteria.Foreground = System.Windows.Media.Brushes.Red;
 			btPrev.IsEnabled = FNodeSelection != null && FSelectionIndex > 0;
 			btNext.IsEnabled = FNodeSelection != null && FSelectionIndex < FNodeSelection.Count;
 		}

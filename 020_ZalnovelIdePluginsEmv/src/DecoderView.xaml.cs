@@ -62,7 +62,7 @@ namespace Zalnovel.Ide.Plugins.Emv {
 
         private void SelectAllClick(object sender, ExecutedRoutedEventArgs e) 
         {
-           
+            edDecoded.SelectAll();
         }
 
         private void DecodeClick(object sender, RoutedEventArgs e) 

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Collections.Generic;
 using System.Security.Cryptography;
+using Zalnovel.Core;
 using Zalnovel.Model;
 using Zalnovel.Diagnostics;
 using Zalnovel.Docking.Layout;
@@ -27,7 +28,7 @@ public partial class Ifx3HttpClientView
 		{
 			btnSend.IsEnabled = false;
 
-			var data = edRequest.Text;
+			var data = MetaText.ConvertArrayToHexString(edRequest.Text);
 			edRequest.Text = data;
 
 			var url = edUrl.Text;

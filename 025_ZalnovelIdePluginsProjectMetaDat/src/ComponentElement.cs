@@ -2,13 +2,9 @@ using System;
 using System.IO;
 using Zalnovel.Core;
 using Zalnovel.Model;
-using Zalnovel.Validator;
-using Zalnovel.IO;
 using Zalnovel.Collections;
-using Zalnovel.Extensions;
 using Zalnovel.Parsing;
 using Zalnovel.Diagnostics;
-using Zalnovel.Extensions.Text;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {

@@ -1,5 +1,4 @@
 using System.IO;
-using Zalnovel.IO.Text;
 using Zalnovel.Model;
 using Zalnovel.Diagnostics;
 

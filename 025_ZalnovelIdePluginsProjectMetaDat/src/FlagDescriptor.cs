@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Zalnovel.Model;
-using Zalnovel.Math;
 using Zalnovel.Collections;
 using Zalnovel.Core;
 

@@ -1,8 +1,5 @@
 using System.IO;
-using Zalnovel.IO;
-using Zalnovel.IO.Text;
 using Zalnovel.Model;
-using Zalnovel.Validator;
 using Zalnovel.Collections;
 using Zalnovel.Core;
 using Zalnovel.Diagnostics;

@@ -139,7 +139,7 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
             // Paths under a "\modules\" folder are cut back to the part before it, so the
             // component and target are resolved from the workspace root rather than from the
             // module folder.
-            var dindex = dir.IndexOf("\\modules\\",StringComparison.Ordinal);
+            var dindex = dir.IndexOf(Path.DirectorySeparatorChar + "modules" + Path.DirectorySeparatorChar,StringComparison.Ordinal);
             if (dindex > 0) basedir = dir.Substring(0, dindex);
             WorkspaceData.GetComponentNameAndTarget(basedir, out comp, out target);
             res.Goal = target;

@@ -75,7 +75,7 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 
         public MetaTextLine QuerySettingsDescriptor()
         {
-            return MetaTextParser.Parse(System.Reflection.Assembly.GetExecutingAssembly(), "Zalnovel.Ide.Plugins.RequirementsManagement.MetaText.settings", Terminator.Instance);
+            return MetaTextParser.Parse(System.Reflection.Assembly.GetExecutingAssembly(), "Zalnovel.Ide.Plugins.ProjectMetaData.MetaText.settings", Terminator.Instance);
         }
 
 

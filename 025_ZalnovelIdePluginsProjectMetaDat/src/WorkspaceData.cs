@@ -263,7 +263,7 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 		public static void LoadProtocol(string s)
 		{
 			string root = s;
-			int ix = s.IndexOf("\\modules\\", StringComparison.Ordinal);
+			int ix = s.IndexOf(Path.DirectorySeparatorChar + "modules" + Path.DirectorySeparatorChar, StringComparison.Ordinal);
 			if(ix > 0) root = s.Substring(0, ix);
 			string name;
 			string goal;
@@ -344,11 +344,11 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 		/// </summary>
 		public static void GetComponentNameAndTarget(string p, out string name, out string goal)
 		{
-			int ix = p.LastIndexOf("\\", StringComparison.Ordinal);
+			int ix = p.LastIndexOf(Path.DirectorySeparatorChar);
 			int start = Root.Length + 1;
 			if(ix > start) {
 				goal = p.Substring(ix + 1);
-				name = p.Substring(start, ix - start).Replace("\\", ".");
+				name = p.Substring(start, ix - start).Replace(Path.DirectorySeparatorChar, '.');
 			}
 			else {
 				goal = "";

@@ -2,9 +2,7 @@ using System.IO;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Zalnovel.Core;
-using Zalnovel.IO;
 using Zalnovel.Model;
-using Zalnovel.Validator;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zalnovel.Model;
-using Zalnovel.Math;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Zalnovel.Model;
-using Zalnovel.Validator;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {

@@ -1,5 +1,4 @@
 using Zalnovel.Model;
-using Zalnovel.Math;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {

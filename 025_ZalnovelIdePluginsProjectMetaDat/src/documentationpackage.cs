@@ -1,10 +1,7 @@
 using System;
 using Zalnovel.Core;
 using Zalnovel.Model;
-using Zalnovel.IO;
-using Zalnovel.Validator;
 using Zalnovel.Collections;
-using Zalnovel.IO.Text;
 using System.IO;
 using Zalnovel.Diagnostics;
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using Zalnovel.IO;
 using Zalnovel.Model;
-using Zalnovel.Validator;
 using Zalnovel.Diagnostics;
 
 namespace Zalnovel.Ide.Plugins.ProjectMetaData

@@ -1,5 +1,4 @@
 using Zalnovel.Model;
-using Zalnovel.Validator;
 namespace Zalnovel.Ide.Plugins.ProjectMetaData
 {
 	/// <summary>

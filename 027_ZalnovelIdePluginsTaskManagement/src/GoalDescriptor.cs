@@ -327,15 +327,15 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
 		}
 
 		/// <summary>
-		/// A completed goal counts only on the day it was accepted. This assumes the acceptance
-		/// text starts with a dd.MM.yyyy date.
+		/// A completed goal counts only on the day it was accepted. The acceptance text is read in
+		/// the current culture, as StatusEditor writes it.
 		/// </summary>
 		public bool IsActive(DateTime dt)
 		{
 			switch(Status) {
 				case GoalStatus.Completed:
-					var last = LastUpdateTime;
-					return last.StartsWith( dt.ToString("dd.MM.yyyy") );
+					DateTime last;
+					return DateTime.TryParse(LastUpdateTime, out last) && last.Date == dt.Date;
 				case GoalStatus.Acceptance:
 				case GoalStatus.Review:
 				case GoalStatus.Development:

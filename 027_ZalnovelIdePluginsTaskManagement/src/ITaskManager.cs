@@ -1,5 +1,4 @@
 using Zalnovel.Ide.Core;
-using Zalnovel.Model.Ide;
 
 namespace Zalnovel.Ide.Plugins.TaskManagement
 {

@@ -36,7 +36,7 @@ namespace Zalnovel.Ide.Plugins.WorkspaceManagement {
         }
 
         public IEnumerable<string> Dependencies {
-            get { return new List<string>(); }
+            get { return new List<string> { "Zalnovel.Ide.Plugins.ProjectMetaData", "Zalnovel.Ide.Plugins.TaskManagement" }; }
         }
 
         public void Load(IIdeController controller, ILoggingStream log) {

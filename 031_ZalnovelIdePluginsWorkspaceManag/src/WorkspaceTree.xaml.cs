@@ -145,14 +145,14 @@ namespace Zalnovel.Ide.Plugins.WorkspaceManagement
         {
             IWorkspaceItem item = trWorkspace.SelectedValue as IWorkspaceItem;
             if (null != item)
-                PlugIn.Instance.Update(item.Path);
+                ProjectMetaData.PlugIn.Instance.Update(item.Path);
         }
 
         void CommitClick(object sender, RoutedEventArgs e)
         {
             IWorkspaceItem item = trWorkspace.SelectedValue as IWorkspaceItem;
             if (null != item)
-                PlugIn.Instance.Commit(item.Path);
+                ProjectMetaData.PlugIn.Instance.Commit(item.Path);
         }
 
         void OpenForEditing()

@@ -133,7 +133,9 @@ namespace Zalnovel.Tools.Upc.Scripter
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.AutoScrollMinSize = new System.Drawing.Size(27, 14);
             this.BackColor = System.Drawing.SystemColors.Window;
+            this.AllowDrop = true;
             this.Name = "ScriptEditor";
+            this.DragEnter += new System.Windows.Forms.DragEventHandler(this.ScriptEditor_DragEnter);
             ((System.ComponentModel.ISupportInitialize)(this)).EndInit();
             this.ResumeLayout(false);
 

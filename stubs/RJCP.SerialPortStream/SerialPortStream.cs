@@ -35,7 +35,7 @@ namespace RJCP.IO.Ports
             set { FPort.BaudRate = value; }
         }
 
-        public bool IsOpen => FPort.IsOpen;
+        public virtual bool IsOpen => FPort.IsOpen;
 
         public void Open()
         {

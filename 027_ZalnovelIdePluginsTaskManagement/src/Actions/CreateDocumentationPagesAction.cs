@@ -163,16 +163,15 @@ namespace Zalnovel.Ide.Plugins.TaskManagement.Actions
         }
 
         /// <summary>
-        /// Removes the leading prefix: Substring(20) drops "Eldavel.Framework." together with the
-        /// character after it, and Substring(10) drops "Eldavel." together with the character
-        /// after it. For example, Eldavel.Framework.X.Y gives X.Y.
+        /// Removes the leading prefix "Eldavel.Framework." or "Eldavel.". For example,
+        /// Eldavel.Framework.X.Y gives X.Y.
         /// </summary>
         private static string QueryProtocolName(string p)
         {
             if (p.StartsWith("Eldavel.Framework."))
-                return p.Substring(20);
+                return p.Substring(18);
             else if (p.StartsWith("Eldavel."))
-                return p.Substring(10);
+                return p.Substring(8);
             else 
                 return p;
         }

@@ -17,9 +17,9 @@ namespace Zalnovel.Ide.Plugins.TaskManagement.Actions
         {
             get
             {
-                // Drops the first 29 characters of the component name; a name shorter than that
-                // throws ArgumentOutOfRangeException.
-                return ComponentName.Substring(29);
+                // Drops the "Eldavel.InterchangeFormats." prefix (27 characters); a name shorter than
+                // that throws ArgumentOutOfRangeException.
+                return ComponentName.Substring(27);
             }
         }
 

@@ -17,8 +17,8 @@ namespace Zalnovel.Ide.Plugins.TaskManagement.Actions
         {
             get
             {
-                // Drops the first 29 characters of the protocol name; a shorter name throws.
-                return FProtocolName.Substring(29);
+                // Drops the "Eldavel.InterchangeFormats." prefix (27 characters); a shorter name throws.
+                return FProtocolName.Substring(27);
             }
         }
 

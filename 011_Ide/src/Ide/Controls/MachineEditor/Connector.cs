@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
     /// <summary>
     /// A rectangular event box; valent angles are spread along its perimeter.

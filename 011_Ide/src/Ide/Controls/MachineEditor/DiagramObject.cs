@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
     /// <summary>
     /// Base for shapes placed on the diagram: an axis-aligned box at X/Y with Width/Height, and a

@@ -7,11 +7,11 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using Ide.Controls.MachineEditor.Properties;
+using Zalnovel.Controls.MachineEditor.Properties;
 using MachineEditor;
 using Zalnovel.Model;
 
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
   public class EditingControl : UserControl
   {
@@ -163,7 +163,24 @@ namespace Ide.Controls.MachineEditor
           return;
       }
       FSnapshots.Add(snapshot);
+      if (FSnapshots.Count > 1)
+        IsChanged = true;
     }
+
+    /// <summary>
+    /// A loaded model becomes the only undo snapshot and counts as unchanged.
+    /// </summary>
+    private void ResetSnapshots()
+    {
+      FSnapshots.Clear();
+      StoreSnapshot();
+      IsChanged = false;
+    }
+
+    /// <summary>
+    /// Set when an edit stores a new snapshot or undo restores one; cleared by loading.
+    /// </summary>
+    public bool IsChanged { get; set; }
 
     /// <summary>
     /// The counter is pre-incremented, so the first id is one more than its starting value.
@@ -346,6 +363,7 @@ namespace Ide.Controls.MachineEditor
       MetaTextLine validated = ValidateUnitext(lines);
 
       RestoreSnapshot(validated.QueryNode("Machine"));
+      ResetSnapshots();
     }
 
     private IConnectable FindConnectableById(int id)
@@ -1475,6 +1493,7 @@ namespace Ide.Controls.MachineEditor
         RestoreSnapshot(FSnapshots[FSnapshots.Count - 1]);
         if (FSnapshots.Count > 1)
           FSnapshots.RemoveAt(FSnapshots.Count - 1);
+        IsChanged = true;
       }
     }
 
@@ -1738,6 +1757,7 @@ namespace Ide.Controls.MachineEditor
     internal void LoadStoredData(MetaTextLine designer)
     {
       RestoreSnapshot(designer.QueryNode("Machine"));
+      ResetSnapshots();
     }
 
     private void miDeleteLink_Click(object sender, EventArgs e)

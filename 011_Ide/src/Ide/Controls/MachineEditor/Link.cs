@@ -4,7 +4,7 @@ using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
     /// <summary>
     /// A directed connection between two diagram objects, or with a free end at a stored coordinate

@@ -1,11 +1,11 @@
-using Ide.Controls.MachineEditor;
+using Zalnovel.Controls.MachineEditor;
 using Zalnovel.Model;
 using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
     public class MachineDesigner : UserControl
     {
@@ -38,7 +38,17 @@ namespace Ide.Controls.MachineEditor
 
         public void ObjectPropertyChanged()
         {
+            editingControl1.IsChanged = true;
             editingControl1.Invalidate();
+        }
+
+        /// <summary>
+        /// True once the model has been edited since it was created or loaded.
+        /// </summary>
+        public bool IsChanged
+        {
+            get { return editingControl1.IsChanged; }
+            set { editingControl1.IsChanged = value; }
         }
 
 
@@ -84,8 +94,8 @@ namespace Ide.Controls.MachineEditor
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            State state2 = new Ide.Controls.MachineEditor.State();
-            this.editingControl1 = new Ide.Controls.MachineEditor.EditingControl();
+            State state2 = new Zalnovel.Controls.MachineEditor.State();
+            this.editingControl1 = new Zalnovel.Controls.MachineEditor.EditingControl();
             this.SuspendLayout();
             // 
             // editingControl1
@@ -97,7 +107,7 @@ namespace Ide.Controls.MachineEditor
             state2.Height = 50F;
             state2.IsPostpone = false;
             state2.IsSelected = true;
-            state2.Kind = Ide.Controls.MachineEditor.StateKind.Initial;
+            state2.Kind = Zalnovel.Controls.MachineEditor.StateKind.Initial;
             state2.Name = "Start";
             state2.Width = 50F;
             state2.X = 100F;

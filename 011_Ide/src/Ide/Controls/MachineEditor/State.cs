@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 
-namespace Ide.Controls.MachineEditor
+namespace Zalnovel.Controls.MachineEditor
 {
     /// <summary>
     /// An oval state; valent points lie on the ellipse inscribed in its box.
