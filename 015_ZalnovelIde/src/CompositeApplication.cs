@@ -75,10 +75,13 @@ namespace Zalnovel.Ide
             var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, OptionsFileName);
             FOptions = MetaTextParser.ParseFile(path) ?? new MetaTextLine(0, "");
             var named = QueryOption("SettingsPath");
-            if (string.IsNullOrEmpty(named))
-                SetOption("SettingsPath", path);
-            else if (File.Exists(named))
-                FOptions = MetaTextParser.ParseFile(named) ?? FOptions;
+            if (File.Exists(named))
+            {
+                path = named;
+                FOptions = MetaTextParser.ParseFile(path) ?? FOptions;
+            }
+            // From here on SettingsPath names the file the options were read from and are saved to.
+            SetOption("SettingsPath", path);
             if (string.IsNullOrEmpty(QueryOption("TemporaryFiles")))
                 SetOption("TemporaryFiles", Path.GetTempPath());
         }

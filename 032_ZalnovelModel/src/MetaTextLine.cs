@@ -645,7 +645,7 @@ namespace Zalnovel.Model
         }
         public MetaTextLine AddChildren<T>(string key, T value)
         {
-            MetaTextLine metaTextLine = new MetaTextLine(0, key, value.ToString());
+            MetaTextLine metaTextLine = new MetaTextLine(0, key, Convert.ToString(value));
             AddChildren(metaTextLine);
             return metaTextLine;
         }
