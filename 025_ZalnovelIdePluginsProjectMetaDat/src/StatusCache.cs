@@ -9,7 +9,8 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 	/// <summary>
 	/// Last known test status per script file. The statuses are kept in teststatus.cache in the
 	/// TemporaryFiles folder (when it exists), one "status|file" line each, so they outlive the
-	/// session; the tree node of the file is updated when its status changes.
+	/// session (without a controller they are kept in memory only); the tree node of the file is
+	/// updated when its status changes.
 	/// </summary>
 	public class StatusCache
 	{
@@ -27,7 +28,7 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 			lock (FStatus)
 			{
 				FStatus.Clear();
-				var dir = controller.QueryOption("TemporaryFiles");
+				var dir = controller != null ? controller.QueryOption("TemporaryFiles") : null;
 				FFile = Directory.Exists(dir ?? "") ? Path.Combine(dir, "teststatus.cache") : null;
 				if (FFile == null || !File.Exists(FFile)) return;
 				foreach (var line in File.ReadAllLines(FFile))

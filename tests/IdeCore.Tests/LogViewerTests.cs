@@ -21,7 +21,7 @@ namespace IdeCore.Tests
             viewer.AppendText("one\ntwo\nthree\n");
             Assert.Equal(3, viewer.RecordsCount);
             Assert.Equal("two", viewer.GetLine(1));
-            Assert.Equal("one\r\ntwo\r\nthree\r\n".Replace("\r\n", System.Environment.NewLine), viewer.LogText);
+            Assert.Equal(string.Concat("one", System.Environment.NewLine, "two", System.Environment.NewLine, "three", System.Environment.NewLine), viewer.LogText);
 
             viewer.MaxRecordsCount = 3;
             viewer.AddLine("four");

@@ -1,12 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
 using Xunit;
 using Zalnovel.Diagnostics;
-using Zalnovel.Ide.Core;
 using Zalnovel.Ide.Plugins.ProjectMetaData;
 using Zalnovel.Meta;
 
@@ -24,7 +21,6 @@ namespace ProjectMetaData.Tests
             "  Enumerations\r\n    Color\r\n      1 : 2\r\n        Red : 1\r\n        Green : 2\r\n      2 : @link 1\r\n" +
             "  Messages\r\n    Ping : 5\r\n      Priority : 1\r\n      1 : 1\r\n        Id : int\r\n");
         static readonly string Test = Write("tests/automatic/t1.utx", "Test\r\n");
-        static readonly ControllerProxy Controller = new ControllerProxy();
 
         static WorkspaceDataTests()
         {
@@ -33,8 +29,8 @@ namespace ProjectMetaData.Tests
             Write("tests/manual/TestEnvironment.utx", "Environment\r\n");
             Write("../../../Products/Shop/x64/component.config", "Component : Shop\r\nGoal : x64\r\n");
             Write("../../../Products/Shop/x64/product.requirements", "Name : Shop\r\nRequirements\r\n  R1\r\n");
-            Directory.CreateDirectory(Controller.Temp);
-            WorkspaceData.Load((IIdeController)Controller.GetTransparentProxy(), Root, new Log());
+            // No IDE controller: Mono cannot load IIdeController's WPF signatures.
+            WorkspaceData.Load(null, Root, new Log());
         }
 
         static string Write(string relative, string text)
@@ -128,7 +124,6 @@ namespace ProjectMetaData.Tests
             Assert.Equal("test.png", test.Icon);
             StatusCache.Instance.SetStatus(Test, TestStatus.Failed);
             Assert.Equal("failed.png", test.Icon);
-            StatusCache.Instance.Load((IIdeController)Controller.GetTransparentProxy());
             Assert.Equal(TestStatus.Failed, StatusCache.Instance.GetStatus(Test));
             Assert.Equal(TestStatus.Unknown, StatusCache.Instance.GetStatus(Module));
             StatusCache.Instance.SetStatus(Test, TestStatus.Success);
@@ -139,24 +134,6 @@ namespace ProjectMetaData.Tests
         {
             public void RegisterMessage(Severity s, string message)
             {
-            }
-        }
-
-        // Stands in for the IDE: QueryOption("TemporaryFiles") names a temporary folder, every
-        // other call returns null.
-        class ControllerProxy : RealProxy
-        {
-            public readonly string Temp = Path.Combine(Root, "Temp");
-
-            public ControllerProxy() : base(typeof(IIdeController))
-            {
-            }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                var result = call.MethodName == "QueryOption" && (string)call.Args[0] == "TemporaryFiles" ? Temp : null;
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
         }
     }
