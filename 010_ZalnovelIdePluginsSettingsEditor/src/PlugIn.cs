@@ -44,6 +44,14 @@ namespace Zalnovel.Ide.Plugins.SettingsEditor
 			FController.AddDocument(doc);
 		}
 
+		internal static void SaveSettings(string path, MetaTextLine data)
+		{
+			// The first character of Serialize("") is dropped. If the output were empty,
+			// Substring(1) would throw. Written as code page 1251, the encoding the IDE reads its
+			// options with.
+			System.IO.File.WriteAllText(path, data.Serialize("").Substring(1), System.Text.Encoding.GetEncoding(1251));
+		}
+
 		public string QuerySplashImage()
 		{
 			return String.Empty;

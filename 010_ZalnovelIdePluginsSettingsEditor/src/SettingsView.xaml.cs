@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.IO;
 using Zalnovel.Ide.Core;
 using Zalnovel.Model;
 
@@ -31,9 +30,7 @@ namespace Zalnovel.Ide.Plugins.SettingsEditor
 		private void SaveClick(object sender, RoutedEventArgs e)
 		{
 			string path = FController.QueryOption("SettingsPath");
-			// The first character of Serialize("") is dropped. If the output were empty,
-			// Substring(1) would throw.
-			File.WriteAllText(path, FData.Serialize("").Substring(1));
+			PlugIn.SaveSettings(path, FData);
 		}
 	}
 }

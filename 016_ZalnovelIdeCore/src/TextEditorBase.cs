@@ -844,15 +844,16 @@ namespace Zalnovel.Ide.Core
     }
 
     /// <summary>
-    /// Colours part of the node's line according to the mode and attaches any quick fixes to that
-    /// line. The editor selection is left on the marked range.
+    /// Colours part of the node's line according to the mode (key, value, indentation, or the whole
+    /// line for every other mode) and attaches any quick fixes to that line. The editor selection is
+    /// left on the marked range.
     /// </summary>
     public void RegisterMessage(Severity s, MetaTextSelectionMode mode, MetaTextLine node, string message, params IQuickFixAction[] quickFix)
     {
       var st = SeverityToStyle(s);
       switch (mode)
       {
-        case MetaTextSelectionMode.None:
+        default:
           FEditor.Selection.Start = new Place(0, node.Index);
           FEditor.Selection.End = new Place(node.Value.Length, node.Index);
           FEditor.Selection.SetStyle(st);
@@ -873,6 +874,7 @@ namespace Zalnovel.Ide.Core
           FEditor.Selection.SetStyle(st);
           RegisterQuickFix(node.Index, quickFix);
           break;
+        case MetaTextSelectionMode.Value:
         case MetaTextSelectionMode.GetValue:
           // The value starts after the divider and any following whitespace or control characters.
           var valueStart = node.DividerPosition + 1;
@@ -902,7 +904,8 @@ namespace Zalnovel.Ide.Core
     }
     
     /// <summary>
-    /// Info and Warning share one style. Any severity not listed throws.
+    /// Info and Warning share one style; Failure is shown as an error, Hint as a suggestion, and any
+    /// other severity with the debug style.
     /// </summary>
     private static Style SeverityToStyle(Severity s)
     {
@@ -913,15 +916,16 @@ namespace Zalnovel.Ide.Core
         case Severity.Warning:
           return Styles.UnitextWarningStyle;
         case Severity.Error:
+        case Severity.Failure:
           return Styles.UnitextErrorStyle;
         case Severity.Fatal:
           return Styles.UnitextFatalErrorStyle;
-        case Severity.Debug:
-          return Styles.UnitextDebugStyle;
         case Severity.Suggestion:
+        case Severity.Hint:
+        case Severity.Message_Suggestion:
           return Styles.UnitextSuggestionStyle;
         default:
-          throw new ArgumentOutOfRangeException("s", s, null);
+          return Styles.UnitextDebugStyle;
       }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using Zalnovel.Ide.Core;
@@ -19,17 +20,30 @@ namespace Zalnovel.Ide.Plugins.ReleaseValidator.Actions {
       StagesCount = 2;
     }
 
-    protected override void Run() {
-      string issues = string.Empty;
+    /// <summary>
+    /// The libraries of the folder that have a same-named ".utc" twin beside them.
+    /// </summary>
+    internal static List<string> FindConflicts(string path) {
+      var result = new List<string>();
 
       // GetFiles does not recurse, so only files directly in the folder are checked.
-      foreach (var item in Directory.GetFiles(FPath, "*.dll")) {
+      foreach (var item in Directory.GetFiles(path, "*.dll")) {
         var name = Path.GetFileNameWithoutExtension(item);
 
         if (File.Exists(Path.GetDirectoryName(item) + @"\" + name + ".utc")) {
-          issues += name;
-          issues += Environment.NewLine;
+          result.Add(item);
         }
+      }
+
+      return result;
+    }
+
+    protected override void Run() {
+      string issues = string.Empty;
+
+      foreach (var item in FindConflicts(FPath)) {
+        issues += Path.GetFileNameWithoutExtension(item);
+        issues += Environment.NewLine;
       }
 
       Stage = 1;
@@ -45,12 +59,8 @@ namespace Zalnovel.Ide.Plugins.ReleaseValidator.Actions {
 
           // The folder is scanned again here, so a library is deleted only if its ".utc" twin
           // still exists at deletion time.
-          foreach (var item in Directory.GetFiles(FPath, "*.dll")) {
-            var name = Path.GetFileNameWithoutExtension(item);
-
-            if (File.Exists(Path.GetDirectoryName(item) + @"\" + name + ".utc")) {
-              File.Delete(item);
-            }
+          foreach (var item in FindConflicts(FPath)) {
+            File.Delete(item);
           }
         }
       }
