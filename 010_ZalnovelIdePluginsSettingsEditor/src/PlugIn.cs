@@ -44,7 +44,7 @@ namespace Zalnovel.Ide.Plugins.SettingsEditor
 			FController.AddDocument(doc);
 		}
 
-		internal static void SaveSettings(string path, MetaTextLine data)
+		public static void SaveSettings(string path, MetaTextLine data)
 		{
 			// The first character of Serialize("") is dropped. If the output were empty,
 			// Substring(1) would throw. Written as code page 1251, the encoding the IDE reads its

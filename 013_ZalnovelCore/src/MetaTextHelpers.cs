@@ -11,7 +11,7 @@ namespace Zalnovel.Core
     /// </summary>
     public static class MetaTextHelpers
     {
-        public static bool IsKeyword(string p)
+        public static bool IsKeyword(this string p)
         {
             return p == "Send" || p == "Set" || p =="Store" || 
                    p == "Raise" || p == "Receive" ||

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Zalnovel.Model;
 using Zalnovel.Core;
+using H = Zalnovel.Core.MetaTextHelpers;
 
 namespace Zalnovel.Ide.Plugins.CodeManagement
 	{

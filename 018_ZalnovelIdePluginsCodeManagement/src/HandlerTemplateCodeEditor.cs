@@ -5,6 +5,7 @@ using Zalnovel.Core;
 using Zalnovel.Ide.Core;
 using Zalnovel.Ide.Plugins.ProjectMetaData;
 using Zalnovel.Model;
+using H = Zalnovel.Core.MetaTextHelpers;
 
 namespace Zalnovel.Ide.Plugins.CodeManagement
 {

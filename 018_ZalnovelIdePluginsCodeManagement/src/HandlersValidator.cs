@@ -16,6 +16,7 @@ using Zalnovel.Model;
 using Zalnovel.Parsing;
 using Zalnovel.Platform;
 using Zalnovel.Refactoring;
+using ChangeKeyValueQuickFix = Zalnovel.Refactoring.ChangeKeyValueQuickFix;
 
 namespace Zalnovel.Ide.Plugins.CodeManagement
 {
@@ -93,9 +94,8 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             FDataMiner.Clear();
             FProcedures.Clear();
             var dir = Path.GetDirectoryName(FileName);
-            // Procedures normally live in the "Templates" folder beside the file; a file inside
-            // "Templates" loads its own folder. The DSL is always read from a "Templates"
-            // subfolder.
+            // Procedures and the DSL normally live in the "Templates" folder beside the file; a
+            // file inside "Templates" loads its own folder.
             if (!dir.EndsWith("Templates"))
             {
                 LoadProcedures(reporter, dir + "\\Templates");
@@ -104,7 +104,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             else
             {
                 LoadProcedures(reporter, dir);
-                FController.LoadDsl(dir + "\\Templates");
+                FController.LoadDsl(dir);
             }
             string module = dir + "\\module.utx";
             // Variables from module.utx (its Connections and Properties) are added on every check,
@@ -143,7 +143,6 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             {
                 CompareSendSections(reporter);
             }
-            MetaTextParser.ValidateKeyNames(FRoot,reporter);
             var dir = Path.GetDirectoryName(FileName);
 
             string sm = dir + "\\" + FMachineName +".utx";
@@ -2369,7 +2368,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 if (block1.Count == 0) continue;
                 // The upper bound min(i+2, n+1) limits j to i+1, so only adjacent receive blocks
                 // are compared, and never against the last block as i.
-                for (int j = i + 1; j < Math.Min(i + 2, n + 1); j++)
+                for (int j = i + 1; j < System.Math.Min(i + 2, n + 1); j++)
                 {
                     if (line.Nodes[j].Key == "Default")
                         continue;
@@ -3271,7 +3270,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 if (!FMachineHandler.Contains(handler.Name))
                 {
                     reporter.RegisterMessage(Severity.Error, GetErrorText("Error", "08000047") + " " + handler.Name, 
-                        new RemoveHandlerQuickFix(handler.Name));
+                        new RemoveHandlerQuickFix(handler.Name, FRoot.QueryNode(handler.Name)));
                 }
             }
             foreach (var h in FMachineHandler)
@@ -3302,10 +3301,9 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 while (pos != -1)
                 {
                     pos = text.IndexOf("SetContextVariable", pos, StringComparison.Ordinal);
-                    // An occurrence at index 0 is ignored. SelectContextVariableName returns the
-                    // '(' position, which moves the search forward; if no '(' follows, it returns
-                    // -1, and that ends the loop.
-                    if (pos > 0)
+                    // SelectContextVariableName returns the '(' position, which moves the search
+                    // forward; if no '(' follows, it returns -1, and that ends the loop.
+                    if (pos >= 0)
                     {
                         pos = SelectContextVariableName(pos, text);
                     }

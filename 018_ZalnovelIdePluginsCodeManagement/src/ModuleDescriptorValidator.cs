@@ -15,6 +15,7 @@ using Zalnovel.Refactoring;
 using System.IO;
 using Zalnovel.Parsing;
 using Zalnovel.Core;
+using ChangeKeyValueQuickFix = Zalnovel.Refactoring.ChangeKeyValueQuickFix;
 
 namespace Zalnovel.Ide.Plugins.CodeManagement
 {

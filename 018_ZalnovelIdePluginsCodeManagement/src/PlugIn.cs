@@ -48,6 +48,9 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             controller.RegisterEditingHandler("watermark", EditorFactory<WatermarkEditor>.Instance);
             controller.RegisterEditingHandler("protocol", EditorFactory<ProtocolEditor>.Instance);
             controller.RegisterEditingHandler("scheme", EditorFactory<SchemeEditor>.Instance);
+            controller.RegisterEditingHandler("dsl", EditorFactory<DslEditor>.Instance);
+            controller.RegisterEditingHandler("handlertemplate", EditorFactory<HandlerTemplateEditor>.Instance);
+            controller.RegisterEditingHandler("schemetemplate", EditorFactory<SchemeTemplateEditor>.Instance);
 
             log.RegisterMessage(Severity.Normal, "Регистрация автоматических исправлений");
 
@@ -112,7 +115,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                     MetaTextLine mtl = item;
                     // Each child is shown with its own line index and key at level 4 under the
                     // folder.
-                    OutlineView.AddSection(enums.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/enum.png", mtl.Key);
+                    FController.Observer.AddSection(enums.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/enum.png", mtl.Key);
                 }
 
                 enums.IsExpanded = true;
@@ -129,7 +132,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 foreach (var item in snodes.Nodes)
                 {
                     MetaTextLine mtl = item;
-                    OutlineView.AddSection(flags.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/flag.png", mtl.Key);
+                    FController.Observer.AddSection(flags.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/flag.png", mtl.Key);
                 }
 
                 flags.IsExpanded = true;
@@ -146,7 +149,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 foreach (MetaTextLine item in nnodes.Nodes)
                 {
                     MetaTextLine mtl = item;
-                    OutlineView.AddSection(messages.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/message.png", mtl.Key);
+                    FController.Observer.AddSection(messages.Items, mtl.Index, 4, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/message.png", mtl.Key);
                 }
 
                 messages.IsExpanded = true;
@@ -163,7 +166,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 
             foreach (MetaTextLine item in root.Nodes)
             {
-                OutlineView.AddSection(enums.Items, item.Index, 2, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/handler.png", item.Key);
+                FController.Observer.AddSection(enums.Items, item.Index, 2, "pack://application:,,,/Zalnovel.Ide.Plugins.CodeManagement;component/handler.png", item.Key);
             }
 
             enums.IsExpanded = true;
@@ -179,6 +182,46 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
         }
 
         internal void UploadModuleDescriptor(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadStateMachine(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadDataFormatSpecification(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadDsl(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadHandlerTemplate(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadHandlers(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadScheme(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadSchemeTemplate(string fileName)
+        {
+            FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
+        }
+
+        internal void UploadWatermark(string fileName)
         {
             FController.AddBackgroundAction(new UploadModuleDescriptorAction(fileName, this.FController));
         }

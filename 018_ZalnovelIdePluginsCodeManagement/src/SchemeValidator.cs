@@ -12,6 +12,7 @@ using Zalnovel.Model;
 using Zalnovel.Meta;
 using Zalnovel.Refactoring;
 using Zalnovel.Ide.Plugins.CodeManagement.QuickFixes;
+using H = Zalnovel.Core.MetaTextHelpers;
 
 namespace Zalnovel.Ide.Plugins.CodeManagement
 {

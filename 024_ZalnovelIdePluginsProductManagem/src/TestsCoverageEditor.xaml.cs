@@ -92,10 +92,8 @@ namespace Zalnovel.Ide.Plugins.ProductManagement
                 item.IsExpanded = true;
                 nodes.Add (item);
                 var requirementsList = rd.RequirementsList;
-                // Returning here stops the recursion, so children of a group without its own list
-                // are not drawn even though HaveRequirement kept the group for them.
-                if (requirementsList == null)
-                    return;
+                // A group without its own list still draws the child groups HaveRequirement kept.
+                if (requirementsList != null)
                 foreach (var fl in requirementsList.Nodes)
                     if (rqlist.QueryNode(rd.Prefix + "-" + fl.Key) != null)
                     {

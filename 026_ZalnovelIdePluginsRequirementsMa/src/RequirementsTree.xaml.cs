@@ -74,7 +74,7 @@ namespace Zalnovel.Ide.Plugins.RequirementsManagement
 
                 var prefix = md.QueryNode("Prefix");
                 var requirements = md.QueryNode("Requirements");
-                if (requirements != null)
+                if (prefix != null && requirements != null)
                 {
                     foreach (var child in requirements.Nodes)
                     {
@@ -296,9 +296,8 @@ namespace Zalnovel.Ide.Plugins.RequirementsManagement
             if (node == null)
                 return;
 
-            var lRqId = GetRequirementId((string)node.Tag);
             var lFolder = DetectParentGroup(node.Parent as TreeViewItem);
-            EditRequirement(lFolder, lRqId);
+            EditRequirement(lFolder, (string)node.Tag);
         }
 
         static void EditRequirement(string group, string requirement)
@@ -309,19 +308,6 @@ namespace Zalnovel.Ide.Plugins.RequirementsManagement
             {
                 lEditor.StoreGroup(group);
             }
-        }
-
-        /// <summary>
-        /// Returns everything after the first hyphen: "RQ-12" gives "12" and "RQ-A-1" gives "A-1".
-        /// With no hyphen, or a hyphen at index 0, the input is returned unchanged.
-        /// </summary>
-        private static string GetRequirementId(string p)
-        {
-            var n = p.IndexOf("-", StringComparison.Ordinal);
-            if (n > 0)
-                return p.Substring(n+1);
-            else
-                return p;
         }
 
         /// <summary>
@@ -358,9 +344,8 @@ namespace Zalnovel.Ide.Plugins.RequirementsManagement
                 Edit(group);
             else
             {
-                var rqId = GetRequirementId((string)node.Tag);
                 group = DetectParentGroup(node.Parent as TreeViewItem);
-                EditRequirement(group, rqId);
+                EditRequirement(group, (string)node.Tag);
             }
         }
 

@@ -41,6 +41,18 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     private readonly List<string> FProcedureParameters = new List<string>();
     MetaTextLine FScript;
     static int FAutoCreatedCount;
+
+    /// <summary>
+    /// The modules and the script belong to the file being checked, so the previous file's are
+    /// dropped first.
+    /// </summary>
+    protected override void BeforeCheck(IMetaTextLoggingStream reporter)
+    {
+      base.BeforeCheck(reporter);
+      ClearModules();
+      FScript = null;
+    }
+
     /// <summary>
     /// Runs after the full pass. Protocol procedures are generated before matching, and the script
     /// must have been captured by ValidateScriptHandler.
@@ -48,6 +60,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     protected override void AfterCheck(IMetaTextLoggingStream reporter)
     {
       base.AfterCheck(reporter);
+      // A file without a Script has been reported by the pattern and has nothing more to check.
+      if (FScript == null) return;
       GenerateProtocolProcedures(System.IO.Path.GetDirectoryName(FileName), FScript);
       ValidatePossibleProcedureEntry(FileName, FScript, reporter);
       ValidateVariables(FScript.Parent, FScript, reporter);
@@ -458,7 +472,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     {
       string val = p.Replace(".", "/");
       string dir = Path.GetDirectoryName(FileName);
-      if (dir.EndsWith("include"))
+      if (dir.EndsWith("include", StringComparison.OrdinalIgnoreCase))
       {
         dir = Path.GetDirectoryName(dir) + "/Data/data.utx";
       }

@@ -360,6 +360,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                 IdeLoggingStream reporter = new IdeLoggingStream();
                 reporter.AddListener(FMessages);
                 reporter.AddListener(FProblems);
+                reporter.AddListener(FFixesListener);
                 // FIsValidate makes LoadTestFile validate scripts. The duplicate search stays off
                 // for this pass.
                 FIsValidate = true;
@@ -581,12 +582,13 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         {
             while (true)
             {
-                // The search returns the index of the backslash that starts the first "\t"
-                // occurrence, or root.Length when there is none. When it returns root.Length,
+                // The search returns the index of the backslash that starts the first "\t<digits>\"
+                // segment, or root.Length when there is none. When it returns root.Length,
                 // BuildComponentName keeps the whole relative path.
                 int data = root.IndexOf("\\t", pos, StringComparison.Ordinal);
                 if (data < 0) return root.Length;
                 int pos0 = data;
+                data += 2;
                 while (Char.IsNumber(root[data])) data++;
                 if (root[data] == '\\') return pos0;
                 pos = data;
@@ -700,6 +702,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
             IdeLoggingStream reporter = new IdeLoggingStream();
             reporter.AddListener(FMessages);
             reporter.AddListener(FProblems);
+            reporter.AddListener(FFixesListener);
             FValidationRequired = true;
             FIsValidate = true;
             FFindDuplicates = false;
@@ -1308,10 +1311,10 @@ namespace Zalnovel.Ide.Plugins.TestManagement
             if (FMessages.SelectedItem != null)
             {
                 string description = FMessages.SelectedItem.Description;
-                // The first 8 characters of the selected message are its code, and all messages
-                // sharing that code are processed. A description shorter than 8 characters makes
-                // Substring throw.
-                string code = description.Substring(0, 8);
+                // The first 9 characters of the selected message are its code, e.g. "W01000001",
+                // and all messages sharing that code are processed. A description shorter than 9
+                // characters makes Substring throw.
+                string code = description.Substring(0, 9);
                 List<string> files = new List<string>();
                 foreach (ErrorLogItem item in FMessages.ItemList)
                 {
@@ -1343,9 +1346,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement
             if (FMessages.SelectedItem != null)
             {
                 string description = FMessages.SelectedItem.Description;
-                // This method groups messages by a 10-character prefix, unlike the 8 characters
-                // used in OpenProblemFilesAndFixThem.
-                string code = description.Substring(0, 10);
+                // Messages are grouped by their 9-character code, as in OpenProblemFilesAndFixThem.
+                string code = description.Substring(0, 9);
                 foreach (ErrorLogItem item in FMessages.ItemList)
                 {
                     if (item.Description.StartsWith(code))

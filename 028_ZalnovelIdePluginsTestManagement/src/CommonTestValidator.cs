@@ -1117,7 +1117,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
           case "DumpProcedureCalls":
             break;
           default:
-            reporter.RegisterMessage(Severity.Warning, MetaTextSelectionMode.Key, l, GetErrorText("Error", "00000070")); //Unkown option
+            reporter.RegisterMessage(Severity.Warning, MetaTextSelectionMode.Key, child, GetErrorText("Error", "00000070")); //Unkown option
             break;
         }
       }
@@ -1127,7 +1127,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     {
       if (!l.ValidateFormat()) reporter.RegisterMessage(Severity.Warning, MetaTextSelectionMode.Value, l, GetErrorText("Error", "00000022"));
       String receiveMode = l.GetAlias();
-      if (receiveMode != "<ReceiveAll>" && receiveMode != "<First>")
+      if (receiveMode != "<ReceiveAll>" && receiveMode != "<ReceiveFirst>")
       {
         if (String.IsNullOrEmpty(receiveMode))
         {

@@ -248,6 +248,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 
 		internal void UploadCheckList(string path)
 		{
+			FController.AddBackgroundAction(new UploadTestAction(path, FController));
 		}
 
 		internal static PlugIn Instance

@@ -623,8 +623,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         /// <summary>
         /// Builds x + 1 comma-separated flags with False only at index exc. For example,
         /// MakeValidFlags(1, 2) yields "True, False, True". An exc outside 0..x, such as 65535,
-        /// yields all True. When x is zero or less the result is empty, even though one flag was
-        /// built.
+        /// yields all True. A negative x gives an empty result.
         /// </summary>
         private static string MakeValidFlags(int exc, int x)
         {
@@ -635,7 +634,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                 else
                     e += ", False";
             // Substring(2) drops the leading ", " so the list starts directly with the first flag.
-            if (x > 0)
+            if (x >= 0)
                 return e.Substring(2);
             return "";
         }
@@ -1086,7 +1085,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                     if (cp3 != null)
                     {
                         t.WriteLine("  Set01 ; " + cp3.Key + " - " + cp3.KeyValue);
-                        t.WriteLine("    ValidFlags : { False, " + MakeValidFlags(65535, roles.Count) + "}");
+                        t.WriteLine("    ValidFlags : { False, " + MakeValidFlags(65535, roles.Count - 1) + "}");
                         t.WriteLine("    Addresses: { <Misty>, " + ListAddresses(roles, 65535) + " } ");
                         t.WriteLine("    Roles: {\"Misty\", " + ListRoles(roles, 65535) + "} ");
                         t.WriteLine("    Types: {\"Eldavel.Misty\", " + ListTypes(roles, 65535) + "} ");
@@ -1106,7 +1105,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                     if (cp5 != null)
                     {
                         t.WriteLine("  Set03 ; " + cp5.Key + " - " + cp5.KeyValue);
-                        t.WriteLine("    ValidFlags : { False, " + MakeValidFlags(65535, roles.Count) + "}");
+                        t.WriteLine("    ValidFlags : { False, " + MakeValidFlags(65535, roles.Count - 1) + "}");
                         if (roles.Count > 0)
                         {
                             t.WriteLine("    Addresses: { <" + roles[0] + "> ," + ListAddresses(roles, 65535) + " } ");
@@ -1215,9 +1214,9 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                 {
                     t.WriteLine("Types: {" + ListTypes(roles, 65535) + "} ");
                     t.WriteLine("ObjectsCount : " + roles.Count);
-                    // MakeValidFlags(65535, n) yields n + 1 True values. With no roles it yields
-                    // an empty list.
-                    t.WriteLine("ValidFlags : {" + MakeValidFlags(65535, roles.Count) + "}");
+                    // MakeValidFlags(65535, n - 1) yields one True value per role. With no roles it
+                    // yields an empty list.
+                    t.WriteLine("ValidFlags : {" + MakeValidFlags(65535, roles.Count - 1) + "}");
                     t.WriteLine("AliasesToCheck : {" + ListAddresses(roles, 65535) + "} ");
                     t.WriteLine("AliasesToCheckCount : " + roles.Count);
                     t.WriteLine("Properties : {}");

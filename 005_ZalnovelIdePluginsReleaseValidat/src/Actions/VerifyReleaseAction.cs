@@ -20,28 +20,10 @@ namespace Zalnovel.Ide.Plugins.ReleaseValidator.Actions {
       StagesCount = 2;
     }
 
-    /// <summary>
-    /// The libraries of the folder that have a same-named ".utc" twin beside them.
-    /// </summary>
-    internal static List<string> FindConflicts(string path) {
-      var result = new List<string>();
-
-      // GetFiles does not recurse, so only files directly in the folder are checked.
-      foreach (var item in Directory.GetFiles(path, "*.dll")) {
-        var name = Path.GetFileNameWithoutExtension(item);
-
-        if (File.Exists(Path.GetDirectoryName(item) + @"\" + name + ".utc")) {
-          result.Add(item);
-        }
-      }
-
-      return result;
-    }
-
     protected override void Run() {
       string issues = string.Empty;
 
-      foreach (var item in FindConflicts(FPath)) {
+      foreach (var item in ReleaseConflicts.Find(FPath)) {
         issues += Path.GetFileNameWithoutExtension(item);
         issues += Environment.NewLine;
       }
@@ -59,7 +41,7 @@ namespace Zalnovel.Ide.Plugins.ReleaseValidator.Actions {
 
           // The folder is scanned again here, so a library is deleted only if its ".utc" twin
           // still exists at deletion time.
-          foreach (var item in FindConflicts(FPath)) {
+          foreach (var item in ReleaseConflicts.Find(FPath)) {
             File.Delete(item);
           }
         }
@@ -67,6 +49,29 @@ namespace Zalnovel.Ide.Plugins.ReleaseValidator.Actions {
       else {
         MessageBox.Show("Конфликты не обнаружены!");
       }
+    }
+  }
+
+  /// <summary>
+  /// The rule of VerifyReleaseAction, kept apart from its base class, which needs WPF.
+  /// </summary>
+  public static class ReleaseConflicts {
+    /// <summary>
+    /// The libraries of the folder that have a same-named ".utc" twin beside them.
+    /// </summary>
+    public static List<string> Find(string path) {
+      var result = new List<string>();
+
+      // GetFiles does not recurse, so only files directly in the folder are checked.
+      foreach (var item in Directory.GetFiles(path, "*.dll")) {
+        var name = Path.GetFileNameWithoutExtension(item);
+
+        if (File.Exists(Path.GetDirectoryName(item) + @"\" + name + ".utc")) {
+          result.Add(item);
+        }
+      }
+
+      return result;
     }
   }
 }

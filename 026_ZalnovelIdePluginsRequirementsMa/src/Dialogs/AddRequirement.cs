@@ -57,9 +57,9 @@ namespace Zalnovel.Ide.Plugins.RequirementsManagement.Dialogs
 		{
 			int N;
 			FIndex = MetaTextParser.ParseFile(group, Terminator.Instance);
-			if (FIndex != null)
+			MetaTextLine prefix = FIndex != null ? FIndex.QueryNode("Prefix") : null;
+			if (prefix != null)
 			{
-				MetaTextLine prefix = FIndex.QueryNode("Prefix");
 				MetaTextLine requirements = FIndex.QueryNode("Requirements");
 				if (requirements != null && requirements.Nodes.Count > 0)
 				{

@@ -46,7 +46,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Actions
 					// Clearing cached statuses when re-running everything keeps earlier results
 					// from showing as current.
 					if (FRunAlreadyExecuted)
-						StatusCache.Instance.SetStatus(f, TestStatus.None);
+						StatusCache.Instance.SetStatus(f, TestStatus.Unknown);
 				}
 			}
 

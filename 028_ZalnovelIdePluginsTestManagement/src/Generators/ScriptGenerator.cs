@@ -209,8 +209,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Generators
         writer.WriteLine("  " + unit + " | Перехватываемый модуль " + protocol);
         writer.WriteLine("  Activator  | Активатор ");
         writer.WriteLine("  Machine    | Имя машины состояний");
-        writer.WriteLine("  NewState   | Старое состояние");
-        writer.WriteLine("  OldState   | Новое состояние");
+        writer.WriteLine("  NewState   | Новое состояние");
+        writer.WriteLine("  OldState   | Старое состояние");
 
         List<string> initializedArgs = new List<string>();
 
@@ -309,7 +309,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Generators
         writer.WriteLine("  Machine : \"" + unit + "\" | Имя машины состояний " +
                   protocol);
         writer.WriteLine("  OldState | Старое состояние машины"); 
-        writer.WriteLine("  NewState | Старое состояние машины"); 
+        writer.WriteLine("  NewState | Новое состояние машины"); 
         writer.WriteLine("  Event : " + protocol + "." + message + 
           " | Событие, активировавшее StateChange"); 
 
@@ -400,7 +400,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Generators
         writer.WriteLine("  Machine : \"" + unit + "\" | Имя машины состояний " +
                   protocol);
         writer.WriteLine("  OldState | Старое состояние машины"); 
-        writer.WriteLine("  NewState | Старое состояние машины"); 
+        writer.WriteLine("  NewState | Новое состояние машины"); 
         writer.WriteLine("  Event : " + protocol + "." + message + " | Событие, активировавшее StateChange"); 
 
         foreach (ArgumentDescriptor arg in md.Arguments)
@@ -487,7 +487,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Generators
         writer.WriteLine("  Machine : \"" + unit + "\" | Имя машины состояний " +
                   protocol);
         writer.WriteLine("  OldState | Старое состояние машины"); 
-        writer.WriteLine("  NewState | Старое состояние машины"); 
+        writer.WriteLine("  NewState | Новое состояние машины"); 
         writer.WriteLine("  Event : " + protocol + "." + message + " | Событие, активировавшее StateChange"); 
         
         List<string> initializedArgs = new List<string>();

@@ -31,9 +31,9 @@ namespace Zalnovel.Ide.Plugins.TestManagement.QuickFixes
 			int len = str.Length;
 			str = "      " + str.Trim();
 			controller.ReplaceText(0, len, index, str);
-			// Places the cursor just after the fixed six-space indent, at the start of the trimmed
-			// text.
-			controller.SetCursorTo(6, index);
+			// Places the cursor on the line just after the fixed six-space indent, at the start of
+			// the trimmed text.
+			controller.SetCursorTo(index, 6);
 		}
 	}
 }

@@ -57,9 +57,16 @@ namespace Zalnovel.Ide.Plugins.Upc.Controls
 		{
 			switch (formatType)
 			{
-				case LogFormatTypes.Class: return FStyleClass;
-				case LogFormatTypes.Code: return FStyleCode;
-				case LogFormatTypes.Length: return FStyleLen;
+				case LogFormatTypes.Class:
+				case LogFormatTypes.Response:
+				case LogFormatTypes.ResponseHeader: return FStyleClass;
+				case LogFormatTypes.Code:
+				case LogFormatTypes.Function: return FStyleCode;
+				case LogFormatTypes.Length:
+				case LogFormatTypes.Crc:
+				case LogFormatTypes.ZaltavexSource:
+				case LogFormatTypes.ZaltavexDest: return FStyleLen;
+				case LogFormatTypes.Command: return FStyleCommand;
 				// Data and Text share the plain style; unknown format types fall back to it too.
 				case LogFormatTypes.Data:
 				case LogFormatTypes.Text: return FStyleText;
