@@ -53,6 +53,9 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             FContext = ProjectInfrastructure.ContextOf(FileName);
             FDescriptor = IdeCache.QueryDescriptor<ModuleDescriptor>(FileName);
             FDescriptor.ClearLinks();
+            FDependencies = null;
+            FDescriptorRoot = null;
+            FIsSchemeLoaderSupported = false;
         }
 
         protected override void AfterCheck(IMetaTextLoggingStream reporter)
@@ -91,7 +94,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 return;
 
             string utxFile = folder + "\\" + FDescriptor.Name + ".utx";
-            if (File.Exists(utxFile))
+            if (File.Exists(utxFile) && FDependencies != null)
             {
                 MetaTextLine root = MetaTextParser.ParseFile(utxFile, null);
                 HashSet<string> fileProtocols = BuildProtocolList(root);
@@ -109,8 +112,8 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 
                 // Every key listed under the dependencies node is removed from the used set, so
                 // only protocols that the scripts use but no dependency names are left to warn
-                // about. FDependencies is set by the "module:dependencies" handler, so this loop
-                // assumes the descriptor has a dependencies node.
+                // about. FDependencies is set by the "module:dependencies" handler; without a
+                // dependencies node there is nothing to compare.
                 foreach (MetaTextLine l in FDependencies.Nodes)
                 {
                     var l1 = l;

@@ -174,7 +174,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 							vv = vv.Substring (1, vv.Length - 2);
 						}
 						m = WorkspaceData.QueryModuleDescriptor (FContext, vv, "", DetectGeneration (l));
-						if (m == null && !H.IsConfigReference (l.KeyValue)) {
+						if (m == null && !H.IsConfigReference (vv)) {
 							reporter.RegisterMessage (Severity.Error, MetaTextSelectionMode.Default, child, GetErrorText ("Error", "09000014"));
 						}
 						break;
@@ -418,7 +418,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 				}
 				
 				foreach (var loc in curTemplateLine) {
-					reporter.RegisterMessage (Severity.Warning, MetaTextSelectionMode.Default, loc.Value, GetErrorText ("Warning", "09000001"), new UseSchemeTemplateQuickFix (descriptor, args, curTemplateLine, links, scheme));
+					reporter.RegisterMessage (Severity.Warning, MetaTextSelectionMode.Default, loc.Value, GetErrorText ("Warning", "09000001"), new UseSchemeTemplateQuickFix (descriptor, args, curTemplateLine, links, loc.Value));
 				}
 				break;
 			} while (

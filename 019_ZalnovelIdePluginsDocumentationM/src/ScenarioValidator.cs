@@ -29,8 +29,8 @@ namespace Zalnovel.Ide.Plugins.DocumentationManagement
     bool RegisterTarget (MetaTextLine l, MetaTextSelectionMode mode, IMetaTextLoggingStream reporter) {
       Target t;
       switch (mode) {
-        case MetaTextSelectionMode.Current:
-          // In Current mode an already referenced target is reused and only its line is filled in,
+        case MetaTextSelectionMode.Key:
+          // In Key mode an already referenced target is reused and only its line is filled in,
           // turning a forward reference into a definition.
           if (!FIndex.TryGetValue(l.Key, out t)) {
             t = new Target(l.Key, -1);
@@ -40,10 +40,10 @@ namespace Zalnovel.Ide.Plugins.DocumentationManagement
           t.Line = l.Index;
           break;
 
-        // The Next mode declares a new top-level target under Main. Dictionary.Add throws if the
+        // The Value mode declares a new top-level target under Main. Dictionary.Add throws if the
         // same name was already registered, so a name declared twice or referenced earlier fails
         // here.
-        case MetaTextSelectionMode.Next:
+        case MetaTextSelectionMode.Value:
           t = new Target(l.KeyValue, l.Index);
           FTargets.Add(t);
           FMain.AddChildren(t);

@@ -185,6 +185,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 			controller.RegisterEditingHandler("checklist", EditorFactory<CheckListEditor>.Instance);
 			controller.RegisterEditingHandler("testenvironment", EditorFactory<TestEnvironmentEditor>.Instance);
 			controller.RegisterEditingHandler("testprocedure", EditorFactory<TestProcedureEditor>.Instance);
+			controller.RegisterEditingHandler("testcase", EditorFactory<TestCaseEditor>.Instance);
 
 			// One runner instance is shared by the "automatic" and "test" handlers.
 			TestRunner runner = new TestRunner();

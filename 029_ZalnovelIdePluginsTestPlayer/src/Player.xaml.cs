@@ -110,7 +110,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 
 		void FProductSelector_Proceed(DialogEventArgs obj)
 		{
-			if (obj.Kind == ConsoleDialogResult.Close)
+			if (obj.Kind != ConsoleDialogResult.Ok)
 			{
 				SaveSession();
 				FPage.Close();
@@ -355,7 +355,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 
 		private void Selector_Proceed(DialogEventArgs obj)
 		{
-			if (obj.Kind == ConsoleDialogResult.Close)
+			if (obj.Kind != ConsoleDialogResult.Ok)
 			{
 				SaveSession();
 				FPage.Close();
@@ -469,7 +469,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 
 		void FConfigSelector_Proceed(DialogEventArgs obj)
 		{
-			if (obj.Kind == ConsoleDialogResult.Close)
+			if (obj.Kind != ConsoleDialogResult.Ok)
 			{
 				SaveSession();
 				FPage.Close();
@@ -594,6 +594,8 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 
 		private void SaveSession()
 		{
+			// Nothing to save before a product is chosen.
+			if (FSessionLog == null) return;
 			var resultText = FSessionLog.Serialize("");
 			// Written in Windows code page 1251, which keeps the Cyrillic text readable as
 			// single-byte text.
@@ -602,7 +604,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 
 		private void TestCompleted(DialogEventArgs obj)
 		{
-			if (obj.Kind == ConsoleDialogResult.Close)
+			if (obj.Kind != ConsoleDialogResult.Ok)
 			{
 				SaveSession();
 				FPage.Close();
@@ -879,9 +881,9 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 					ConsoleView.Selector.Title = "Выполнение завершено";
 					ConsoleView.Selector.Clear();
 					FStatus.KeyValue = "Completed";
-					// The console protocol is saved next to the session file, for example
-					// "x.session" becomes "x.session.rtf".
-					ConsoleView.Console.SaveProtocol(FSessionName + ".rtf");
+					// The console protocol is saved in the session file's folder, as
+					// console<timestamp>.rtf.
+					ConsoleView.Console.SaveProtocol(Path.GetDirectoryName(FSessionName) + @"\");
 					SaveSession();
 					FInProgress = false;
 				}

@@ -19,7 +19,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			}
 			string text = s;
 			// Matching is exact and case-sensitive. Any unlisted text yields Unknown.
-			return text == null ? Zalnovel.Console.PlanStepStatus.Unknown : (text == "Success" ? Zalnovel.Console.PlanStepStatus.Success : (text == "Planned" ? Zalnovel.Console.PlanStepStatus.Planned : (text == "Skipped" ? Zalnovel.Console.PlanStepStatus.Skipped : (text == "Fail" ? Zalnovel.Console.PlanStepStatus.Fail : (text == "NotApplicable" ? Zalnovel.Console.PlanStepStatus.NotApplicable : Zalnovel.Console.PlanStepStatus.Unknown)))));
+			return text == null ? Zalnovel.Console.PlanStepStatus.Unknown : (text == "Success" ? Zalnovel.Console.PlanStepStatus.Success : (text == "Planned" ? Zalnovel.Console.PlanStepStatus.Planned : (text == "Skipped" ? Zalnovel.Console.PlanStepStatus.Skipped : (text == "Fail" ? Zalnovel.Console.PlanStepStatus.Fail : (text == "NotApplicable" ? Zalnovel.Console.PlanStepStatus.NotApplicable : (text == "Active" ? Zalnovel.Console.PlanStepStatus.Active : Zalnovel.Console.PlanStepStatus.Unknown))))));
 		}
 	}
 }

@@ -219,6 +219,7 @@ namespace Zalnovel.Controls.FastColoredTextBox
             Size = FHost.Size;
             var p = FTb.PlaceToPoint(FFragment.Start);
             Show(FTb, new Point(p.X, p.Y + FTb.CharHeight));
+            FTb.Focus();
         }
 
         public void Clear()

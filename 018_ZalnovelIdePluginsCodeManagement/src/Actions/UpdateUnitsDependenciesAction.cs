@@ -73,7 +73,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement.Actions
 
             using (var wiki = new StreamWriter(File.Open(FTemporary, FileMode.CreateNew), Encoding.GetEncoding(1251)))
             {
-                wiki.WriteLine("====== Зависимости ======", componentName);
+                wiki.WriteLine("====== Зависимости {0} ======", componentName);
                 wiki.WriteLine("^Компонент^Цель^");
 
                 if (dependencies != null)

@@ -32,8 +32,9 @@ namespace Zalnovel.Ide.Plugins.CodeManagement.QuickFixes
 
     public override void Run(ITextDocumentController controller)
     {
-      var instancesNode = Line.QueryNode("Instances");
-      var linksNode = Line.QueryNode("Links");
+      // Line is the matched instance that becomes the templated one.
+      var instancesNode = Line.Parent;
+      var linksNode = instancesNode.Parent.QueryNode("Links");
       // Text positions are taken before the model changes, because those edits move node indices.
       var instSPos = new Place(0, instancesNode.Index);
       var instEPos = Refactor.SelectBlocks(controller.Lines, instancesNode, 1);

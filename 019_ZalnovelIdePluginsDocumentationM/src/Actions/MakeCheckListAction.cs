@@ -19,7 +19,7 @@ namespace Zalnovel.Ide.Plugins.DocumentationManagement.Actions
     public MakeCheckListAction(string path, IIdeController controller)
     {
       FPath = path;
-      base.Name = "Публикация сценария";
+      base.Name = "Генерация чек-листа";
       base.StagesCount = 2;
       this.FEnvPath = controller.QueryOption("EnvPath");
       FName = path;
