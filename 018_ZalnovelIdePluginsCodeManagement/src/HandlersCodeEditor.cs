@@ -108,8 +108,9 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             FValidator.FileName = FileName;
             FValidator.ValidateRoot(root, log);
             UpdateIndex(root);
-            if (root.Nodes.Count > 0)
-                PlugIn.Instance.DrawHandlers(root.Nodes[0]);
+            // The handlers are children of the machine node, which follows the "<root>" line.
+            if (root.Nodes.Count > 1)
+                PlugIn.Instance.DrawHandlers(root.Nodes[1]);
         }
     }
 }

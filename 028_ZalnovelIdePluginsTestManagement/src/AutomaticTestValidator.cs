@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text;
 using Zalnovel.Ai;
 using Zalnovel.Core;
-using Zalnovel.Core.QueryOperations;
 using Zalnovel.Diagnostics;
 using Zalnovel.Ide.Common;
 using Zalnovel.Ide.Core;

@@ -1,6 +1,4 @@
 using Zalnovel.Core;
-using Zalnovel.Core.Odat;
-using Zalnovel.Core.Extensions;
 using Zalnovel.Model;
 using Zalnovel.Meta;
 

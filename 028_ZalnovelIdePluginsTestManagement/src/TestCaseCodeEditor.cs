@@ -4,7 +4,6 @@ namespace Zalnovel.Ide.Plugins.TestManagement {
 	using System.Text.RegularExpressions;
 	using System.Windows.Controls;
 	using Zalnovel.Ai.Validator;
-	using Zalnovel.Ai.Validator.Rules;
 	using Zalnovel.Controls.FastColoredTextBox;
 	using Zalnovel.Ide.Core;
 	using Zalnovel.Ide.Common;
@@ -13,7 +12,6 @@ namespace Zalnovel.Ide.Plugins.TestManagement {
 	using Zalnovel.Parsing;
 	using Zalnovel.Platform;
 	using Zalnovel.Ide.Plugins.WorkspaceManagement;
-	using Zalnovel.Controls.Spinner;
 
 	public class TestCaseCodeEditor : TextEditorBase
 		{

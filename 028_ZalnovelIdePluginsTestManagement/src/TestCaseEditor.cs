@@ -1,7 +1,6 @@
 namespace Zalnovel.Ide.Plugins.TestManagement {
 	using System.Windows;
 	using System.Windows.Controls;
-	using Zalnovel.Controls.Spinner;
 	using Zalnovel.Core;
 	using Zalnovel.Ide.Common;
 	using Zalnovel.Ide.Core;

@@ -2,7 +2,6 @@ namespace Zalnovel.Ide.Plugins.TestManagement {
 	using System.Reflection;
 	using Zalnovel.Ai.Validator;
 	using Zalnovel.Model;
-	using Zalnovel.Ai.Validator.Rules;
 
 	public class TestCaseValidator : DeclarativeValidator
 		{

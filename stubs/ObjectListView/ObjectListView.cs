@@ -115,6 +115,10 @@ namespace BrightIdeasSoftware
 
         private OlvColumn HitColumn(Point p, out OLVListItem item, out ListViewItem.ListViewSubItem cell)
         {
+            item = null;
+            cell = null;
+            // Mono's HitTest throws for a point outside the list, as while dragging out of it.
+            if (!ClientRectangle.Contains(p)) return null;
             var hit = HitTest(p);
             item = hit.Item as OLVListItem;
             cell = hit.SubItem;

@@ -219,7 +219,6 @@ namespace Zalnovel.Controls.FastColoredTextBox
             Size = FHost.Size;
             var p = FTb.PlaceToPoint(FFragment.Start);
             Show(FTb, new Point(p.X, p.Y + FTb.CharHeight));
-            FTb.Focus();
         }
 
         public void Clear()

@@ -4,6 +4,7 @@ using System.Windows;
 using Zalnovel.Ide.Core;
 using System.IO;
 using Zalnovel.Ide.Plugins.ProjectMetaData;
+using Zalnovel.Meta;
 
 namespace Zalnovel.Ide.Plugins.TestManagement.Actions
 {
