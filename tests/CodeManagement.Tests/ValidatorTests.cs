@@ -1,0 +1,124 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using Core.Tests;
+using Xunit;
+using Zalnovel.Ai.Validator;
+using Zalnovel.Diagnostics;
+using Zalnovel.Ide.Plugins.CodeManagement;
+using Zalnovel.Ide.Plugins.ProjectMetaData;
+using Zalnovel.Meta;
+using Zalnovel.Model;
+using Zalnovel.Parsing;
+
+namespace CodeManagement.Tests
+{
+    public class ValidatorTests
+    {
+        // WorkspaceData is static: one workspace with the Kernel module and its protocol, and the
+        // Pump unit whose sources the tests validate.
+        static readonly string Root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        static readonly string Component = Path.Combine(Root, "Eldavel", "Kernel", "x64");
+        const string ModuleText = "<root> : Kernel\\Modules\nEldavel.Pump\n  Module : Eldavel.Pump.utc\n  Generations : {1}\n  Dependencies\n    Eldavel.Kernel\n" +
+            "  Connections\n    kernel : mandatory\n      Type\n        Eldavel.Kernel\n  Properties\n    Rate : optional\n      Type : int\n";
+        const string HandlersText = "<root> : Kernel\\Handlers\nPump\n  OnPing\n    Start timer\n      Unit : <kernel>\n      Timeout : <Rate>\n";
+        const string ProtocolText = "<root> : Kernel\\Protocols\nKernel : 12\n  Namespace : Eldavel\n  Generations : {1}\n" +
+            "  Enumerations\n    Color | Цвет\n      1 : 2\n        Red : 1 | Красный\n        Green : 2 | Зеленый\n" +
+            "  Messages\n    Ping : 5 | Запрос\n      1 : 1\n        Id : int | Номер\n";
+        const string SchemeText = "<root> : Kernel\\Schemes\nStation\n  Instances\n    kernel : Eldavel.Kernel\n    pump : Eldavel.Pump\n      Properties\n        Rate : 10\n" +
+            "  Links\n    1 : directed\n      From : pump\n      To : kernel\n      Role : kernel\n";
+        static readonly string Module = Write("modules/Pump/module.utx", ModuleText);
+        static readonly string Handlers = Write("modules/Pump/handlers.utx", HandlersText);
+        static readonly string Dsl = Write("modules/Pump/Templates/timer.dsl",
+            "Dsl : Start timer\nHeader\n  Unit\n  Timeout : 1000\nTemplate\n  Send : <Unit>\n    Kernel.StartTimer : 1\n      Timeout : <Timeout>\n");
+
+        static ValidatorTests()
+        {
+            Write("component.config", "Component : Eldavel.Kernel\nGoal : x64\n");
+            Write("modules/Kernel/module.utx", "<root> : Kernel\\Modules\nEldavel.Kernel\n  Properties\n    Port : mandatory\n      Type : int\n");
+            Write("modules/Kernel/protocol.utx", ProtocolText);
+            Write("modules/Pump/Pump.utx", "<root> : Kernel\\StateMachines\nPump\n  States\n    Idle\n      Transitions\n        Kernel.Ping : Idle\n          Handler : OnPing\n");
+            WorkspaceData.Load(null, Root, new Log());
+        }
+
+        class Log : ILoggingStream
+        {
+            public void RegisterMessage(Severity s, string message) { }
+        }
+
+        static string Write(string relative, string text)
+        {
+            var file = Path.Combine(Component, relative.Replace('/', Path.DirectorySeparatorChar));
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text, Encoding.GetEncoding(1251));
+            return file;
+        }
+
+        /// <summary>Validates the text as the editor does with the named file; returns the errors.</summary>
+        static RecordingStream Validate(DeclarativeValidator validator, string file, string text)
+        {
+            var log = new RecordingStream();
+            validator.FileName = file;
+            validator.ValidateRoot(MetaTextParser.Parse(text, log), log);
+            return log;
+        }
+
+        /// <summary>The valid text gives no message; with the line replaced, one coded error on that line.</summary>
+        static void Check(DeclarativeValidator validator, string file, string text, string line, string mistake, string code)
+        {
+            Assert.Empty(Validate(validator, file, text).Messages);
+            var log = Validate(validator, file, text.Replace(line, mistake));
+            var index = text.Substring(0, text.IndexOf(line)).Count(c => c == '\n');
+            Assert.Equal(new[] { index }, log.Messages.Select(m => m.Line));
+            Assert.StartsWith(code + " ", log.Messages[0].Message);
+        }
+
+        [Fact]
+        public void ModuleDescriptor_ReportsPropertyWithoutType()
+        {
+            Check(new ModuleDescriptorValidator(), Module, ModuleText, "    Rate : optional\n      Type : int\n", "    Rate : optional\n", "E05000009");
+        }
+
+        [Fact]
+        public void Protocol_ReportsWrongArgumentsCount()
+        {
+            Check(new ProtocolValidator(), Path.Combine(Component, "modules", "Kernel", "protocol.utx"), ProtocolText, "      1 : 1\n", "      1 : 2\n", "E03000003");
+        }
+
+        [Fact]
+        public void Scheme_ReportsUnknownModule()
+        {
+            Check(new SchemeValidator(), Path.Combine(Component, "modules", "Pump", "scheme.utx"), SchemeText, "    pump : Eldavel.Pump\n", "    pump : Eldavel.Pumps\n", "E09000014");
+        }
+
+        [Fact]
+        public void Handlers_ReportsUnknownInstruction()
+        {
+            Check(new HandlersValidator(), Handlers, HandlersText, "      Timeout : <Rate>\n", "      Timeout : <Rate>\n    Jump\n", "E08000003");
+        }
+
+        [Fact]
+        public void ContainerNameFix_WritesExpectedName()
+        {
+            var text = ModuleText.Replace("Eldavel.Pump.utc", "Pump.dll");
+            var log = Validate(new ModuleDescriptorValidator(), Module, text);
+            var message = Assert.Single(log.Messages);
+            Assert.StartsWith("E05000020 ", message.Message);
+            var controller = new LinesController(text);
+            message.Fixes[0].Run(controller);
+            Assert.Equal(ModuleText, string.Join("\n", controller.Text));
+        }
+
+        [Fact]
+        public void DslTemplate_ExpandsArgumentsAndDefaults()
+        {
+            var t = DslTemplate.Load(Dsl);
+            Assert.True(t.IsApplicable("Start timer", null));
+            var use = MetaTextParser.Parse("Start timer\n  Unit : <kernel>\n", null).Nodes[0];
+            var expanded = new MetaTextLine(0, "");
+            use.Parent = expanded;
+            t.Transform(use, null);
+            Assert.Equal("Send : <kernel>\n  Kernel.StartTimer : 1\n    Timeout : 1000\n", string.Concat(expanded.Nodes.Select(n => n.Serialize())).Replace("\r", ""));
+        }
+    }
+}
