@@ -1039,14 +1039,14 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     {
       if (!l.ValidateFormat()) reporter.RegisterMessage(Severity.Warning, MetaTextSelectionMode.Value, l, GetErrorText("Error", "00000022"));
       ReportErrorIfNoSubkeys(reporter, l, GetErrorText("Error", "00000039"),
-        new QuickFixInsertLine(l, "Добавить параметр To", "  To"));
+        new QuickFixInsertLine(l, "Добавить параметр To", new string(' ', l.IdentSize + 2) + "To"));
     }
 
     private void ValidateUninstallInterceptor(MetaTextLine l, IMetaTextLoggingStream reporter)
     {
       if (!l.ValidateFormat()) reporter.RegisterMessage(Severity.Warning, MetaTextSelectionMode.Value, l, GetErrorText("Error", "00000022"));
       ReportErrorIfNoSubkeys(reporter, l, GetErrorText("Error", "00000040"),
-        new QuickFixInsertLine(l, "Добавить параметр From", "  From"));
+        new QuickFixInsertLine(l, "Добавить параметр From", new string(' ', l.IdentSize + 2) + "From"));
     }
 
     #endregion

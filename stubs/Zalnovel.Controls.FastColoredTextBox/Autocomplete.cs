@@ -1,6 +1,7 @@
 // Stand-in for the FastColoredTextBox code-editor library: the autocomplete popup and its items.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -161,38 +162,34 @@ namespace Zalnovel.Controls.FastColoredTextBox
     /// <summary>
     /// Popup that offers the items completing the fragment before the caret. It opens by itself
     /// while typing once the fragment is MinFragmentLength long; Up and Down move, Enter (and Tab
-    /// when allowed) inserts, Escape closes.
+    /// when allowed) inserts, Escape closes. The list is a plain control laid over the editor's
+    /// window, so the editor keeps the focus and the keys.
     /// </summary>
-    public class AutocompleteMenu : ToolStripDropDown
+    public class AutocompleteMenu : Component
     {
         private readonly FastColoredTextBox FTb;
-        private readonly ToolStripControlHost FHost;
         private Range FFragment;
 
         public AutocompleteMenu(FastColoredTextBox tb)
         {
             FTb = tb;
-            AutoClose = false;
-            AutoSize = false;
-            Margin = Padding.Empty;
-            Padding = Padding.Empty;
             MinFragmentLength = 2;
             SearchPattern = @"[\w\.]";
-            Items = new AutocompleteListView(this);
-            FHost = new ToolStripControlHost(Items) { AutoSize = false, Margin = Padding.Empty, Padding = Padding.Empty };
-            base.Items.Add(FHost);
-            tb.CharTyped += (s, e) => Show(false);
+            Items = new AutocompleteListView(this) { Visible = false, TabStop = false };
+            tb.CharTyped += OnCharTyped;
             tb.KeyDown += OnEditorKeyDown;
-            tb.MouseDown += (s, e) => Close();
+            tb.MouseDown += OnEditorMouseDown;
         }
 
-        public new AutocompleteListView Items { get; private set; }
+        public AutocompleteListView Items { get; private set; }
         public int MinFragmentLength { get; set; }
         public string SearchPattern { get; set; }
         public bool AllowTabKey { get; set; }
+        public bool AllowMerge { get; set; }
         public bool BlockSelectionChanged { get; set; }
+        public bool Visible { get { return Items.Visible; } }
 
-        public new ImageList ImageList
+        public ImageList ImageList
         {
             get { return Items.ImageList; }
             set { Items.ImageList = value; }
@@ -215,10 +212,18 @@ namespace Zalnovel.Controls.FastColoredTextBox
                 return;
             }
             var maxHeight = Items.MaximumSize.Height > 0 ? Items.MaximumSize.Height : 300;
-            FHost.Size = Items.Size = new Size(Items.Width, Math.Min(maxHeight, count * 18 + 6));
-            Size = FHost.Size;
+            Items.Size = new Size(Items.Width, Math.Min(maxHeight, count * 18 + 6));
+            var host = FTb.TopLevelControl ?? FTb;
+            if (Items.Parent != host) host.Controls.Add(Items);
             var p = FTb.PlaceToPoint(FFragment.Start);
-            Show(FTb, new Point(p.X, p.Y + FTb.CharHeight));
+            Items.Location = host.PointToClient(FTb.PointToScreen(new Point(p.X, p.Y + FTb.CharHeight)));
+            Items.BringToFront();
+            Items.Visible = true;
+        }
+
+        public void Close()
+        {
+            Items.Visible = false;
         }
 
         public void Clear()
@@ -254,6 +259,28 @@ namespace Zalnovel.Controls.FastColoredTextBox
                 default: return;
             }
             e.Handled = true;
+        }
+
+        private void OnCharTyped(object sender, EventArgs e)
+        {
+            Show(false);
+        }
+
+        private void OnEditorMouseDown(object sender, MouseEventArgs e)
+        {
+            Close();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                FTb.CharTyped -= OnCharTyped;
+                FTb.KeyDown -= OnEditorKeyDown;
+                FTb.MouseDown -= OnEditorMouseDown;
+                Items.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

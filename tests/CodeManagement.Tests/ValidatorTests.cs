@@ -54,29 +54,31 @@ namespace CodeManagement.Tests
             return file;
         }
 
-        /// <summary>Validates the text as the editor does with the named file; returns the errors.</summary>
+        /// <summary>Validates the text as the editor does with the named file; returns the messages.</summary>
         static RecordingStream Validate(DeclarativeValidator validator, string file, string text)
         {
             var log = new RecordingStream();
             validator.FileName = file;
-            validator.ValidateRoot(MetaTextParser.Parse(text, log), log);
+            validator.ValidateRoot(MetaTextParser.Parse(text.Split('\n'), log), log);
             return log;
         }
 
-        /// <summary>The valid text gives no message; with the line replaced, one coded error on that line.</summary>
+        /// <summary>The valid text gives no message; with the mistake, one coded error on its first changed line.</summary>
         static void Check(DeclarativeValidator validator, string file, string text, string line, string mistake, string code)
         {
             Assert.Empty(Validate(validator, file, text).Messages);
-            var log = Validate(validator, file, text.Replace(line, mistake));
-            var index = text.Substring(0, text.IndexOf(line)).Count(c => c == '\n');
+            var wrong = text.Replace(line, mistake);
+            var log = Validate(validator, file, wrong);
+            var index = text.Zip(wrong, (a, b) => a == b).TakeWhile(x => x).Count();
+            index = text.Substring(0, index).Count(c => c == '\n');
             Assert.Equal(new[] { index }, log.Messages.Select(m => m.Line));
             Assert.StartsWith(code + " ", log.Messages[0].Message);
         }
 
         [Fact]
-        public void ModuleDescriptor_ReportsPropertyWithoutType()
+        public void ModuleDescriptor_ReportsEmptyPropertyType()
         {
-            Check(new ModuleDescriptorValidator(), Module, ModuleText, "    Rate : optional\n      Type : int\n", "    Rate : optional\n", "E05000009");
+            Check(new ModuleDescriptorValidator(), Module, ModuleText, "      Type : int\n", "      Type :\n", "E05000011");
         }
 
         [Fact]
@@ -114,7 +116,7 @@ namespace CodeManagement.Tests
         {
             var t = DslTemplate.Load(Dsl);
             Assert.True(t.IsApplicable("Start timer", null));
-            var use = MetaTextParser.Parse("Start timer\n  Unit : <kernel>\n", null).Nodes[0];
+            var use = MetaTextParser.Parse(new[] { "Start timer", "  Unit : <kernel>" }, null).Nodes[0];
             var expanded = new MetaTextLine(0, "");
             use.Parent = expanded;
             t.Transform(use, null);

@@ -4,7 +4,7 @@ using Zalnovel.Refactoring;
 namespace Zalnovel.Ide.Plugins.TestManagement.QuickFixes
 {
 	/// <summary>
-	/// Inserts a line right after the given one; the text is indented from that line's indent.
+	/// Inserts a line, with its indent, right after the given one.
 	/// </summary>
 	public class QuickFixInsertLine : QuickFix
 	{
@@ -18,7 +18,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.QuickFixes
 
 		public override void Run(ITextDocumentController controller)
 		{
-			controller.InsertLineAfter(Line.Index, new string(' ', Line.IdentSize) + FText);
+			controller.InsertLineAfter(Line.Index, FText);
 		}
 	}
 }
