@@ -561,6 +561,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement
             if (root.StartsWith("\\")) root = root.Substring(1);
 
             pos = FindTarget(root);
+            // A path without a "\t<digits>\" segment has no target.
+            if (pos == root.Length) return "";
 
             root = root.Substring(pos + 1);
             // A backslash must follow the target segment. If IndexOf returns -1, Substring throws

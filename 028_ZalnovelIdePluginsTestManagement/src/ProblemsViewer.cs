@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Controls;
 using Zalnovel.Docking.Layout;
@@ -11,7 +10,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 {
 	/// <summary>
 	/// The problems of the tests around a checklist: every message of the checklist's validation
-	/// passes, and the whole-folder check that Validate runs.
+	/// passes, with the counters below them.
 	/// </summary>
 	public class ProblemsViewer : UserControl, IIdeEditorView
 	{
@@ -45,14 +44,11 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 		}
 
 		/// <summary>
-		/// Checks every test and procedure under the checklist's folder, including the presence of
-		/// their references.
+		/// Validates the whole checklist editor again, which refills this list.
 		/// </summary>
 		public void Validate()
 		{
-			Clear();
-			Validator.CheckFolder(Path.GetDirectoryName(Editor.FileName), this);
-			UpdateCounters();
+			Editor.Validate(true);
 		}
 
 		public string ViewName { get { return "Проблемы"; } }

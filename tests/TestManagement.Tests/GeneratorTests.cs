@@ -1,10 +1,7 @@
 using System.IO;
-using System.Linq;
 using Xunit;
 using Zalnovel.Ide.Plugins.TestManagement;
 using Zalnovel.Ide.Plugins.TestManagement.Dialogs;
-using Zalnovel.Ide.Plugins.TestManagement.Generators;
-using Zalnovel.Model;
 using Zalnovel.Parsing;
 
 namespace TestManagement.Tests
@@ -20,7 +17,7 @@ namespace TestManagement.Tests
             var item = MetaTextParser.Parse(new[] { "3 : Роль не совпала, после получения StartScheme ответить Fail:", "  3.1 : роль Pos" }, null).Nodes[0];
             Directory.CreateDirectory(Dir);
             ScriptTemplateGenerator.GenerateStartCheckNegativeSkeleton(item, Dir + "\\3-Test-010.utx", dialog);
-            ScriptTemplateGenerator.CreateData(Dir + "\\Data", dialog, ScriptTemplateGenerator.DetectRoles(MetaTextParser.Parse(new[] { "1 : x" }, null)).Concat(new[] { "Pos" }).ToList(), new PropertyDescriptor[0]);
+            ScriptTemplateGenerator.CreateData(Dir + "\\Data", dialog, new[] { "Pos" }, new PropertyDescriptor[0]);
 
             var test = MetaTextParser.ParseFile(Dir + "\\3-Test-010.utx");
             Assert.Equal("{ False }", test.Select("Datasets\\Default").QueryNode("ValidFlags").KeyValue);

@@ -6,6 +6,7 @@ using Xunit;
 using Zalnovel.Diagnostics;
 using Zalnovel.Ide.Plugins.ProjectMetaData;
 using Zalnovel.Ide.Plugins.TestManagement;
+using Zalnovel.Ide.Plugins.TestManagement.Generators;
 using Zalnovel.Ide.Plugins.TestManagement.QuickFixes;
 using Zalnovel.Meta;
 using Zalnovel.Model;
@@ -128,6 +129,17 @@ namespace TestManagement.Tests
             log = new RecordingStream();
             new TestCaseValidator().ValidateRoot(MetaTextParser.Parse("TC-0000001 : Оплата\n  Tags : x64\n  Steps\n    01 : Вставить карту\nTC-0000002 : Возврат\n", log), log);
             Assert.Equal(new[] { "4 E00000002" }, log.Problems);
+        }
+
+        [Fact]
+        public void ScriptGenerator_WritesProcedureOfAProtocolMessage()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Root, "Generated")).FullName;
+            ScriptGenerator.CreateProcedureWithStateChange(Component, dir, "Kernel", "Ping", "Kernel");
+            var procedure = ProcedureDescriptor.Load(Path.Combine(dir, "ControlPing.utx"));
+            Assert.Equal(new[] { "Unit", "Generation", "Kernel", "Activator", "Machine", "NewState", "OldState", "Id", "Count" }, procedure.Arguments.Select(x => x.Name));
+            Assert.Equal("Новое состояние", procedure.GetDescriptionComment("NewState"));
+            Assert.Equal(2, procedure.StepsCount);
         }
 
         class Log : ILoggingStream
