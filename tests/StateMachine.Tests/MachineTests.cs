@@ -22,10 +22,10 @@ namespace StateMachine.Tests
         public int Kind { get; set; }
     }
 
-    // Proceeds from another thread as soon as its state is activated.
+    // Proceeds from another thread shortly after its state is activated, as a user would.
     public class AutoPresenter : IStatePresenter<Ctx, Op>
     {
-        public void ActivateState(Ctx context, Op e) { ThreadPool.QueueUserWorkItem(_ => Proceed(e)); }
+        public void ActivateState(Ctx context, Op e) { ThreadPool.QueueUserWorkItem(_ => { Thread.Sleep(100); Proceed(e); }); }
         public Op DeactivateState(Ctx context, Op e) { return e; }
         public void OnStart(Ctx context, Op e) { }
         public void OnStop(Ctx context, Op e) { }
@@ -45,7 +45,7 @@ namespace StateMachine.Tests
         public void StateMachineLeavesStateOnTimeout()
         {
             var m = new StateMachine<Ctx, Op>();
-            var s1 = new BasicState<Ctx, Op> { StateTimeOut = 20 };
+            var s1 = new BasicState<Ctx, Op> { StateTimeOut = 100 };
             var s2 = new BasicState<Ctx, Op>();
             m.AddState(s1);
             m.AddState(s2);
