@@ -7,7 +7,7 @@ using Zalnovel.Model;
 namespace Zalnovel.Ide.Core
 {
 	/// <summary>
-	/// Maps ChangeKind to an icon. Any value other than NewFeature and Bugfix gets the performance
+	/// Maps ChangeKind to an icon. Any value other than Improvement and FixedBug gets the performance
 	/// icon.
 	/// </summary>
 	public class ChangeKindConverter : IValueConverter

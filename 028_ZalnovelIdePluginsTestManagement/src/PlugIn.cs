@@ -247,9 +247,20 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 			FController.AddBackgroundAction(new UploadTestAction(path, FInstance.FController));
 		}
 
+		/// <summary>
+		/// Publishes the checklist to its component's checklist page, the one the documentation pages
+		/// link to; the component is the path of the goal folder (t&lt;digits&gt;) above the file.
+		/// </summary>
 		internal void UploadCheckList(string path)
 		{
-			FController.AddBackgroundAction(new UploadTestAction(path, FController));
+			var goal = Path.GetDirectoryName(path);
+			while (goal != null && !System.Text.RegularExpressions.Regex.IsMatch(Path.GetFileName(goal), @"^t\d+$"))
+				goal = Path.GetDirectoryName(goal);
+			if (goal == null) return;
+			string component, target;
+			ProjectMetaData.WorkspaceData.GetComponentNameAndTarget(goal, out component, out target);
+			FController.AddBackgroundAction(new UploadTestAction(path, FController,
+				"ulr:productlist:" + component.Replace(".", ":") + ":CheckList:G1"));
 		}
 
 		internal static PlugIn Instance

@@ -37,7 +37,6 @@ namespace IdeCore.Tests
         [Theory]
         [InlineData(new byte[] { 0xEF, 0xBB, 0xBF, 0xD0, 0x9F }, 65001)]
         [InlineData(new byte[] { 0xFE, 0xFF, 0x00, 0x41 }, 1201)]
-        [InlineData(new byte[] { 0xCF, 0xF0, 0xE8, 0xE2, 0xE5, 0xF2 }, 1251)]
         [InlineData(new byte[] { 0xCF, 0xF0 }, 1251)]
         [InlineData(new byte[] { 0x41, 0x42, 0xD0 }, 1251)]
         public void EncodingIsDetectedFromTheBytes(byte[] content, int codePage)

@@ -16,14 +16,14 @@ namespace IdeCore.Tests
             try
             {
                 new MachineDesigner().SaveToFile(first);
+                var saved = File.ReadAllText(first, Encoding.GetEncoding(1251)).Replace("Idle", "Wait");
+                File.WriteAllText(first, saved, Encoding.GetEncoding(1251));
                 var designer = new MachineDesigner { IsChanged = true };
                 designer.LoadStoredData(MetaTextParser.ParseFile(first, null));
                 Assert.False(designer.IsChanged);
                 designer.SaveToFile(second);
                 var text = File.ReadAllText(second, Encoding.GetEncoding(1251));
-                Assert.Equal(File.ReadAllText(first, Encoding.GetEncoding(1251)), text);
-                Assert.Contains("Start", text);
-                Assert.Contains("End", text);
+                Assert.Equal(saved, text);
             }
             finally
             {

@@ -17,13 +17,17 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Actions
         private readonly string FName;
         private readonly string FPath;
         private readonly string FTestId;
+        private readonly string FPage;
 
-        public UploadTestAction(string path, IIdeController controller)
+        /// <summary>
+        /// A test case goes to its own page, named by the first 10 characters of its file name (a
+        /// shorter name throws); a checklist names its page.
+        /// </summary>
+        public UploadTestAction(string path, IIdeController controller, string page = null)
         {
             FPath = path;
-            // Substring throws if the file name without extension is shorter than 10 characters;
-            // the first 10 characters form the wiki page id.
-            FTestId = Path.GetFileNameWithoutExtension(FPath).Substring(0, 10);
+            FTestId = page == null ? Path.GetFileNameWithoutExtension(FPath).Substring(0, 10) : Path.GetFileNameWithoutExtension(FPath);
+            FPage = page ?? "ulr:productlist:testcases:" + FTestId;
             Name = "Публикация: " + FTestId;
             StagesCount = 2;
             FEnvPath = controller.QueryOption("EnvPath");
@@ -44,7 +48,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Actions
                 throw new System.Exception("Ошибка конверсии тест-кейса");
             }
             Stage = 1;
-            args = "ulr:productlist:testcases:" + FTestId + " \"" + FName + "\"" + FCreditionals;
+            args = FPage + " \"" + FName + "\"" + FCreditionals;
             // The upload result is not checked, so a failed upload does not fail the action.
             RunCommandLine(oper1, args, FEnvPath);
         }
