@@ -4,6 +4,9 @@ using System.Windows.Forms;
 using Xunit;
 using Zalnovel.Controls.LogViewer;
 
+// Windows Forms and GDI+ under Mono are not safe across threads: the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace IdeCore.Tests
 {
     public class LogViewerTests

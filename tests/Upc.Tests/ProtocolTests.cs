@@ -13,6 +13,9 @@ using Zalnovel.Tools.Upc.Epi;
 using Zalnovel.Tools.Upc.SCService;
 using Zalnovel.Tools.Upc.Zaltavex;
 
+// Windows Forms and GDI+ under Mono are not safe across threads: the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Upc.Tests
 {
     public class ProtocolTests

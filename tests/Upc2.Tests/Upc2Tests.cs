@@ -14,6 +14,9 @@ using Zalnovel.Tools.Syretia.ScriptRunner;
 using Zalnovel.Tools.Upc.Common;
 using Zalnovel.Tools.Upc.Common.Protocol;
 
+// Windows Forms and GDI+ under Mono are not safe across threads: the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Upc2.Tests
 {
     public class Upc2Tests
