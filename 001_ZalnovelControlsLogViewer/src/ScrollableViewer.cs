@@ -28,10 +28,10 @@ namespace Zalnovel.Controls.LogViewer
 
             FSearchText.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) Find(); };
             FSearchBar.Items.Add(FSearchText);
-            FSearchBar.Items.Add(new ToolStripButton("", Resources.down, (s, e) => Step(true)) { ToolTipText = "Next" });
-            FSearchBar.Items.Add(new ToolStripButton("", Resources.up, (s, e) => Step(false)) { ToolTipText = "Previous" });
+            FSearchBar.Items.Add(new ToolStripButton("Следующее", Resources.down, (s, e) => Step(true)));
+            FSearchBar.Items.Add(new ToolStripButton("Предыдущее", Resources.up, (s, e) => Step(false)));
             FSearchBar.Items.Add(FNotFound);
-            FSearchBar.Items.Add(new ToolStripButton("", Resources.close, (s, e) => FSearchBar.Visible = false) { Alignment = ToolStripItemAlignment.Right });
+            FSearchBar.Items.Add(new ToolStripButton("Закрыть", Resources.close, (s, e) => FSearchBar.Visible = false) { Alignment = ToolStripItemAlignment.Right });
 
             FMenu.Items.Add("Копировать", Resources.copy, (s, e) => Clipboard.SetText(FViewer.GetSelectedText()));
 

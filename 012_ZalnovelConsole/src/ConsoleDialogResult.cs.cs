@@ -11,7 +11,6 @@ namespace Zalnovel.Console
         /// </summary>
         Ok,
         Cancel,
-        Exit,
-        Close = Exit
+        Exit
     }
 }

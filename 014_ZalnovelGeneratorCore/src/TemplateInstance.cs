@@ -370,14 +370,6 @@ namespace Zalnovel.Generator.Core
                     continue;
                 }
 
-                // With no operator, "(x)" tests the value the way ifdef does.
-                if (template[pos] == ')')
-                {
-                    condition.Kind = ConditionKind.Defined;
-                    condition.LValue = lvalue;
-                    return new Pair<Condition, int>(condition, pos);
-                }
-
                 lvalue += template[pos];
                 pos++;
             }

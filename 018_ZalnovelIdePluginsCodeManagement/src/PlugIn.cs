@@ -48,9 +48,6 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             controller.RegisterEditingHandler("watermark", EditorFactory<WatermarkEditor>.Instance);
             controller.RegisterEditingHandler("protocol", EditorFactory<ProtocolEditor>.Instance);
             controller.RegisterEditingHandler("scheme", EditorFactory<SchemeEditor>.Instance);
-            controller.RegisterEditingHandler("dsl", EditorFactory<DslEditor>.Instance);
-            controller.RegisterEditingHandler("handlertemplate", EditorFactory<HandlerTemplateEditor>.Instance);
-            controller.RegisterEditingHandler("schemetemplate", EditorFactory<SchemeTemplateEditor>.Instance);
 
             log.RegisterMessage(Severity.Normal, "Регистрация автоматических исправлений");
 

@@ -91,12 +91,12 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 		}
 
 		/// <summary>
-		/// Saves the script and runs all its data sets, with the output in the editor's own panel.
+		/// Saves the script and runs all its data sets as the workspace tree's runner does.
 		/// </summary>
 		public void RunAll()
 		{
 			SaveToFile();
-			Editor.Run(new ExecuteAllDatasetsAction(FileName, Editor.Controller));
+			Editor.Controller.AddBackgroundAction(new ExecuteAllDatasetsAction(FileName, Editor.Controller));
 		}
 
 		/// <summary>

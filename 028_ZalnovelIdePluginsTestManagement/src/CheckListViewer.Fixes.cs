@@ -25,17 +25,17 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 
             public void RegisterMessage(Severity s, MetaTextSelectionMode mode, MetaTextLine node, string message, params IQuickFixAction[] quickFix)
             {
-                FOwner.RegisterQuickFix(node.Index, quickFix);
+                FOwner.RegisterQuickFix(FileName, node.Index, quickFix);
             }
 
             public void RegisterMessage(Severity s, int line, int start, int stop, string error, params IQuickFixAction[] quickFix)
             {
-                FOwner.RegisterQuickFix(line, quickFix);
+                FOwner.RegisterQuickFix(FileName, line, quickFix);
             }
 
             public void RegisterMessage(Severity s, string error, params IQuickFixAction[] quickFix)
             {
-                FOwner.RegisterQuickFix(0, quickFix);
+                FOwner.RegisterQuickFix(FileName, 0, quickFix);
             }
 
             public void RegisterMarker(int line, string message)

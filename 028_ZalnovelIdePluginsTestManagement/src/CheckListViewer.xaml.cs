@@ -113,9 +113,9 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         private FileSystemWatcher FWatcher;
 
         /// <summary>
-        /// Fixes, зарегистрированные для строк документа.
+        /// Fixes, зарегистрированные для строк документов, по файлу и строке.
         /// </summary>
-        private readonly Dictionary<int, List<IQuickFixAction>> FFixes = new Dictionary<int, List<IQuickFixAction>>();
+        private readonly Dictionary<(string File, int Line), List<IQuickFixAction>> FFixes = new Dictionary<(string File, int Line), List<IQuickFixAction>>();
 
         /// <summary>
         /// Дерево проверок.
@@ -388,7 +388,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         {
             // Only quick fixes are kept. The message text itself reaches the panels through the
             // IdeLoggingStream listeners.
-            RegisterQuickFix(node.Index, quickFix);
+            RegisterQuickFix(FileName, node.Index, quickFix);
         }
 
         /// <summary>
@@ -401,7 +401,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         /// <param name="error">Сообщение об ошибке.</param>
         public void RegisterMessage(Severity s, int line, int start, int stop, string error, params IQuickFixAction[] quickFix)
         {
-            RegisterQuickFix(line, quickFix);
+            RegisterQuickFix(FileName, line, quickFix);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         public void RegisterMessage(Severity s, string error, params IQuickFixAction[] quickFix)
         {
             // Project-level messages have no line, so their fixes are stored under line 0.
-            RegisterQuickFix(0, quickFix);
+            RegisterQuickFix(FileName, 0, quickFix);
         }
 
         /// <summary>
@@ -437,9 +437,10 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         /// <summary>
         /// Регистрирует Fixes для определенных линий документа.
         /// </summary>
+        /// <param name="file">Документ с ошибкой.</param>
         /// <param name="i">Линия с ошибкой в документе.</param>
         /// <param name="actions">Действия, которые можно перечислить для исправления ошибки.</param>
-        private void RegisterQuickFix(int i, params IQuickFixAction[] actions)
+        private void RegisterQuickFix(string file, int i, params IQuickFixAction[] actions)
         {
             if (actions != null && actions.Length > 0)
             {
@@ -449,8 +450,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement
                     // A fix without a line gets an empty placeholder line at index i, so the
                     // editor has a position for it.
                     if (a.Line == null) a.Line = new MetaTextLine(i, "");
-                    if (!FFixes.ContainsKey(i)) FFixes.Add(i, new List<IQuickFixAction>());
-                    FFixes[i].Add(a);
+                    if (!FFixes.ContainsKey((file, i))) FFixes.Add((file, i), new List<IQuickFixAction>());
+                    FFixes[(file, i)].Add(a);
                 }
             }
         }
@@ -458,12 +459,13 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         /// <summary>
         /// Проверяет, есть ли Fixes для указанной линии.
         /// </summary>
+        /// <param name="file">Документ, в котором находится дефект.</param>
         /// <param name="line">Линия, в которой находится дефект.</param>
         /// <returns>Коллекция способов исправления дефекта.</returns>
-        private IList<IQuickFixAction> HasQuickFix(int line)
+        private IList<IQuickFixAction> HasQuickFix(string file, int line)
         {
             List<IQuickFixAction> actions;
-            if (FFixes.TryGetValue(line, out actions)) return actions;
+            if (FFixes.TryGetValue((file, line), out actions)) return actions;
             return null;
         }
 
@@ -1374,9 +1376,9 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         {
             if (FMessages.SelectedItem != null)
             {
-                // Fixes are stored under 0-based line indexes, so the 1-based error list line is
-                // converted. Only the first registered fix is applied.
-                IList<IQuickFixAction> options = HasQuickFix(FMessages.SelectedItem.Line - 1);
+                // Fixes are stored under the file and 0-based line indexes, so the 1-based error list
+                // line is converted. Only the first registered fix is applied.
+                IList<IQuickFixAction> options = HasQuickFix(FMessages.SelectedItem.File, FMessages.SelectedItem.Line - 1);
                 if (options != null && options.Count > 0)
                 {
                     IQuickFixAction quickFixAction = options[0];

@@ -187,10 +187,12 @@ namespace Zalnovel.Ide.Plugins.TestManagement
 			controller.RegisterEditingHandler("testprocedure", EditorFactory<TestProcedureEditor>.Instance);
 			controller.RegisterEditingHandler("testcase", EditorFactory<TestCaseEditor>.Instance);
 
-			// One runner instance is shared by the "automatic" and "test" handlers.
+			// One runner instance is shared by the "automatic", "test", "failed" and "success" handlers.
 			TestRunner runner = new TestRunner();
 			controller.RegisterRunningHandler("automatic", runner);
 			controller.RegisterRunningHandler("test", runner);
+			controller.RegisterRunningHandler("failed", runner);
+			controller.RegisterRunningHandler("success", runner);
 			FController.RegisterPluginCommand(new PluginCommand("Добавить ручной тест-кейс", "addtest", CreateManualTest));
 
 		}

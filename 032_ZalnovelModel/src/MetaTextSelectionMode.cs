@@ -18,8 +18,6 @@ namespace Zalnovel.Model
 		Construction,
 		GetValue,
 		MessageMode,
-		StringPoint,
-		Current,
-		Next
+		StringPoint
 	}
 }

@@ -46,7 +46,8 @@ namespace TerminalStandIn
                         stream.Write(frame, 0, frame.Length);
                     }
                 }
-                catch (IOException)
+                // A frame whose length is not hex ends this connection only.
+                catch (Exception e) when (e is IOException || e is FormatException)
                 {
                 }
             }

@@ -1,4 +1,4 @@
-// Stand-in for the docking library (AvalonDock renamed Zalnovel.Docking): the WPF host element that holds the layout model 015/016 read and write; it draws nothing itself.
+// Stand-in for the docking library (AvalonDock renamed Zalnovel.Docking): the WPF host element that holds the layout model 015/016 read and write and shows it, each pane as tabs.
 using System;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -7,7 +7,7 @@ using Zalnovel.Docking.Layout;
 namespace Zalnovel.Docking
 {
     [ContentProperty("Layout")]
-    public class DockingManager : Control
+    public class DockingManager : ContentControl
     {
         private LayoutRoot FLayout;
         private object FActiveContent;
@@ -19,6 +19,7 @@ namespace Zalnovel.Docking
             {
                 FLayout = value;
                 if (value != null) value.Manager = this;
+                Content = value == null ? null : value.CreateView();
             }
         }
 

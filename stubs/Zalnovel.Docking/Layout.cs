@@ -1,17 +1,44 @@
-// Stand-in for the docking library's layout model (namespace Zalnovel.Docking.Layout): root, panels, panes, documents and tool panels as plain objects.
+// Stand-in for the docking library's layout model (namespace Zalnovel.Docking.Layout): root, panels, panes, documents and tool panels; panels show as grids, panes as tab controls.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace Zalnovel.Docking.Layout
 {
-    public abstract class LayoutElement
+    public abstract class LayoutElement : INotifyPropertyChanged
     {
         public LayoutElement Parent { get; internal set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void OnPropertyChanged(string name)
+        {
+            var h = PropertyChanged;
+            if (h != null) h(this, new PropertyChangedEventArgs(name));
+        }
+
+        /// <summary>
+        /// The element that shows this part of the layout.
+        /// </summary>
+        internal virtual UIElement CreateView()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The share of its panel along the panel's orientation: the dock size that is set, else an even share.
+        /// </summary>
+        internal virtual GridLength DockSize(Orientation orientation)
+        {
+            return new GridLength(1, GridUnitType.Star);
+        }
 
         public LayoutRoot Root
         {
@@ -58,12 +85,19 @@ namespace Zalnovel.Docking.Layout
         {
             get { return FRootPanel == null ? Enumerable.Empty<LayoutElement>() : new LayoutElement[] { FRootPanel }; }
         }
+
+        internal override UIElement CreateView()
+        {
+            return FRootPanel == null ? null : FRootPanel.CreateView();
+        }
     }
 
     [ContentProperty("Children")]
     public abstract class LayoutGroup<T> : LayoutElement where T : LayoutElement
     {
         private readonly ObservableCollection<T> FChildren = new ObservableCollection<T>();
+        private GridLength FDockHeight;
+        private GridLength FDockWidth;
 
         protected LayoutGroup()
         {
@@ -93,11 +127,62 @@ namespace Zalnovel.Docking.Layout
         {
             get { return FChildren; }
         }
+
+        public GridLength DockHeight
+        {
+            get { return FDockHeight; }
+            set { FDockHeight = value; OnPropertyChanged("DockHeight"); }
+        }
+
+        public GridLength DockWidth
+        {
+            get { return FDockWidth; }
+            set { FDockWidth = value; OnPropertyChanged("DockWidth"); }
+        }
+
+        internal override GridLength DockSize(Orientation orientation)
+        {
+            var size = orientation == Orientation.Vertical ? FDockHeight : FDockWidth;
+            return size.IsAuto ? base.DockSize(orientation) : size;
+        }
+
+        /// <summary>
+        /// Shows the children side by side or one above the other, each in its own row or column.
+        /// </summary>
+        internal UIElement CreateStack(Orientation orientation)
+        {
+            var grid = new Grid();
+            foreach (LayoutElement child in FChildren)
+            {
+                var view = child.CreateView();
+                if (orientation == Orientation.Vertical)
+                {
+                    var row = new RowDefinition { Height = child.DockSize(orientation) };
+                    child.PropertyChanged += (s, e) => row.Height = child.DockSize(orientation);
+                    Grid.SetRow(view, grid.RowDefinitions.Count);
+                    grid.RowDefinitions.Add(row);
+                }
+                else
+                {
+                    var column = new ColumnDefinition { Width = child.DockSize(orientation) };
+                    child.PropertyChanged += (s, e) => column.Width = child.DockSize(orientation);
+                    Grid.SetColumn(view, grid.ColumnDefinitions.Count);
+                    grid.ColumnDefinitions.Add(column);
+                }
+                grid.Children.Add(view);
+            }
+            return grid;
+        }
     }
 
     public class LayoutPanel : LayoutGroup<LayoutElement>
     {
         public Orientation Orientation { get; set; }
+
+        internal override UIElement CreateView()
+        {
+            return CreateStack(Orientation);
+        }
     }
 
     /// <summary>
@@ -113,6 +198,7 @@ namespace Zalnovel.Docking.Layout
             set
             {
                 FSelectedContentIndex = value;
+                OnPropertyChanged("SelectedContentIndex");
                 var selected = SelectedContent;
                 foreach (var c in Children) c.SetSelected(c == selected);
                 var root = Root;
@@ -131,13 +217,36 @@ namespace Zalnovel.Docking.Layout
             if (FSelectedContentIndex >= Children.Count) FSelectedContentIndex = Children.Count - 1;
         }
 
-        public GridLength DockHeight { get; set; }
-        public GridLength DockWidth { get; set; }
+        /// <summary>
+        /// One tab a child, headed by its Title; the selected tab is the pane's selected content.
+        /// </summary>
+        internal override UIElement CreateView()
+        {
+            var tab = new Style(typeof(TabItem));
+            tab.Setters.Add(new Setter(HeaderedContentControl.HeaderProperty, new Binding("Title")));
+            tab.Setters.Add(new Setter(ContentControl.ContentProperty, new Binding("Content")));
+            AddTabSetters(tab);
+            var tabs = new TabControl { ItemsSource = Children, ItemContainerStyle = tab };
+            tabs.SetBinding(Selector.SelectedIndexProperty, new Binding("SelectedContentIndex") { Source = this, Mode = BindingMode.TwoWay });
+            return tabs;
+        }
+
+        internal virtual void AddTabSetters(Style tab)
+        {
+        }
     }
 
     public class LayoutDocumentPane : LayoutContentPane<LayoutContent>
     {
         public bool ShowHeader { get; set; }
+
+        internal override void AddTabSetters(Style tab)
+        {
+            // Document tabs open the manager's document menu.
+            var manager = Root == null ? null : Root.Manager;
+            if (manager != null)
+                tab.Setters.Add(new Setter(FrameworkElement.ContextMenuProperty, new Binding("DocumentContextMenu") { Source = manager }));
+        }
     }
 
     public class LayoutAnchorablePane : LayoutContentPane<LayoutAnchorable>
@@ -147,17 +256,31 @@ namespace Zalnovel.Docking.Layout
     public class LayoutAnchorablePaneGroup : LayoutGroup<LayoutAnchorablePane>
     {
         public Orientation Orientation { get; set; }
-        public GridLength DockHeight { get; set; }
-        public GridLength DockWidth { get; set; }
+
+        internal override UIElement CreateView()
+        {
+            return CreateStack(Orientation);
+        }
     }
 
     [ContentProperty("Content")]
     public abstract class LayoutContent : LayoutElement
     {
         private bool FIsSelected;
+        private string FTitle;
+        private object FContent;
 
-        public string Title { get; set; }
-        public object Content { get; set; }
+        public string Title
+        {
+            get { return FTitle; }
+            set { FTitle = value; OnPropertyChanged("Title"); }
+        }
+
+        public object Content
+        {
+            get { return FContent; }
+            set { FContent = value; OnPropertyChanged("Content"); }
+        }
         public object Tag { get; set; }
         public bool CanClose { get; set; } = true;
 

@@ -19,7 +19,7 @@ namespace CodeManagement.Tests
         // Pump unit whose sources the tests validate.
         static readonly string Root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         static readonly string Component = Path.Combine(Root, "Eldavel", "Kernel", "x64");
-        const string ModuleText = "<root> : Kernel\\Modules\nEldavel.Pump\n  Module : Eldavel.Pump.utc\n  Generations : {1}\n  Dependencies\n    Eldavel.Kernel\n" +
+        const string ModuleText = "<root> : Kernel\\Modules\nEldavel.Pump\n  Description : Pump\n  Module : Eldavel.Pump.utc\n  Generations : {1}\n  Dependencies\n    Eldavel.Kernel\n" +
             "  Connections\n    kernel : mandatory\n      Type\n        Eldavel.Kernel\n  Properties\n    Rate : optional\n      Type : int\n";
         const string HandlersText = "<root> : Kernel\\Handlers\nPump\n  OnPing\n    Start timer\n      Unit : <kernel>\n      Timeout : <Rate>\n";
         const string ProtocolText = "<root> : Kernel\\Protocols\nKernel : 12\n  Namespace : Eldavel\n  Generations : {1}\n" +
@@ -39,6 +39,8 @@ namespace CodeManagement.Tests
             Write("modules/Kernel/protocol.utx", ProtocolText);
             Write("modules/Pump/Pump.utx", "<root> : Kernel\\StateMachines\nPump\n  States\n    Idle\n      Transitions\n        Kernel.Ping : Idle\n          Handler : OnPing\n");
             WorkspaceData.Load(null, Root, new Log());
+            // As the plug-in registers it when it loads.
+            QuickFixFactory.Register("AddDescriptionQuickFix", new Zalnovel.Refactoring.QuickFixFactory<Zalnovel.Ide.Plugins.CodeManagement.QuickFixes.AddDescriptionQuickFix>());
         }
 
         class Log : ILoggingStream
@@ -109,6 +111,18 @@ namespace CodeManagement.Tests
             var controller = new LinesController(text);
             message.Fixes[0].Run(controller);
             Assert.Equal(ModuleText, string.Join("\n", controller.Text));
+        }
+
+        [Fact]
+        public void MissingDescription_IsWarnedAndFixed()
+        {
+            var text = ModuleText.Replace("  Description : Pump\n", "");
+            var log = Validate(new ModuleDescriptorValidator(), Module, text);
+            var message = Assert.Single(log.Messages);
+            Assert.StartsWith("W05000004 ", message.Message);
+            var controller = new LinesController(text);
+            message.Fixes[0].Run(controller);
+            Assert.Equal(ModuleText.Replace("Description : Pump", "Description : "), string.Join("\n", controller.Text));
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace GeneratorCore.Tests
         {
             Assert.Equal("demo|DEMO|abc|MyItemX|a&lt;b|dbg|L|[one][two]|one,two", Demo().Preprocess(
                 "%Main[0].ProjectName%|%upper{%%Main[0].ProjectName%%}%|%lower{%AbC%}%|%CamelCase{%my item.x%}%|" +
-                "%toxml{%a<b%}%|%if(Main[0].Debug){%dbg%}else{%rel%}%|%if(Main[0].Kind!=lib){%N%}else{%L%}%|" +
+                "%toxml{%a<b%}%|%ifdef(Main[0].Debug){%dbg%}else{%rel%}%|%if(Main[0].Kind!=lib){%N%}else{%L%}%|" +
                 "%collection(Main[0].Items){%[%Name%]%}%|%list(Main[0].Items){%%Name%%}%"));
         }
 
@@ -56,8 +56,8 @@ namespace GeneratorCore.Tests
             Assert.NotNull(ti.TemplateData.QueryNode("Main").QueryNode("0"));
             Assert.Equal("F", ti.Preprocess("%ifdefatleastone(Items.Flag){%F%}%"));
             Assert.Equal("", ti.Preprocess("%ifdefatleastone(Items.Name){%F%}%"));
-            Assert.Equal("x", ti.Preprocess("%if(Main[0].Debug){%%}%x"));
-            Assert.Equal("dbg\r", ti.Preprocess("%if(Main[0].Debug){%dbg%}%\r"));
+            Assert.Equal("x", ti.Preprocess("%ifdef(Main[0].Debug){%%}%x"));
+            Assert.Equal("dbg\r", ti.Preprocess("%ifdef(Main[0].Debug){%dbg%}%\r"));
         }
     }
 

@@ -107,7 +107,9 @@ namespace Upc.Tests
             Send(t, cmd);
             Assert.Equal(new byte[] { 1, 0, 2, 0x85, 2, 0xD9, 0x20 }, tcp.Receive(7));
             tcp.Terminal.Write(new byte[] { 1, 0, 1, 0x90, 0xAA, 0xBB }, 0, 6);
-            Assert.Equal(new[] { "Response:00 01 90 AA BB" }, Log(Answer(t)));
+            var answer = Answer(t);
+            Assert.Equal(new[] { "Response:00 01 90 AA BB" }, Log(answer));
+            Assert.Equal("00 01 90 AA BB", answer.ToString());
         }
 
         [Theory]

@@ -89,6 +89,16 @@ namespace Upc2.Tests
             Assert.StartsWith("(1,", ex.Message);
         }
 
+        [Fact]
+        public void SmartCardToolSendsApdusToTheCard()
+        {
+            var tool = new PluginLoader<IPluginTool>().Plugins.Single(t => t.Name == "SmartCard");
+            var endpoint = new Endpoint();
+            tool.ExecutePlugin(endpoint, endpoint);
+            Assert.Equal("9000", tool.ExecuteAction("SendApdu", new object[] { "00A4040000" }));
+            Assert.Equal("6D00", tool.ExecuteAction("SendApdu", new object[] { "00B0000000" }));
+        }
+
         private class Endpoint : IActionEndpoint, INotify
         {
             public readonly List<string> Log = new List<string>();

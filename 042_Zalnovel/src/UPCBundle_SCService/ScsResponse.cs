@@ -8,6 +8,11 @@ namespace UPCBundle_SCService
     {
         public string Response;
 
+        public override string ToString()
+        {
+            return Response;
+        }
+
         #region Члены IProtocolResponse
 
         /// <summary>

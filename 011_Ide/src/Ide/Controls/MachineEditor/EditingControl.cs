@@ -1667,8 +1667,7 @@ namespace Zalnovel.Controls.MachineEditor
       MetaTextLine name = data.QueryNode("Name");
       if (name == null)
         return;
-      // This assigns the control's own Name property, not MachineName.
-      Name = name.KeyValue;
+      MachineName = name.KeyValue;
       MetaTextLine protocol = data.QueryNode("Protocol");
       if (protocol == null)
         return;
