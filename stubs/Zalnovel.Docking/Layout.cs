@@ -158,14 +158,14 @@ namespace Zalnovel.Docking.Layout
                 if (orientation == Orientation.Vertical)
                 {
                     var row = new RowDefinition { Height = child.DockSize(orientation) };
-                    child.PropertyChanged += (s, e) => row.Height = child.DockSize(orientation);
+                    child.PropertyChanged += (s, e) => { if (e.PropertyName == "DockHeight") row.Height = child.DockSize(orientation); };
                     Grid.SetRow(view, grid.RowDefinitions.Count);
                     grid.RowDefinitions.Add(row);
                 }
                 else
                 {
                     var column = new ColumnDefinition { Width = child.DockSize(orientation) };
-                    child.PropertyChanged += (s, e) => column.Width = child.DockSize(orientation);
+                    child.PropertyChanged += (s, e) => { if (e.PropertyName == "DockWidth") column.Width = child.DockSize(orientation); };
                     Grid.SetColumn(view, grid.ColumnDefinitions.Count);
                     grid.ColumnDefinitions.Add(column);
                 }
