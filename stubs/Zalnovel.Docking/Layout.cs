@@ -324,8 +324,32 @@ namespace Zalnovel.Docking.Layout
 
     public class LayoutAnchorable : LayoutContent
     {
+        private LayoutAnchorablePane FHiddenFrom;
+        private int FHiddenAt;
+
         public ImageSource IconSource { get; set; }
-        public bool IsVisible { get; set; } = true;
+
+        /// <summary>
+        /// Set to false, the panel leaves its pane's tabs; set to true again, it goes back to the same pane.
+        /// </summary>
+        public bool IsVisible
+        {
+            get { return FHiddenFrom == null; }
+            set
+            {
+                if (value && FHiddenFrom != null)
+                {
+                    FHiddenFrom.Children.Insert(System.Math.Min(FHiddenAt, FHiddenFrom.Children.Count), this);
+                    FHiddenFrom = null;
+                }
+                else if (!value && FHiddenFrom == null && Parent is LayoutAnchorablePane)
+                {
+                    FHiddenFrom = (LayoutAnchorablePane)Parent;
+                    FHiddenAt = FHiddenFrom.IndexOf(this);
+                    FHiddenFrom.Children.Remove(this);
+                }
+            }
+        }
         public bool IsAutoHidden { get; private set; }
         public GridLength FixHeight { get; set; }
 
