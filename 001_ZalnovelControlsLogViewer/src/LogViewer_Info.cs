@@ -407,9 +407,12 @@ namespace Zalnovel.Controls.LogViewer {
 				// event, so a selection can extend past the view.
 				if (e.Y < 2)
                 {
-					FFirstVisibleLine --;
-					FLastVisibleLine--;
-					Invalidate();
+					if (FFirstVisibleLine > 0)
+					{
+						FFirstVisibleLine --;
+						FLastVisibleLine--;
+						Invalidate();
+					}
 				}
 				else if (e.Y > Height - 4)
                 {
@@ -469,6 +472,8 @@ namespace Zalnovel.Controls.LogViewer {
                 {
 					FLastVisibleLine = linesCount;
 					FFirstVisibleLine = linesCount - FMaxVisibleLines;
+					if (FFirstVisibleLine < 0)
+						FFirstVisibleLine = 0;
                 }
 
                 if (selEnd > linesCount)
@@ -514,7 +519,8 @@ namespace Zalnovel.Controls.LogViewer {
 			if (FIsBlockSelectionMode)
 			{
 			    string result ="";
-				for (int i = start.Y; i <= end.Y; i++)
+				if (start.X > end.X) { int t = start.X; start.X = end.X; end.X = t; }
+				for (int i = start.Y; i <= end.Y && i < FLines.Count; i++)
 				{
 					int len = end.X - start.X;
 				    if (start.X < FLines[i].Text.Length)
@@ -533,7 +539,7 @@ namespace Zalnovel.Controls.LogViewer {
                 // Stream mode copies from the start column to the end of the first row, whole
                 // middle rows, and the last row up to the end column.
                 System.Text.StringBuilder result = new System.Text.StringBuilder();
-			    for (int i = start.Y; i <= end.Y; i++)
+			    for (int i = start.Y; i <= end.Y && i < FLines.Count; i++)
                 {
                     if (i == start.Y)
                     {
@@ -541,7 +547,7 @@ namespace Zalnovel.Controls.LogViewer {
                         {
                             if (end.X > FLines[i].Text.Length)
                                 end.X = FLines[i].Text.Length;
-                            result.Append(FLines[i].Text.Substring(start.X, end.X - start.X));
+                            result.Append(start.X < end.X ? FLines[i].Text.Substring(start.X, end.X - start.X) : "");
                         }
                         else
                             result.Append(start.X < FLines[i].Text.Length ? FLines[i].Text.Substring(start.X) : "");
@@ -588,6 +594,11 @@ namespace Zalnovel.Controls.LogViewer {
 			FSelectionStart = new System.Drawing.Point(x + FFirstVisibleChar, FFirstVisibleLine + y);
 			FSelectionEnd = FSelectionStart;
 
+			if (FSelectionStart.Y < 0 || FSelectionStart.Y >= FLines.Count)
+			{
+				Invalidate();
+				return;
+			}
 			string s = FLines[FSelectionStart.Y].Text;
 
 			// A word is a run of characters with codes above 32, so spaces and control characters
@@ -636,7 +647,8 @@ namespace Zalnovel.Controls.LogViewer {
 		/// <summary>Clears log window</summary>
 		public void Clear()
 		{
-			FFirstVisibleLine = FLastVisibleLine = FMaxLineWidth = 0;
+			FFirstVisibleLine = FLastVisibleLine = FMaxLineWidth = FFirstVisibleChar = 0;
+            HorizontalScrollBar.Value = 0;
 			FLines.Clear();
             VerticalScrollBar.Enabled = false;
             HorizontalScrollBar.Enabled = false;
