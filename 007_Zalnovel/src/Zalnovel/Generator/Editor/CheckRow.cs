@@ -92,9 +92,14 @@ namespace Zalnovel.Generator.Editor
 				}
 
 				string pattern = FInstance.Preprocess( FValue, FValue.ToString( "Pattern" ) );
-				// Setting IsChecked here raises Checked/Unchecked, which calls ModifyValue; that
-				// clears AutoRefresh and calls ParentNode.ReprocessValue.
+				// Handlers are detached while IsChecked is set here, so the automatic change
+				// stores the value without clearing AutoRefresh or calling ParentNode.ReprocessValue.
+				this.Unchecked -= new RoutedEventHandler( CheckRow_Unchecked );
+				this.Checked -= new RoutedEventHandler( CheckRow_Checked );
 				IsChecked = BooleanEvaluator.Evaluate( pattern );
+				FValue.SetKey( IsChecked ?? false );
+				this.Unchecked += new RoutedEventHandler( CheckRow_Unchecked );
+				this.Checked += new RoutedEventHandler( CheckRow_Checked );
 			}
 
 			if ( !string.IsNullOrEmpty( FDependency ) )
