@@ -432,6 +432,8 @@ namespace Zalnovel.Generator.Editor
 				// layout reloaded, because LoadEx appends to the tree.
 				FKeyToCopy.CloneTo( cell.FInstance );
 				cell.FItem.Items.Clear();
+				cell.Children.Clear();
+				cell.Children.Add( cell.FDescription );
 				cell.LoadEx( cell.FLevel, cell.FTemplateInstance, cell.FClass, cell.FInstance );
 			}
 		}
