@@ -195,9 +195,9 @@ namespace Zalnovel.Ai
 
             foreach (var node in pattern.Nodes)
             {
-                // "Error" holds the message for unexpected children, not a child rule, so it is
-                // not matched.
-                if (node.Key == "Error")
+                // "Error", "Warning" and "QuickFix" hold the message for unexpected children, not
+                // child rules, so they are not matched.
+                if (node.Key == "Error" || node.Key == "Warning" || node.Key == "QuickFix")
                 {
                     continue;
                 }
