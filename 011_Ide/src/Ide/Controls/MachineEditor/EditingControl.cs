@@ -380,7 +380,7 @@ namespace Zalnovel.Controls.MachineEditor
 
     private static float UniTextLineValueToSingle(MetaTextLine l)
     {
-      return l != null ? float.Parse(l.KeyValue) : 0;
+      return l != null ? float.Parse(l.KeyValue, CultureInfo.InvariantCulture) : 0;
     }
 
     private static Color UniTextLineValueToColor(MetaTextLine l)
@@ -875,6 +875,7 @@ namespace Zalnovel.Controls.MachineEditor
             FStartX = e.X;
             FStartY = e.Y;
           }
+          MoveMode = 0;
           MoveStarted = true;
         }
         else
@@ -1210,8 +1211,8 @@ namespace Zalnovel.Controls.MachineEditor
     private RectangleF GetSelectionRect()
     {
       if (SelStartX < SelEndX)
-        return new RectangleF(SelStartX, SelStartY, SelEndX - SelStartX, SelEndY - SelStartY);
-      return new RectangleF(SelEndX, SelEndY, SelStartX - SelEndX, SelStartY - SelEndY);
+        return new RectangleF(SelStartX, Math.Min(SelStartY, SelEndY), SelEndX - SelStartX, Math.Abs(SelEndY - SelStartY));
+      return new RectangleF(SelEndX, Math.Min(SelStartY, SelEndY), SelStartX - SelEndX, Math.Abs(SelStartY - SelEndY));
     }
 
     /// <summary>
@@ -1473,6 +1474,7 @@ namespace Zalnovel.Controls.MachineEditor
           break;
 
         case Keys.Return:
+          e.SuppressKeyPress = true;
           break;
 
         default:
@@ -1660,6 +1662,8 @@ namespace Zalnovel.Controls.MachineEditor
     private void RestoreSnapshot(MetaTextLine data)
     {
       FIdCounter = 0;
+      SelectedState = null;
+      SelectedLink = null;
       FStates.Clear();
       FLinks.Clear();
       Invalidate();
@@ -1931,43 +1935,50 @@ namespace Zalnovel.Controls.MachineEditor
 
     private void красныйToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.Red;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.Red;
       Invalidate();
     }
 
     private void сиреневыйToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.Purple;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.Purple;
       Invalidate();
     }
 
     private void синийToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.RoyalBlue;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.RoyalBlue;
       Invalidate();
     }
 
     private void черныйToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.Black;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.Black;
       Invalidate();
     }
 
     private void оранжевыйToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.OrangeRed;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.OrangeRed;
       Invalidate();
     }
 
     private void серыйeventToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.DarkGray;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.DarkGray;
       Invalidate();
     }
 
     private void зеленыйPositiveEventToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SelectedLink.Color = Color.ForestGreen;
+      if (SelectedLink != null)
+        SelectedLink.Color = Color.ForestGreen;
       Invalidate();
     }
 
