@@ -425,6 +425,11 @@ namespace Zalnovel.Console
         /// </summary>
         public ConsoleDialogResult ShowMessage(LogMessageKind kind, string details, ConsoleDialogButtons buttons)
         {
+            if (!Dispatcher.CheckAccess())
+                return (ConsoleDialogResult)Dispatcher.Invoke(
+                    new Func<LogMessageKind, string, ConsoleDialogButtons, ConsoleDialogResult>(ShowMessage),
+                    kind, details, buttons);
+
             var msg = new MessagePlugin();
             msg.Kind = kind;
             msg.Details = details;
@@ -439,8 +444,8 @@ namespace Zalnovel.Console
                     msg.ShowButton1 = false;
                     msg.ShowButton2 = true;
 
-                    msg.Button1Caption = "Ok";
-                    msg.Button1Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
+                    msg.Button2Caption = "Ok";
+                    msg.Button2Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
                     break;
                 case ConsoleDialogButtons.Cancel:
                     msg.ShowButton1 = false;
@@ -546,6 +551,10 @@ namespace Zalnovel.Console
 
                         Message.Button1Caption = "Продолжить";
                         Message.Button2Caption = "Выход";
+
+                        Message.Button1Kind = ConsoleDialogResult.Ok;
+                        Message.Button2Kind = ConsoleDialogResult.Exit;
+
                         Message.Button1Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
                         Message.Button2Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/exit.png"));
                         break;
@@ -623,7 +632,11 @@ namespace Zalnovel.Console
         {
             if (Dispatcher.CheckAccess())
             {
+                FTripleGrid.Children.Remove(bottom);
+                FTripleGrid.Children.Remove(top);
+
                 FDualGrid.RowDefinitions[0].Height = new GridLength(h);
+                FDualGrid.RowDefinitions[1].Height = new GridLength(1, GridUnitType.Star);
 
                 FDualGrid.Children.Clear();
                 FDualGrid.Children.Add(top);
@@ -651,8 +664,8 @@ namespace Zalnovel.Console
                 FTripleGrid.Children.Remove(bottom);
                 FTripleGrid.Children.Remove(top);
 
-                // Row 0 keeps whatever height an earlier MakeDualRegion call gave it. Only row 1
-                // is set here.
+                // Row 0 fills the remaining space and row 1 is fixed at h pixels.
+                FDualGrid.RowDefinitions[0].Height = new GridLength(1, GridUnitType.Star);
                 FDualGrid.RowDefinitions[1].Height = new GridLength(h);
 
                 FDualGrid.Children.Clear();
@@ -864,6 +877,7 @@ namespace Zalnovel.Console
         {
             FStarted = true;
             Thread t = new Thread(ConsoleProtocolListener);
+            t.IsBackground = true;
             t.Start();
         }
 
@@ -872,7 +886,7 @@ namespace Zalnovel.Console
             FStarted = false;
         }
 
-        private bool FStarted = false;
+        private volatile bool FStarted = false;
 
         private void ConsoleProtocolListener()
         {
