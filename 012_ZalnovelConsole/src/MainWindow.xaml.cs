@@ -23,7 +23,7 @@ namespace Zalnovel.Console
         private int FDistance;
         private readonly PlanStep FMain = new PlanStep();
         private bool FFullScreen;
-        private bool FStarted;
+        private volatile bool FStarted;
         bool FStatusBarVisible = true;
         private readonly GridPresenter FDualGrid = MakeDualGrid();
 
@@ -386,8 +386,12 @@ namespace Zalnovel.Console
 
         public ConsoleDialogResult ShowMessage(LogMessageKind kind, string details, ConsoleDialogButtons buttons)
         {
-            // A new MessagePlugin is built and shown without marshalling, so this overload must
-            // run on the UI thread. It returns Ok at once and does not wait for a button press.
+            if (!Dispatcher.CheckAccess())
+                return (ConsoleDialogResult)Dispatcher.Invoke(
+                    new Func<LogMessageKind, string, ConsoleDialogButtons, ConsoleDialogResult>(ShowMessage),
+                    kind, details, buttons);
+
+            // It returns Ok at once and does not wait for a button press.
             var dlg = new MessagePlugin();
             dlg.Kind = kind;
             dlg.Details = details;
@@ -400,8 +404,8 @@ namespace Zalnovel.Console
                 case ConsoleDialogButtons.Ok:
                     dlg.ShowButton1 = false;
                     dlg.ShowButton2 = true;
-                    dlg.Button1Caption = "Ok";
-                    dlg.Button1Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
+                    dlg.Button2Caption = "Ok";
+                    dlg.Button2Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
                     break;
                 case ConsoleDialogButtons.Cancel:
                     dlg.ShowButton1 = false;
@@ -489,6 +493,8 @@ namespace Zalnovel.Console
                         Message.ShowButton2 = true;
                         Message.Button1Caption = "Продолжить";
                         Message.Button2Caption = "Выход";
+                        Message.Button1Kind = ConsoleDialogResult.Ok;
+                        Message.Button2Kind = ConsoleDialogResult.Exit;
                         Message.Button1Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/tick.png"));
                         Message.Button2Image = new BitmapImage(new Uri("pack://application:,,,/Zalnovel.Console;component/exit.png"));
                         break;
@@ -695,6 +701,7 @@ namespace Zalnovel.Console
         {
             FStarted = true;
             var t = new Thread(ConsoleProtocolListener);
+            t.IsBackground = true;
             t.Start();
         }
 
