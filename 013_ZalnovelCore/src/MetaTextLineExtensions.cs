@@ -101,7 +101,7 @@ namespace Zalnovel.Core
                     return String.IsNullOrEmpty(value.Trim());
                 }
             }
-            return !(minIdx < 0 || maxIdx < 0) || maxIdx < 0;
+            return !(minIdx < 0 || maxIdx < 0) || (minIdx < 0 && maxIdx < 0);
         }
     }
 }
