@@ -106,7 +106,7 @@ namespace Zalnovel.Core
                 goal = "";
                 // This branch keeps the leading backslash, and a path without one returns the
                 // whole path.
-                name = path.Substring(goalSep);                
+                name = goalSep < 0 ? path : path.Substring(goalSep);                
             }
         }
     }
