@@ -453,11 +453,20 @@ namespace Zalnovel.Generator.Core
             foreach (var i in this.FNodes)
             {
                 var cln = i.Clone() as RegistryKey;
-                clone.FNodes.Add(cln);
+                IRegistryKey existing;
+                if (!string.IsNullOrEmpty(cln.Name) && clone.FNodesIndex.TryGetValue(cln.Name, out existing))
+                {
+                    clone.FNodes[clone.FNodes.IndexOf(existing)] = cln;
+                }
+                else
+                {
+                    clone.FNodes.Add(cln);
+                }
+
                 cln.Parent = destination;
                 if (!string.IsNullOrEmpty(cln.Name))
                 {
-                    clone.FNodesIndex.Add(cln.Name, cln);
+                    clone.FNodesIndex[cln.Name] = cln;
                 }
             }
 
@@ -595,7 +604,7 @@ namespace Zalnovel.Generator.Core
         public static string QueryString(IRegistryKey key, string path)
         {
             var result = key.GetKey(path, false);
-            return result != null ? (string)result.Value : string.Empty;
+            return result != null ? (result.Value != null ? Convert.ToString(result.Value, CultureInfo.InvariantCulture) : null) : string.Empty;
         }
 
         /// <summary>
