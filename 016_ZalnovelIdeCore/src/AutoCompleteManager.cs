@@ -92,11 +92,11 @@ namespace Zalnovel.Ide.Core
 			}
 			else
 				LStartIndex = LEndOffset-1;
-			// Walks back to the last whitespace or control character. The stop at index 0 keeps
-			// the first character inside the replaced range.
-			while (LStartIndex > 0 && LToken[LStartIndex] > ' ')
+			// Walks back to the last whitespace or control character. The scan runs to -1 when
+			// the word begins the line, which keeps the first character inside the replaced range.
+			while (LStartIndex >= 0 && LToken[LStartIndex] > ' ')
 				LStartIndex--;
-			LToken = LToken.Trim();
+			LToken = LToken.Substring(LStartIndex+1).Trim();
 
 			// The candidate list is fetched only when the token changes. Repeated calls with the
 			// same token step through the cached list.
@@ -126,7 +126,7 @@ namespace Zalnovel.Ide.Core
 			}
 
 			// Replaces from just after the found start up to the caret. Position 0 of the line is
-			// never replaced.
+			// replaced when the word begins the line.
 			fctb.Selection.Start = new Place(LStartIndex+1, LSelectedEnd);
 			fctb.Selection.End = new Place(LEndOffset, LSelectedEnd);
 			fctb.InsertText(FLastAutocompleteSet[FLastAutocompleteIndex]);
