@@ -262,20 +262,25 @@ namespace Zalnovel.Ide.Core
 			p.StartInfo.WorkingDirectory = dir;
 			p.Start();
 			string bufout;
-			// Stdout is read fully before stderr, and error lines are logged only after the output
-			// stream closes.
+			string errText = null;
+			var errThread = new Thread(() => errText = p.StandardError.ReadToEnd());
+			errThread.Start();
+			// Stderr is collected on a separate thread, and error lines are logged only after the
+			// output stream closes.
 			while (!p.StandardOutput.EndOfStream)
 			{
 				bufout = p.StandardOutput.ReadLine();
 				LoggingStream.RegisterMessage(Severity.Chat, bufout);
 			}
-			while (!p.StandardError.EndOfStream)
+			errThread.Join();
+			var errReader = new System.IO.StringReader(errText ?? string.Empty);
+			while ((bufout = errReader.ReadLine()) != null)
 			{
-				bufout = p.StandardError.ReadLine();
 				LoggingStream.RegisterMessage(Severity.Error, bufout);
 			}
-			// Reading to the end of stdout and stderr does not wait for the process to exit before
-			// ExitCode is read.
+			// Reading to the end of stdout and stderr does not wait for the process to exit, so
+			// WaitForExit is called before ExitCode is read.
+			p.WaitForExit();
 			return p.ExitCode == 0;
 		}
 
