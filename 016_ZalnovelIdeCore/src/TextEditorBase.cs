@@ -566,12 +566,15 @@ namespace Zalnovel.Ide.Core
       FStream = log;
       if (force)
       {
+        var locked = false;
+        var updating = false;
         try
         {
           var start = DateTime.Now;
           // Autocomplete events stay locked while styles and selection are rewritten, so the
           // rebuild does not trigger completion.
           FManager.LockEvents();
+          locked = true;
           // Quick fixes and observer markers are cleared so that only the messages from this run
           // remain.
           FFixes.Clear();
@@ -580,6 +583,7 @@ namespace Zalnovel.Ide.Core
           // saved here and restored once parsing has finished.
           var range = FEditor.Selection.Clone();
           FEditor.BeginUpdate();
+          updating = true;
           // Styles are cleared through a select-all selection, which covers the whole document.
           FEditor.SelectAll();
           FEditor.Selection.ClearStyle(Styles.ShortCutStyle);
@@ -593,16 +597,23 @@ namespace Zalnovel.Ide.Core
           FEditor.Selection = range;
           FEditor.Selection.ColumnSelectionMode = range.ColumnSelectionMode;
           FEditor.EndUpdate();
+          updating = false;
           FManager.RebuildMenu(FSnippets);
           // The text version is recorded only after a successful run, so ValidationNeeded stays
           // true if parsing throws.
           FLastValidatedTextVersion = FEditor.TextVersion;
           FManager.UnlockEvents();
+          locked = false;
           log.RegisterMessage(Severity.Debug, "Время выполнения валидации: " + (DateTime.Now - start).TotalMilliseconds + " мс.");
         }
         catch (Exception ex)
         {
           MessageBox.Show(ex.ToString(), "Something went wrong!");
+        }
+        finally
+        {
+          if (updating) FEditor.EndUpdate();
+          if (locked) FManager.UnlockEvents();
         }
       }
     }
@@ -639,7 +650,7 @@ namespace Zalnovel.Ide.Core
     {
       FileName = fileName;
       FEditor.BeginUpdate();
-      using (TextReader tr = new StreamReader(File.Open(fileName, FileMode.Open), enc))
+      using (TextReader tr = new StreamReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
       {
         FEditor.Text = tr.ReadToEnd();
       }
@@ -986,8 +997,9 @@ namespace Zalnovel.Ide.Core
     }
 
     /// <summary>
-    /// -1 means no position and is ignored. Focus is retried while background-priority dispatcher
-    /// work runs, because the hosted control may not accept focus until layout is done.
+    /// -1 means no position and is ignored. Focus is retried, at most 50 times, while
+    /// background-priority dispatcher work runs, because the hosted control may not accept focus
+    /// until layout is done, and a hidden page never does.
     /// </summary>
     public void BringPositionToView(int line, int offset = 0)
     {
@@ -995,7 +1007,7 @@ namespace Zalnovel.Ide.Core
       var pos = new Place(offset, line);
       FEditor.Selection.Start = pos;
       FEditor.Selection.End = pos;
-      while (!FEditor.Focus())
+      for (var attempt = 0; attempt < 50 && !FEditor.Focus(); attempt++)
       {
         Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, new Action(delegate {}));
       }
@@ -1210,7 +1222,6 @@ namespace Zalnovel.Ide.Core
         {
           if (FSmartCommandMode)
           {
-            FEditor.RemoveLinePrefix(";");
             e.Handled = true;
             Validate();
             return;
