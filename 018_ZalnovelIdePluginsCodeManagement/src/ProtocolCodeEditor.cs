@@ -189,6 +189,8 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 				
 				// The text comes from the validator cache, so it reflects the last validation, not
 				// unsaved changes.
+				if(FLines == null || lc >= FLines.Length || FLines[lc] == null)
+					return;
 				var cmt = FValidator.QueryPossibleDocumentation(FLines[lc].Key);
 				
 				if(max > l2)
