@@ -68,6 +68,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 			FPossibleDocumentation.Clear();
 			FMessages.Clear();
 			FCodes.Clear();
+			FGenerations = new List<int>();
 		}
 		
 		/// <summary>
@@ -468,7 +469,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 		{
 			var enc = Core.EncodingType.GetType(fname);
 			string s;
-			using(var tr = new System.IO.StreamReader(System.IO.File.Open(fname, System.IO.FileMode.Open), enc))
+			using(var tr = new System.IO.StreamReader(System.IO.File.Open(fname, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite), enc))
 			{
 				s = tr.ReadToEnd();
 			}
