@@ -25,8 +25,8 @@ namespace Zalnovel.Ide.Plugins.CodeManagement.QuickFixes
       var end = start + 1;
       var cnt = controller.DocumentLines.Count;
       while (end < cnt && controller.DocumentLines[end].IdentSize > hdrLine.IdentSize) end++;
-      // If the block runs to the end of the document, nothing is removed.
-      if (end < cnt) {
+      // The block is removed even if it runs to the end of the document.
+      if (end <= cnt) {
         controller.RemoveLines(hdrLine.Index, end);
       }
     }
