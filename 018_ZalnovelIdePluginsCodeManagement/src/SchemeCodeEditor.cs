@@ -174,13 +174,12 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             FallBackToLineWithIdent(ref step, 6);
 
             string triggerLine = Lines[step];
-            int triggerEndPos = triggerLine.Length;
             var trigger = new MetaTextLine(step, triggerLine);
             string lbl = Refactor.IncreaseStep(trigger.Key);
 
-            // The new step goes after the end of the trigger line's text, but on the caret line,
-            // which may differ from the trigger line.
-            InsertTextAt(triggerEndPos, line, "\n      " + lbl + ": ");
+            // The new step goes after the end of the caret line's text, which may differ from the
+            // trigger line.
+            InsertTextAt(Lines[line].Length, line, "\n      " + lbl + ": ");
         }
 
         private void AfterValidate(MetaTextLine root, IMetaTextLoggingStream log)
