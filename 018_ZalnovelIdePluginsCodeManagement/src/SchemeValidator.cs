@@ -369,7 +369,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
 			var matches = new Dictionary<string, List<MetaTextLine>> ();
 			var schemeInstances = scheme.QueryNode ("Instances");
 			var schemeLinks = scheme.QueryNode ("Links");
-			if (schemeLinks == null) {
+			if (schemeLinks == null || schemeInstances == null) {
 				return;
 			}
 			foreach (var procLine in procInstances.Nodes) {
