@@ -442,20 +442,20 @@ namespace Zalnovel.Ide.Plugins.DocumentationManagement
     {
       // Fixed S-codes come first with two-digit forms before one-digit ones, so S10 is matched
       // whole and not as S1.
-      var regexBuffer = @"\b(S01|S02|S03|S04|S05|S06|S07|S08|S09|S10|S11|S12|S13|S14|S15|S16|S17|S18|S19|S20|S21|S22|S23|S24|S25|S1|S2|S3|S4|S5|S6|S7|S8|S9|";
+      var regexBuffer = @"(?<!\w)(S01|S02|S03|S04|S05|S06|S07|S08|S09|S10|S11|S12|S13|S14|S15|S16|S17|S18|S19|S20|S21|S22|S23|S24|S25|S1|S2|S3|S4|S5|S6|S7|S8|S9|";
       foreach (var s in FValidator.QueryTargetNames())
       {
         var name = s;
-        // Parentheses and ? are removed so names do not break the pattern; other regex characters
-        // stay as they are.
-        name = name.Replace("(", "").Replace(")", "").Replace("?", "");
+        // Names are escaped so that every character in them is matched literally, and the pattern
+        // is bounded by look-arounds, since a name may begin or end with a non-word character.
+        name = Regex.Escape(name);
 
         regexBuffer += name;
         regexBuffer += "|";
       }
       // Removes the trailing | left by the last name.
       regexBuffer = regexBuffer.Substring(0, regexBuffer.Length - 1);
-      regexBuffer += @")\b";
+      regexBuffer += @")(?!\w)";
 
       var firstTime = FScenariosRegex is null;
       FScenariosRegex = new Regex(regexBuffer, RegexOptions.CultureInvariant);
