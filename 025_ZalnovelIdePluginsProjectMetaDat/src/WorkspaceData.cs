@@ -391,13 +391,13 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 		/// </summary>
 		public static MessageDescriptor QueryAnswer(string context, string s, string goal = "", int generation = 0 )
 		{
-		  MessageDescriptor result = QueryMessageDescriptor(context, s, goal);
+		  MessageDescriptor result = QueryMessageDescriptor(context, s, goal, generation);
 		  if(result != null) return result;
 		  s = ReduceCamelCase(s.Substring(0, s.Length - 6)) + "Answer";
-		  result = QueryMessageDescriptor(context, s, goal);
+		  result = QueryMessageDescriptor(context, s, goal, generation);
 		  if(result != null) return result;
 		  s = ReduceCamelCase(s.Substring(0, s.Length - "Answer".Length)) + "Answer";
-		  return QueryMessageDescriptor(context, s, goal);
+		  return QueryMessageDescriptor(context, s, goal, generation);
 		}
 
 		/// <summary>
