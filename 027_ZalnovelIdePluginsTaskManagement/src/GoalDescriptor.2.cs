@@ -122,7 +122,7 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
                 Acceptance = x.KeyValue;
 
             Int32 issueId;
-            if (Int32.TryParse(line.QueryNode("JIRA issue ID")?.KeyValue ?? "1", out issueId))
+            if (Int32.TryParse(line.QueryNode("JIRA issue ID")?.KeyValue ?? "0", out issueId))
                 IssueID = issueId;
 
             bool sendtojira;
