@@ -42,7 +42,7 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
 		/// Statement, Planning, Design, Development, Review. So Planning is checked before Design
 		/// even though SerializeTo writes Design first. Unknown text falls back to Paused.
 		/// </summary>
-		GoalStatus ParseStatus(string p)
+		internal GoalStatus ParseStatus(string p)
 		{
 			switch(p)
 			{

@@ -178,8 +178,9 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
                 case GoalStatus.Paused:
                     this.FDescriptor.Status = GoalStatus.Planned;
                     break;
+                // Work resumes at the first stage without a date, as it does when the goal is loaded.
                 case GoalStatus.Planned:
-                    this.FDescriptor.Status = GoalStatus.Initial;
+                    this.FDescriptor.Status = this.FDescriptor.ParseStatus("Active");
                     break;
                 case GoalStatus.Planning:
                     this.FDescriptor.Planning = DateTime.Now.ToString(CultureInfo.CurrentCulture);
