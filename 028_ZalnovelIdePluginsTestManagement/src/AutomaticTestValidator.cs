@@ -677,23 +677,25 @@ namespace Zalnovel.Ide.Plugins.TestManagement
     }
 
     /// <summary>
-    /// The include folder is processed before anything else, so procedures are known before tests
-    /// are checked. Data folders are skipped. Include subfolders are only searched for Call usages.
+    /// Subfolders are checked first. The include folder is then processed before this folder's
+    /// tests, so procedures are known before tests are checked. Data folders are skipped. Include
+    /// subfolders are only searched for Call usages.
     /// </summary>
     public void CheckFolder(string root, IMetaTextLoggingStream reporter)
     {
+      foreach (string dir in Directory.GetDirectories(root))
+      {
+        string xdir = dir.ToLower();
+        if (!xdir.EndsWith("\\data") && !xdir.EndsWith("\\include"))
+          CheckFolder(dir, reporter);
+      }
+
       LoadAndValidateProcedures(root + "\\include", reporter);
 
       foreach (string dir in Directory.GetDirectories(root))
       {
-        string xdir = dir.ToLower();
-        if (!xdir.EndsWith("\\data"))
-        {
-          if (!xdir.EndsWith("\\include"))
-            CheckFolder(dir, reporter);
-          else
-            CheckProcedures(dir);
-        }
+        if (dir.ToLower().EndsWith("\\include"))
+          CheckProcedures(dir);
       }
 
       foreach (string file in Directory.GetFiles(root, "*.utx"))
