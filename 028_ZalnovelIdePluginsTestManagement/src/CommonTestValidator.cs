@@ -63,6 +63,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
       FVariables.Add("Empty");
       FVariables.Add("self");
       FGlobals.Clear();
+      FAssigments.Clear();
       FVariablesRegex = null;
     }
 
