@@ -35,7 +35,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement {
 			"PostConditions:\n  1: ^",
 			"Variants:\n  a: ^",
 			"Variables:\n  ^",
-			"Steps:\n  01:\n    Action:\n      ^\n      Result:\n"
+			"Steps:\n  01:\n    Action:\n      ^\n    Result:\n"
 			};
 
 		public TestCaseCodeEditor() {
