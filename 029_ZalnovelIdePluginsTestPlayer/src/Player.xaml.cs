@@ -295,7 +295,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			ConsoleView.Console.LogMessage("Выполните тест: " + FTestsToRun[FIndex].Name);
 			ConsoleView.ScrollPlanTo(FTestsToRun[FIndex].Index);
 			// A click on a variant activates only that variant. A click on a parent test starts
-			// from the current FStepIndex, and ExecuteTestStep moves forward to the next planned
+			// from its first variant, and ExecuteTestStep moves forward to the next planned
 			// variant.
 			if (StepIndex != -1)
 			{
@@ -308,7 +308,10 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			else
 			{
 				if (FTestsToRun[FIndex].SubStepsCount > 0)
+				{
+					FStepIndex = 0;
 					ExecuteTestStep();
+				}
 			}
 		}
 
@@ -849,10 +852,15 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			ConsoleView.ShowPresenter((System.Windows.UIElement)FRuningPresenter);
 		}
 
+		private static bool HasPlannedWork(SOLVEVANPlanStep step)
+		{
+			return step.Status == PlanStepStatus.Planned || step.SubSteps.Any(s => s.Status == PlanStepStatus.Planned);
+		}
+
 		/// <summary>
-		/// Searches forward from the current test for the next Planned one. If none is found, it
-		/// wraps to the start, so deferred or reset tests are picked up again. The session is
-		/// marked Completed only when no Planned test is left.
+		/// Searches forward from the current test for the next Planned one or one with a Planned
+		/// variant. If none is found, it wraps to the start, so deferred or reset tests are
+		/// picked up again. The session is marked Completed only when no Planned test is left.
 		/// </summary>
 		private void RunNextTest()
 		{
@@ -860,7 +868,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			do
 			{
 				FIndex++;
-			} while (FIndex < FTestsToRun.Count && (FTestsToRun[FIndex].Status != PlanStepStatus.Planned));
+			} while (FIndex < FTestsToRun.Count && !HasPlannedWork(FTestsToRun[FIndex]));
 			if (FIndex < FTestsToRun.Count)
 			{
 				ExecuteTest();
@@ -871,7 +879,7 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 				do
 				{
 					FIndex++;
-				} while (FIndex < FTestsToRun.Count && (FTestsToRun[FIndex].Status != PlanStepStatus.Planned));
+				} while (FIndex < FTestsToRun.Count && !HasPlannedWork(FTestsToRun[FIndex]));
 				if (FIndex < FTestsToRun.Count)
 				{
 					ExecuteTest();
