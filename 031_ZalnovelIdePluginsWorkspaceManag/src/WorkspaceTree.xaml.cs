@@ -95,11 +95,11 @@ namespace Zalnovel.Ide.Plugins.WorkspaceManagement
                 return;
 
             // Nothing happens when the path is neither a file nor a directory. Directory.Delete
-            // without the recursive flag removes only an empty directory.
+            // with the recursive flag removes the directory together with its contents.
             if (File.Exists(item.Path))
                 File.Delete(item.Path);
             else if (Directory.Exists(item.Path))
-                Directory.Delete(item.Path);
+                Directory.Delete(item.Path, true);
         }
 
         void BrowseClick(object sender, RoutedEventArgs e)
