@@ -38,7 +38,12 @@ namespace Zalnovel.Model
             // Trim treats whitespace-only values as empty; a null KeyValue would throw here
             // instead of being reported.
             if (string.IsNullOrEmpty(l.KeyValue.Trim()))
-                reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Default, l, error, action);
+            {
+                if (action == null)
+                    reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Default, l, error);
+                else
+                    reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Default, l, error, action);
+            }
         }
 
         public static void RegisterWarning(this IMetaTextLoggingStream obj, string message)
