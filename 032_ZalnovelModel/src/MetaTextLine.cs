@@ -35,12 +35,12 @@ namespace Zalnovel.Model
             }
         }
         /// <summary>
-        /// Add throws if another child already holds newKey, so renaming to a sibling's key fails.
+        /// The indexer overwrites, so renaming to a sibling's key keeps only this line in the index, as AddChild does.
         /// </summary>
         private void RenameKey(string oldKey, string newKey, MetaTextLine l)
         {
             FNodesIndex.Remove(oldKey);
-            FNodesIndex.Add(newKey, l);
+            FNodesIndex[newKey] = l;
         }
         public MetaTextLine(int index, string data)
         {
