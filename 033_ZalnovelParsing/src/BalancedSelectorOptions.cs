@@ -26,14 +26,13 @@ namespace Zalnovel.Parsing
         }
 
         /// <summary>
-        /// Throws if fewer than OpeningToken.Length characters remain after start, because
-        /// Substring is not bounds-checked here.
+        /// A bundle does not match if fewer than OpeningToken.Length characters remain after start.
         /// </summary>
         internal TokenBundle MatchBundle(string source, int start)
         {
             foreach (TokenBundle bundle in Bundles)
             {
-                if (source.Substring(start, bundle.OpeningToken.Length) == bundle.OpeningToken)
+                if (source.Length - start >= bundle.OpeningToken.Length && source.Substring(start, bundle.OpeningToken.Length) == bundle.OpeningToken)
                     return bundle;
             }
             return null;
@@ -47,7 +46,7 @@ namespace Zalnovel.Parsing
         {
             foreach (TokenBundle bundle in Bundles)
             {
-                if (bundle.Priority > priority && source.Substring(start, bundle.OpeningToken.Length) == bundle.OpeningToken)
+                if (bundle.Priority > priority && source.Length - start >= bundle.OpeningToken.Length && source.Substring(start, bundle.OpeningToken.Length) == bundle.OpeningToken)
                     return bundle;
             }
             return null;
