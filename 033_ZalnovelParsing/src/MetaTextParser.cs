@@ -191,6 +191,8 @@ namespace Zalnovel.Parsing
                             txt = data[line];
                         } while (line + 1 < lines && i<(txt.TakeWhile(_ => _ == ' ').Count()));
                         pr = txt.TakeWhile(_ => _ == ' ').Count();
+                        if (line + 1 == lines && pr > i)
+                            parent.AddChild(new MetaTextLine(line, txt));
                     }
                     else pr = 0;
                     if (line > pt && pr <= i)
@@ -262,7 +264,7 @@ namespace Zalnovel.Parsing
                             pos++;
                         // Requires more than 8 characters after the '|' and spaces, so that top+8
                         // is inside the line.
-                        if (pos - top > 8)
+                        if (pos - top > 8 && reporter != null)
                         {
                             if (String.Compare(source, top, "Region:", 0, 7, StringComparison.InvariantCulture) == 0)
                             {
