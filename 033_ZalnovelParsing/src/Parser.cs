@@ -59,7 +59,7 @@ namespace Zalnovel.Parsing
                         TokenBundle newBundle=options.MatchBundle(source, c,activeBundle.Priority);
                         if (newBundle!=null)
                         {
-                            var res = SelectBalancedToken(source, c, border, options,newBundle);
+                            var res = SelectBalancedToken(source, c + 1, border, options,newBundle);
                             c = res.Item2;
                             continue;
                         }
@@ -85,7 +85,7 @@ namespace Zalnovel.Parsing
                         TokenBundle newBundle = options.MatchBundle(source, c, activeBundle.Priority);
                         if (newBundle != null)
                         {
-                            var res = SelectBalancedToken(source, c, border, options, newBundle);
+                            var res = SelectBalancedToken(source, c + 1, border, options, newBundle);
                             c = res.Item2;
                             continue;
                         }
@@ -126,7 +126,10 @@ namespace Zalnovel.Parsing
                     // next character is skipped, so an escaped closing quote does not end the
                     // string.
                     if (CheckTokenInPosition(source, ref c, activeBundle.MaskToken))
+                    {
+                        c++;
                         continue;
+                    }
                     if (CheckTokenInPosition(source, ref c, activeBundle.ClosingToken))
                         break;
                     c++;
