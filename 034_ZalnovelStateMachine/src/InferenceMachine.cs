@@ -149,7 +149,7 @@ namespace Zalnovel.StateMachine
                     // later pass.
                     ws.Clear();
                 }
-                if (allowed > 0) allowed--;
+                if (allowed > 0 && --allowed == 0) allowed = -1;
             } while (fired && allowed >= 0);
             return e;
         }
