@@ -37,6 +37,12 @@ namespace Zalnovel.Tools.Upc.Zaltavex
                 {
                     inb = -1;
                 }
+                catch (Exception)
+                {
+                    if (FPort.IsOpen)
+                        throw;
+                    return;
+                }
 
                 if (inb >= 0)
                 {
