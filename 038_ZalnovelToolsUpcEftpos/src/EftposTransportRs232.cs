@@ -107,9 +107,9 @@ namespace Zalnovel.Tools.Upc.Eftpos
                 }
                 catch (Exception)
                 {
-                    // Any I/O error ends the poll thread; later commands are no longer sent and
-                    // ReadAnswer gets no further responses.
-                    break;
+                    // Any I/O error abandons the current exchange; the loop returns to waiting
+                    // for ENQ and keeps serving queued commands.
+                    FState = Modes.ReadEnq;
                 }
             }
         }
