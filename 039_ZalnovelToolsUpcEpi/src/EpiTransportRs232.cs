@@ -42,6 +42,11 @@ namespace Zalnovel.Tools.Upc.Epi
         var c = 0;
         try { c = FPort.ReadByte(); }
         catch (TimeoutException) { c = -1; }
+        catch (Exception)
+        {
+          if (!FPort.IsOpen) return;
+          throw;
+        }
         switch (c)
         {
           case -1:
