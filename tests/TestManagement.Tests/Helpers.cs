@@ -47,7 +47,7 @@ namespace TestManagement.Tests
         public void BringPositionToView(int line, int offset = 0) { }
         public void InsertLineAfter(int x, string p) => Text.Insert(x + 1, p);
         public void InsertTextToTheEnd(MetaTextLine line, string text) => Text[line.Index] += text;
-        public void RemoveLines(int lFrom, int lTo) => Text.RemoveRange(lFrom, lTo - lFrom + 1);
+        public void RemoveLines(int lFrom, int lTo) => Text.RemoveRange(lFrom, lTo - lFrom);
         public IList<string> Lines => Text;
     }
 }
