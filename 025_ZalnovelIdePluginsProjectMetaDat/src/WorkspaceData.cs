@@ -352,7 +352,7 @@ namespace Zalnovel.Ide.Plugins.ProjectMetaData
 			}
 			else {
 				goal = "";
-				name = p.Substring(ix);
+				name = ix < 0 ? p : p.Substring(ix);
 			}
 		}
 		/// <summary>
