@@ -3413,7 +3413,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             ClearVariables();
             var enc = EncodingType.GetType(fname);
             string text;
-            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open), enc))
+            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
             {
                 text = reader.ReadToEnd();
             }

@@ -202,7 +202,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
           continue;
         Encoding enc = EncodingType.GetType(fname);
         string fContent;
-        using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open), enc))
+        using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
           fContent = reader.ReadToEnd();
         List<string> toRemove = new List<string>();
         foreach (string p in FNotUsedProcedures)
@@ -643,7 +643,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
         clog.FileName = fname;
       Encoding enc = EncodingType.GetType(fname);
       string fContent;
-      using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open), enc))
+      using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
         fContent = reader.ReadToEnd();
 
       MarkUsedProcedures(fContent);

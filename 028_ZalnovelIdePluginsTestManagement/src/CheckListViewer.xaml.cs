@@ -877,7 +877,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement
             Encoding enc = EncodingType.GetType(fname);
             // Читаем его в выделенную под это дело память.
             string content;
-            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open), enc))
+            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
             {
                 content = reader.ReadToEnd();
             }

@@ -352,7 +352,7 @@ namespace Zalnovel.Controls.MachineEditor
 
       string unitext;
 
-      using (TextReader textReader = new StreamReader(File.Open(fname, FileMode.Open), Encoding.GetEncoding(1251)))
+      using (TextReader textReader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), Encoding.GetEncoding(1251)))
       {
         unitext = textReader.ReadToEnd();
       }
