@@ -276,6 +276,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
         {
             FIterators.Clear();
             FVariables.Clear();
+            FAssigments.Clear();
             // "self" is always present after a reset and is skipped by the unused-variable check.
             FVariables.Add("self");
             FVariablesRegex = null;
