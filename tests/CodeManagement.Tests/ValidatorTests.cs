@@ -86,7 +86,11 @@ namespace CodeManagement.Tests
         [Fact]
         public void Protocol_ReportsWrongArgumentsCount()
         {
-            Check(new ProtocolValidator(), Path.Combine(Component, "modules", "Kernel", "protocol.utx"), ProtocolText, "      1 : 1\n", "      1 : 2\n", "E03000003");
+            var file = Path.Combine(Component, "modules", "Kernel", "protocol.utx");
+            Check(new ProtocolValidator(), file, ProtocolText, "      1 : 1\n", "      1 : 2\n", "E03000003");
+            // Without a Generations line no generation is declared, and the check goes on.
+            var log = Validate(new ProtocolValidator(), file, ProtocolText.Replace("  Generations : {1}\n", ""));
+            Assert.Equal(new[] { "E03000008", "E03000011", "E03000011" }, log.Messages.Select(m => m.Message.Substring(0, 9)));
         }
 
         [Fact]

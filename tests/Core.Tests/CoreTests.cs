@@ -30,6 +30,18 @@ namespace Core.Tests
             Assert.Equal("Значение", fromFile.QueryNode("Имя").KeyValue);
             var again = MetaTextParser.Parse(fromFile.Serialize(""), null);
             Assert.Equal("1", again.QueryNode("Имя").QueryNode("Ключ").KeyValue);
+
+            // A raw block's last line is kept, and a region line needs no reporter.
+            Assert.Single(MetaTextParser.Parse(new[] { "A : 1 @nonutx", "  raw" }, null).Nodes[0].Nodes);
+            Assert.Single(MetaTextParser.Parse("| Region: abcdef\nA : 1\n", null).Nodes);
+        }
+
+        [Fact]
+        public void RenamingALineToASiblingKeyIndexesIt()
+        {
+            var root = MetaTextParser.Parse("A : 1\nB : 2\n", null);
+            root.Nodes[1].Value = "A : 3";
+            Assert.Same(root.Nodes[1], root.QueryNode("A"));
         }
 
         [Fact]
@@ -58,6 +70,11 @@ namespace Core.Tests
             Assert.Contains("E0001 Unknown node", texts);
             var wrongKind = log.Messages.Single(m => m.Message == "E0003 Wrong kind");
             Assert.IsType<QuickFixDeleteLine>(wrongKind.Fixes.Single());
+
+            // A Warning under Explicit is the message for unexpected children, not a child rule.
+            var warned = new RecordingStream();
+            new PatternValidator().Check(MetaTextParser.Parse("Structure : Explicit\n  Warning : 1\n  A : Optional\n    Name : A\n", null).Nodes[0], MetaTextParser.Parse("B : 1\n", null), warned);
+            Assert.Equal("[W1]", warned.Messages.Single().Message);
         }
 
         [Fact]

@@ -67,6 +67,14 @@ namespace IdeCore.Tests
             var manager = new AutoCompleteManager(token => token == "obj" ? new List<string> { "obj.first" } : new List<string>());
             Assert.True(manager.TryToExpand(box));
             Assert.Equal("  obj.first", box.Lines[0]);
+            // A word at the start of the line, and a word after other text, are replaced alone.
+            foreach (var text in new[] { "obj.fi", "x obj.fi" })
+            {
+                var other = new FastColoredTextBox { Text = text };
+                other.Selection.Start = other.Selection.End = new Place(text.Length, 0);
+                Assert.True(manager.TryToExpand(other));
+                Assert.Equal(text.Replace("obj.fi", "obj.first"), other.Lines[0]);
+            }
             Assert.False(manager.TryToExpand(new FastColoredTextBox { Text = "x" }));
         }
     }

@@ -73,5 +73,23 @@ namespace IdeCore.Tests
             viewer.GoToPrevWordInstance();
             Assert.Equal(1, viewer.SelectedIndex);
         }
+
+        [Fact]
+        public void CopyTakesOnlyTheSelectedColumnsOfExistingLines()
+        {
+            var viewer = NewViewer();
+            viewer.AppendText("abcdef\nxy\n");
+            var nl = System.Environment.NewLine;
+            Assert.Equal("bcd" + nl + "y" + nl, Selected(viewer, new Point(4, 0), new Point(1, 1), true));
+            Assert.Equal("xy" + nl, Selected(viewer, new Point(0, 1), new Point(3, 2), false));
+            Assert.Equal(nl, Selected(viewer, new Point(5, 1), new Point(9, 1), false));
+        }
+
+        private static string Selected(LogViewer viewer, Point start, Point end, bool block)
+        {
+            foreach (var f in new[] { ("FSelectionStart", (object)start), ("FSelectionEnd", end), ("FIsBlockSelectionMode", block) })
+                typeof(LogViewer).GetField(f.Item1, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, f.Item2);
+            return viewer.GetSelectedText();
+        }
     }
 }

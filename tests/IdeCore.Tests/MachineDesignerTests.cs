@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 using Zalnovel.Controls.MachineEditor;
 using Zalnovel.Parsing;
@@ -30,6 +32,29 @@ namespace IdeCore.Tests
             {
                 File.Delete(first);
                 File.Delete(second);
+            }
+        }
+
+        [Fact]
+        public void FractionalCoordinatesLoadUnderACommaCulture()
+        {
+            var file = Path.GetTempFileName();
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+                new MachineDesigner().SaveToFile(file);
+                var saved = new Regex(@"X : (\d+)").Replace(File.ReadAllText(file, Encoding.GetEncoding(1251)), "X : $1.5", 1);
+                File.WriteAllText(file, saved, Encoding.GetEncoding(1251));
+                var designer = new MachineDesigner();
+                designer.LoadStoredData(MetaTextParser.ParseFile(file, null));
+                designer.SaveToFile(file);
+                Assert.Equal(saved, File.ReadAllText(file, Encoding.GetEncoding(1251)));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                File.Delete(file);
             }
         }
     }

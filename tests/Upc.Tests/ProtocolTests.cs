@@ -177,6 +177,13 @@ namespace Upc.Tests
             Assert.Equal(new[] { ACK }, port.Receive(1));
             port.Send(EOT);
             Assert.Equal(new[] { "Response:1", "Function:2", "Default:0000000000", "Crc:02", "Default: ", "Default:OK" }, Log(Answer(t)));
+
+            // A frame with a bad hex length abandons that exchange only.
+            port.Send(ENQ);
+            Assert.Equal(new[] { ACK }, port.Receive(1));
+            port.Send(new byte[] { DLE, STX }.Concat(Bytes("57000000000000ZZ")).ToArray());
+            port.Send(ENQ);
+            Assert.Equal(new[] { ACK }, port.Receive(1));
             t.Close();
         }
 
