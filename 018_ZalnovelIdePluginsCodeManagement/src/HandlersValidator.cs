@@ -276,6 +276,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
         {
             FIterators.Clear();
             FVariables.Clear();
+            FAssigments.Clear();
             // "self" is always present after a reset and is skipped by the unused-variable check.
             FVariables.Add("self");
             FVariablesRegex = null;
@@ -3413,7 +3414,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             ClearVariables();
             var enc = EncodingType.GetType(fname);
             string text;
-            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open), enc))
+            using (TextReader reader = new StreamReader(File.Open(fname, FileMode.Open, FileAccess.Read, FileShare.ReadWrite), enc))
             {
                 text = reader.ReadToEnd();
             }
