@@ -97,8 +97,8 @@ namespace Zalnovel.Model
         /// </summary>
         public MetaTextLine GetNext()
         {
-            int num = Parent.FNodes.IndexOf(this) + 1;
-            return (Parent.FNodes.Count <= num) ? null : Parent.FNodes[num];
+            int next = Parent.FNodes.IndexOf(this) + 1;
+            return (Parent.FNodes.Count <= next) ? null : Parent.FNodes[next];
         }
         public void AddChild(MetaTextLine l)
         {
@@ -133,33 +133,33 @@ namespace Zalnovel.Model
         /// </summary>
         private static int FindComment(string v, int startPos)
         {
-            bool flag = false;
-            int num = 0;
+            bool inQuotes = false;
+            int depth = 0;
             int length = v.Length;
             while (startPos < length)
             {
                 switch (v[startPos])
                 {
                     case '"':
-                        flag = !flag;
+                        inQuotes = !inQuotes;
                         break;
                     case ';':
                     case '|':
                         {
-                            if (!flag && num == 0)
+                            if (!inQuotes && depth == 0)
                             {
                                 return startPos;
                             }
                             break;
                         }
                     case '<':
-                        num++;
+                        depth++;
                         break;
                     case '>':
                         {
                             if (startPos > 1 && v[startPos - 1] != '-')
                             {
-                                num--;
+                                depth--;
                             }
                             break;
                         }
@@ -177,37 +177,37 @@ namespace Zalnovel.Model
         /// </summary>
         private static int FindDivider(string v)
         {
-            bool flag = false;
-            int num = 0;
-            int b = 0;
+            bool inQuotes = false;
+            int depth = 0;
+            int pos = 0;
             int length = v.Length;
-            while (b < length)
+            while (pos < length)
             {
-                switch (v[b])
+                switch (v[pos])
                 {
                     case ':':
                     case ';':
                     case '|':
                         {
-                            if (!flag && num == 0)
+                            if (!inQuotes && depth == 0)
                             {
-                                return b;
+                                return pos;
                             }
                             break;
                         }
                     case '"':
-                        flag = !flag;
+                        inQuotes = !inQuotes;
                         break;
                     case '<':
-                        num++;
+                        depth++;
                         break;
                     case '>':
-                        num--;
+                        depth--;
                         break;
                     case '=':
                         break;
                 }
-                b++;
+                pos++;
             }
             return length;
         }
@@ -249,12 +249,10 @@ namespace Zalnovel.Model
             get
             {
                 // The parsed key is cached. An empty key is reparsed on every read.
-                bool flag = string.IsNullOrEmpty(FKeyName);
-                if (flag)
+                if (string.IsNullOrEmpty(FKeyName))
                 {
                     string fValue = FValue;
-                    bool flag2 = string.IsNullOrEmpty(fValue);
-                    if (flag2)
+                    if (string.IsNullOrEmpty(fValue))
                     {
                         return "";
                     }
@@ -268,22 +266,19 @@ namespace Zalnovel.Model
             set
             {
                 string fValue = FValue;
-                bool flag = string.IsNullOrEmpty(fValue);
-                if (flag)
+                if (string.IsNullOrEmpty(fValue))
                 {
                     Value = value;
                     FKeyName = value.Trim();
                 }
                 else
                 {
-                    int num = FindDivider(fValue);
+                    int divider = FindDivider(fValue);
                     // A divider at position 0 is treated the same as no divider, so the whole text
                     // is replaced.
-                    bool flag2 = num > 0;
-                    if (flag2)
+                    if (divider > 0)
                     {
-                        string text = fValue.Substring(num);
-                        Value = value + text;
+                        Value = value + fValue.Substring(divider);
                     }
                     else
                     {
@@ -299,22 +294,19 @@ namespace Zalnovel.Model
             // example, "a : b ; c" gives "b".
             get
             {
-                bool flag = string.IsNullOrEmpty(FKeyValue);
                 string result;
-                if (flag)
+                if (string.IsNullOrEmpty(FKeyValue))
                 {
                     string fValue = FValue;
-                    int num = FindDivider(fValue);
-                    int num2 = FindComment(fValue, num);
-                    flag = (num2 > num);
-                    if (flag)
+                    int divider = FindDivider(fValue);
+                    int comment = FindComment(fValue, divider);
+                    if (comment > divider)
                     {
-                        num++;
-                        FKeyValue = fValue.Substring(num, num2 - num).Trim();
+                        divider++;
+                        FKeyValue = fValue.Substring(divider, comment - divider).Trim();
                         // A value containing this marker reads as empty, but it stays cached in
                         // FKeyValue, so later reads return it unchanged.
-                        flag = FKeyValue.Contains("; num00?");
-                        if (flag)
+                        if (FKeyValue.Contains("; num00?"))
                         {
                             result = "";
                         }
@@ -341,8 +333,7 @@ namespace Zalnovel.Model
                 FKeyValue = value;
                 int dividerPosition = DividerPosition;
                 string fValue = FValue;
-                bool flag = string.IsNullOrEmpty(value);
-                if (flag)
+                if (string.IsNullOrEmpty(value))
                 {
                     FValue = ((dividerPosition > 0) ? fValue.Substring(0, dividerPosition) : FValue.TrimEnd(new char[0]));
                 }
@@ -358,101 +349,96 @@ namespace Zalnovel.Model
         /// </summary>
         public static string RemoveComments(string s)
         {
-            int num = s.IndexOf(":", StringComparison.Ordinal);
-            bool flag = num < 0;
+            int pos = s.IndexOf(":", StringComparison.Ordinal);
             string result;
-            if (flag)
+            if (pos < 0)
             {
-                int num2 = s.IndexOf(";", StringComparison.Ordinal);
-                bool flag2 = num2 < 0;
-                if (flag2)
+                int semicolon = s.IndexOf(";", StringComparison.Ordinal);
+                if (semicolon < 0)
                 {
-                    num2 = s.Length;
+                    semicolon = s.Length;
                 }
-                int num3 = s.IndexOf("|", StringComparison.Ordinal);
-                bool flag3 = num3 < 0;
-                if (flag3)
+                int bar = s.IndexOf("|", StringComparison.Ordinal);
+                if (bar < 0)
                 {
-                    num3 = s.Length;
+                    bar = s.Length;
                 }
-                int length = Math.Min(num2, num3);
+                int length = Math.Min(semicolon, bar);
                 result = s.Substring(0, length);
             }
             else
             {
-                num++;
-                while (num < s.Length && s[num] <= ' ')
+                pos++;
+                while (pos < s.Length && s[pos] <= ' ')
                 {
-                    num++;
+                    pos++;
                 }
-                bool flag4 = num < s.Length && s[num] == '"';
+                bool atQuote = pos < s.Length && s[pos] == '"';
                 // Skips consecutive quoted strings, for example "\"a\"\"b\"".
-                while (flag4)
+                while (atQuote)
                 {
-                    num++;
-                    int num4 = 1;
-                    while (num < s.Length && num4 > 0)
+                    pos++;
+                    int open = 1;
+                    while (pos < s.Length && open > 0)
                     {
-                        if (!(s[num - 1] == '\\') && s[num] == '"')
+                        if (!(s[pos - 1] == '\\') && s[pos] == '"')
                         {
-                            num4--;
+                            open--;
                         }
-                        num++;
+                        pos++;
                     }
-                    flag4 = (num < s.Length && s[num] == '"');
+                    atQuote = (pos < s.Length && s[pos] == '"');
                 }
-                bool flag5 = num < s.Length && s[num] == '<';
+                bool atBracket = pos < s.Length && s[pos] == '<';
                 // Angle-bracket groups can nest and can contain quoted strings. Each step advances
                 // at least one character, so the loop always ends.
-                while (flag5)
+                while (atBracket)
                 {
-                    num++;
-                    int num5 = 1;
-                    while (num < s.Length && num5 > 0)
+                    pos++;
+                    int depth = 1;
+                    while (pos < s.Length && depth > 0)
                     {
-                        if (!(s[num - 1] == '\\') && s[num] == '>')
+                        if (!(s[pos - 1] == '\\') && s[pos] == '>')
                         {
-                            num5--;
+                            depth--;
                         }
-                        if (!(s[num - 1] == '\\') && s[num] == '<')
+                        if (!(s[pos - 1] == '\\') && s[pos] == '<')
                         {
-                            num5++;
+                            depth++;
                         }
-                        int num7 = num;
-                        while (num < s.Length && s[num] == '"')
+                        int before = pos;
+                        while (pos < s.Length && s[pos] == '"')
                         {
-                            num++;
-                            int num8 = 1;
-                            while (num < s.Length && num8 > 0)
+                            pos++;
+                            int open = 1;
+                            while (pos < s.Length && open > 0)
                             {
-                                if (!(s[num - 1] == '\\') && s[num] == '"')
+                                if (!(s[pos - 1] == '\\') && s[pos] == '"')
                                 {
-                                    num8--;
+                                    open--;
                                 }
-                                num++;
+                                pos++;
                             }
                         }
-                        if (num7 == num)
+                        if (before == pos)
                         {
-                            num++;
+                            pos++;
                         }
                     }
-                    flag5 = (num < s.Length && s[num] == '<');
+                    atBracket = (pos < s.Length && s[pos] == '<');
                 }
-                int num6 = s.IndexOf(";", num, StringComparison.Ordinal);
-                bool flag7 = num6 < 0;
-                if (flag7)
+                int semicolon = s.IndexOf(";", pos, StringComparison.Ordinal);
+                if (semicolon < 0)
                 {
-                    num6 = s.Length;
+                    semicolon = s.Length;
                 }
-                int num9 = s.IndexOf("|", num, StringComparison.Ordinal);
-                bool flag8 = num9 < 0;
-                if (flag8)
+                int bar = s.IndexOf("|", pos, StringComparison.Ordinal);
+                if (bar < 0)
                 {
-                    num9 = s.Length;
+                    bar = s.Length;
                 }
-                int length2 = Math.Min(num6, num9);
-                result = s.Substring(0, length2);
+                int length = Math.Min(semicolon, bar);
+                result = s.Substring(0, length);
             }
             return result;
         }
@@ -464,18 +450,14 @@ namespace Zalnovel.Model
         public string Serialize(string ident = "")
         {
             string text = ident;
-            string fValue = FValue;
-            string text2;
-            bool flag = string.IsNullOrEmpty(fValue);
-            if (flag)
+            string childIndent;
+            if (string.IsNullOrEmpty(FValue))
             {
-                text2 = "";
+                childIndent = "";
             }
             else
             {
-                string text3 = KeyValue;
-                bool flag2 = string.IsNullOrEmpty(text3);
-                if (flag2)
+                if (string.IsNullOrEmpty(KeyValue))
                 {
                     text += Key;
                 }
@@ -483,24 +465,22 @@ namespace Zalnovel.Model
                 {
                     text = text + Key + " : " + KeyValue;
                 }
-                text2 = ((Key != "<root>") ? "  " : "");
+                childIndent = ((Key != "<root>") ? "  " : "");
             }
             text += Environment.NewLine;
-            string text4 = KeyValue;
             // Children of a line whose value is "@nonutx" are written as raw text, without
             // re-indenting or recursion.
-            bool flag3 = !(text4 == "@nonutx");
+            bool raw = KeyValue == "@nonutx";
             foreach (MetaTextLine current in FNodes)
             {
-                bool flag4 = !flag3;
-                if (flag4)
+                if (raw)
                 {
                     text += current.Value;
                     text += "\n";
                 }
                 else
                 {
-                    text += current.Serialize(ident + text2);
+                    text += current.Serialize(ident + childIndent);
                 }
             }
             return text;
@@ -515,19 +495,17 @@ namespace Zalnovel.Model
             {
                 int commentPosition = CommentPosition;
                 string fValue = FValue;
-                bool flag = commentPosition > 0;
-                if (flag)
+                if (commentPosition > 0)
                 {
                     commentPosition = fValue.IndexOf("|", commentPosition, StringComparison.Ordinal);
                 }
-                bool flag2 = commentPosition < 0;
-                if (flag2)
+                if (commentPosition < 0)
                 {
                     commentPosition = fValue.Length;
                 }
-                int num = fValue.LastIndexOf("|", StringComparison.Ordinal);
-                int num2 = (num < 0 || num < commentPosition) ? commentPosition : num;
-                return fValue.Substring(num2).Trim();
+                int lastBar = fValue.LastIndexOf("|", StringComparison.Ordinal);
+                int start = (lastBar < 0 || lastBar < commentPosition) ? commentPosition : lastBar;
+                return fValue.Substring(start).Trim();
             }
         }
         /// <summary>
@@ -557,9 +535,8 @@ namespace Zalnovel.Model
         /// </summary>
         public static bool IsEqual(MetaTextLine h1, MetaTextLine h2)
         {
-            bool flag = h1.Key != h2.Key || h1.KeyValue != h2.KeyValue || h1.Nodes.Count != h2.Nodes.Count;
             bool result;
-            if (flag)
+            if (h1.Key != h2.Key || h1.KeyValue != h2.KeyValue || h1.Nodes.Count != h2.Nodes.Count)
             {
                 result = false;
             }
@@ -568,8 +545,7 @@ namespace Zalnovel.Model
                 foreach (MetaTextLine current in h1.Nodes)
                 {
                     MetaTextLine h3 = h2.QueryNode(current.Key);
-                    flag = (h3 == null || !IsEqualInternal(current, h3));
-                    if (flag)
+                    if (h3 == null || !IsEqualInternal(current, h3))
                     {
                         result = false;
                         return result;
@@ -585,9 +561,8 @@ namespace Zalnovel.Model
         /// </summary>
         public static bool IsEqualInternal(MetaTextLine h1, MetaTextLine h2)
         {
-            bool flag = h1.KeyValue != h2.KeyValue || h1.Nodes.Count != h2.Nodes.Count;
             bool result;
-            if (flag)
+            if (h1.KeyValue != h2.KeyValue || h1.Nodes.Count != h2.Nodes.Count)
             {
                 result = false;
             }
@@ -596,8 +571,7 @@ namespace Zalnovel.Model
                 foreach (MetaTextLine current in h1.Nodes)
                 {
                     MetaTextLine h3 = h2.QueryNode(current.Key);
-                    flag = (h3 == null || !IsEqualInternal(current, h3));
-                    if (flag)
+                    if (h3 == null || !IsEqualInternal(current, h3))
                     {
                         result = false;
                         return result;
@@ -619,11 +593,9 @@ namespace Zalnovel.Model
         public void Insert(int p, MetaTextLine l)
         {
             FNodes.Insert(p, l);
-            bool flag = FNodesIndex != null;
-            if (flag)
+            if (FNodesIndex != null)
             {
-                flag = !FNodesIndex.ContainsKey(l.Key);
-                if (flag)
+                if (!FNodesIndex.ContainsKey(l.Key))
                 {
                     FNodesIndex.Add(l.Key, l);
                 }
@@ -685,8 +657,7 @@ namespace Zalnovel.Model
         public void AddOrMergeChildren(MetaTextLine l)
         {
             MetaTextLine metaTextLine = QueryNode(l.Key);
-            bool flag = metaTextLine != null;
-            if (flag)
+            if (metaTextLine != null)
             {
                 foreach (MetaTextLine current in l.Nodes)
                 {
@@ -732,14 +703,12 @@ namespace Zalnovel.Model
         /// </summary>
         public static bool IsEqual(IList<MetaTextLine> nodes)
         {
-            bool flag = nodes.Count >= 2;
-            if (flag)
+            if (nodes.Count >= 2)
             {
                 MetaTextLine h = nodes[0];
                 for (int i = 1; i < nodes.Count; i++)
                 {
-                    flag = !IsEqual(h, nodes[i]);
-                    if (flag)
+                    if (!IsEqual(h, nodes[i]))
                     {
                         return false;
                     }
@@ -756,8 +725,7 @@ namespace Zalnovel.Model
             List<MetaTextLine> list = new List<MetaTextLine>(nodes.Count);
             foreach (MetaTextLine current in nodes)
             {
-                bool flag = !Contains(list, current);
-                if (flag)
+                if (!Contains(list, current))
                 {
                     list.Add(current);
                 }
@@ -768,8 +736,7 @@ namespace Zalnovel.Model
         {
             foreach (MetaTextLine current in nodes)
             {
-                bool flag = IsEqual(current, node);
-                if (flag)
+                if (IsEqual(current, node))
                 {
                     return true;
                 }
@@ -782,16 +749,14 @@ namespace Zalnovel.Model
         /// </summary>
         public MetaTextLine Select(string var)
         {
-            int num = var.IndexOf("\\", StringComparison.Ordinal);
-            bool flag = num > 0;
+            int separator = var.IndexOf("\\", StringComparison.Ordinal);
             MetaTextLine result;
-            if (flag)
+            if (separator > 0)
             {
-                MetaTextLine metaTextLine = QueryNode(var.Substring(0, num));
-                flag = (metaTextLine != null);
-                if (flag)
+                MetaTextLine metaTextLine = QueryNode(var.Substring(0, separator));
+                if (metaTextLine != null)
                 {
-                    result = metaTextLine.QueryNode(var.Substring(num + 1));
+                    result = metaTextLine.QueryNode(var.Substring(separator + 1));
                     return result;
                 }
                 result = null;
@@ -823,9 +788,8 @@ namespace Zalnovel.Model
         /// </summary>
         public static MetaTextLine FindNodeWithKey(MetaTextLine node, string key)
         {
-            bool flag = node.Key == key;
             MetaTextLine result;
-            if (flag)
+            if (node.Key == key)
             {
                 result = node;
             }
@@ -834,8 +798,7 @@ namespace Zalnovel.Model
                 foreach (MetaTextLine current in node.Nodes)
                 {
                     MetaTextLine metaTextLine = FindNodeWithKey(current, key);
-                    flag = (metaTextLine != null);
-                    if (flag)
+                    if (metaTextLine != null)
                     {
                         result = metaTextLine;
                         return result;
@@ -850,8 +813,7 @@ namespace Zalnovel.Model
             List<MetaTextLine> list = new List<MetaTextLine>();
             foreach (MetaTextLine current in Nodes)
             {
-                bool flag = predicate(current);
-                if (flag)
+                if (predicate(current))
                 {
                     list.Add(current);
                 }

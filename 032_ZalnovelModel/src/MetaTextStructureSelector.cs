@@ -18,12 +18,10 @@ namespace Zalnovel.Model
             {
                 PropertyInfo propertyInfo = properties[i];
                 object[] customAttributes = propertyInfo.GetCustomAttributes(typeof(MetaTextSelectAttribute), false);
-                bool flag = customAttributes.Length == 1;
-                if (flag)
+                if (customAttributes.Length == 1)
                 {
                     MetaTextSelectAttribute metaTextSelectAttribute = (MetaTextSelectAttribute)customAttributes[0];
-                    bool flag2 = metaTextSelectAttribute.Selector != null;
-                    if (flag2)
+                    if (metaTextSelectAttribute.Selector != null)
                     {
                         object value = metaTextSelectAttribute.Selector.Select(propertyInfo.PropertyType, root, reporter);
                         propertyInfo.SetValue(obj, value);
@@ -32,11 +30,9 @@ namespace Zalnovel.Model
                 else
                 {
                     MetaTextLine metaTextLine = root.QueryNode(propertyInfo.Name);
-                    bool flag3 = metaTextLine != null;
-                    if (flag3)
+                    if (metaTextLine != null)
                     {
-                        bool flag4 = propertyInfo.PropertyType == typeof(MetaTextLine);
-                        if (flag4)
+                        if (propertyInfo.PropertyType == typeof(MetaTextLine))
                         {
                             propertyInfo.SetValue(obj, metaTextLine);
                         }

@@ -12,13 +12,11 @@ namespace Zalnovel.Model
         /// </summary>
         public static object Convert(Type t, string value)
         {
-            bool flag = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
             object result;
-            if (flag)
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 List<string> list = new List<string>();
-                bool flag2 = value.Contains(",");
-                if (flag2)
+                if (value.Contains(","))
                 {
                     string[] array = value.Split(new char[]
                     {
@@ -28,8 +26,7 @@ namespace Zalnovel.Model
                     for (int i = 0; i < array2.Length; i++)
                     {
                         string text = array2[i];
-                        flag = !string.IsNullOrEmpty(text.Trim());
-                        if (flag)
+                        if (!string.IsNullOrEmpty(text.Trim()))
                         {
                             list.Add(text.Trim());
                         }

@@ -7,12 +7,11 @@ namespace Zalnovel.Model
         /// </summary>
         public static void Split(string source, out string key, out string value)
         {
-            int num = source.IndexOf(':');
-            bool flag = num >= 0;
-            if (flag)
+            int colon = source.IndexOf(':');
+            if (colon >= 0)
             {
-                key = source.Substring(0, num).Trim();
-                value = source.Substring(num + 1).Trim();
+                key = source.Substring(0, colon).Trim();
+                value = source.Substring(colon + 1).Trim();
             }
             else
             {
@@ -22,12 +21,11 @@ namespace Zalnovel.Model
         }
         public static string GetValue(string source)
         {
-            int num = source.IndexOf(':');
-            bool flag = num >= 0;
+            int colon = source.IndexOf(':');
             string result;
-            if (flag)
+            if (colon >= 0)
             {
-                result = source.Substring(num + 1).Trim();
+                result = source.Substring(colon + 1).Trim();
             }
             else
             {
@@ -37,12 +35,11 @@ namespace Zalnovel.Model
         }
         public static string GetKey(string source)
         {
-            int num = source.IndexOf(':');
-            bool flag = num >= 0;
+            int colon = source.IndexOf(':');
             string result;
-            if (flag)
+            if (colon >= 0)
             {
-                result = source.Substring(0, num).Trim();
+                result = source.Substring(0, colon).Trim();
             }
             else
             {

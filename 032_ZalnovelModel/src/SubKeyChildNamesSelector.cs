@@ -13,19 +13,16 @@ namespace Zalnovel.Model
         public object Select(Type t, MetaTextLine root, IMetaTextLoggingStream reporter)
         {
             MetaTextLine metaTextLine = root.QueryNode(Name);
-            bool flag = metaTextLine != null;
             object result;
-            if (flag)
+            if (metaTextLine != null)
             {
-                flag = (metaTextLine.Nodes.Count == 0 && ShouldNotBeEmpty != null);
-                if (flag)
+                if (metaTextLine.Nodes.Count == 0 && ShouldNotBeEmpty != null)
                 {
                     DiagnosticsExtensions.RegisterMessage(reporter, MetaTextSelectionMode.Key, metaTextLine, ShouldNotBeEmpty);
                 }
                 // A HashSet, so duplicate child keys collapse into one entry.
                 HashSet<string> hashSet = new HashSet<string>();
-                flag = (ShouldSubKeysSealed != null);
-                if (flag)
+                if (ShouldSubKeysSealed != null)
                 {
                     foreach (MetaTextLine current in metaTextLine.Nodes)
                     {
@@ -46,8 +43,7 @@ namespace Zalnovel.Model
             }
             else
             {
-                flag = (IsMandatory != null);
-                if (flag)
+                if (IsMandatory != null)
                 {
                     DiagnosticsExtensions.RegisterMessage(reporter, MetaTextSelectionMode.Key, root, IsMandatory);
                 }
