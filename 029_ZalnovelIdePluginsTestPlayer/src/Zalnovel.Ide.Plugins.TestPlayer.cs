@@ -12,14 +12,13 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 		{
 			// Only text before the first comma is matched, so "Fail,timeout" maps to Fail. A comma
 			// at index 0 leaves the string whole.
-			int num = s.IndexOf(",", StringComparison.Ordinal);
-			if (num > 0)
+			int comma = s.IndexOf(",", StringComparison.Ordinal);
+			if (comma > 0)
 			{
-				s = s.Substring(0, num);
+				s = s.Substring(0, comma);
 			}
-			string text = s;
 			// Matching is exact and case-sensitive. Any unlisted text yields Unknown.
-			return text == null ? Zalnovel.Console.PlanStepStatus.Unknown : (text == "Success" ? Zalnovel.Console.PlanStepStatus.Success : (text == "Planned" ? Zalnovel.Console.PlanStepStatus.Planned : (text == "Skipped" ? Zalnovel.Console.PlanStepStatus.Skipped : (text == "Fail" ? Zalnovel.Console.PlanStepStatus.Fail : (text == "NotApplicable" ? Zalnovel.Console.PlanStepStatus.NotApplicable : (text == "Active" ? Zalnovel.Console.PlanStepStatus.Active : Zalnovel.Console.PlanStepStatus.Unknown))))));
+			return s == null ? Zalnovel.Console.PlanStepStatus.Unknown : (s == "Success" ? Zalnovel.Console.PlanStepStatus.Success : (s == "Planned" ? Zalnovel.Console.PlanStepStatus.Planned : (s == "Skipped" ? Zalnovel.Console.PlanStepStatus.Skipped : (s == "Fail" ? Zalnovel.Console.PlanStepStatus.Fail : (s == "NotApplicable" ? Zalnovel.Console.PlanStepStatus.NotApplicable : (s == "Active" ? Zalnovel.Console.PlanStepStatus.Active : Zalnovel.Console.PlanStepStatus.Unknown))))));
 		}
 	}
 }
@@ -54,12 +53,12 @@ namespace Zalnovel.Ide.Plugins.TestPlayer
 			this.Nodes.Add(TestingProgress.MakeNode("\u043e\u0441\u0442\u0430\u043b\u043e\u0441\u044c", torun));
 			this.pieData.Refresh();
 			// When all five counts are zero, the ratio is 0/0 = NaN and both labels show it.
-			double num = (double)(torun + failed + success + bypass + warning);
-			double num2 = (double)(failed + success + bypass + warning);
-			double num3 = num2 / num;
-			this.lPercent.Content = num3.ToString("P");
+			double total = torun + failed + success + bypass + warning;
+			double tested = failed + success + bypass + warning;
+			double testedShare = tested / total;
+			this.lPercent.Content = testedShare.ToString("P");
 			// For example, with torun 3 and the others totalling 7, this shows "3/10" and 30.00%.
-			this.lDetails.Text = (num - num2).ToString() + "/" + num.ToString() + " \u043d\u0435 \u043f\u0440\u043e\u0442\u0435\u0441\u0442\u0438\u0440\u043e\u0432\u0430\u043d\u043e, " + (1 - num3).ToString("P");
+			this.lDetails.Text = (total - tested).ToString() + "/" + total.ToString() + " \u043d\u0435 \u043f\u0440\u043e\u0442\u0435\u0441\u0442\u0438\u0440\u043e\u0432\u0430\u043d\u043e, " + (1 - testedShare).ToString("P");
 		}
 
 		private static TestStatNode MakeNode(string name, int count)

@@ -25,7 +25,7 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Actions
 
         protected override void Run()
         {
-            int num = 0;
+            int processed = 0;
             Details = "Code Warrior thinking what to do..";
             foreach(var trg in FToProcess)
             {
@@ -37,8 +37,8 @@ namespace Zalnovel.Ide.Plugins.TestManagement.Actions
                 {
                     edit.Editor.AutoFix();
                 }
-                num++;
-                Stage = num;
+                processed++;
+                Stage = processed;
             }
         }
     }
