@@ -18,17 +18,16 @@ namespace Zalnovel.Model
                 List<string> list = new List<string>();
                 if (value.Contains(","))
                 {
-                    string[] array = value.Split(new char[]
+                    string[] parts = value.Split(new char[]
                     {
                         ','
                     });
-                    string[] array2 = array;
-                    for (int i = 0; i < array2.Length; i++)
+                    for (int i = 0; i < parts.Length; i++)
                     {
-                        string text = array2[i];
-                        if (!string.IsNullOrEmpty(text.Trim()))
+                        string part = parts[i];
+                        if (!string.IsNullOrEmpty(part.Trim()))
                         {
-                            list.Add(text.Trim());
+                            list.Add(part.Trim());
                         }
                     }
                 }
