@@ -26,9 +26,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement.QuickFixes
       var cnt = controller.DocumentLines.Count;
       while (end < cnt && controller.DocumentLines[end].IdentSize > hdrLine.IdentSize) end++;
       // The block is removed even if it runs to the end of the document.
-      if (end <= cnt) {
-        controller.RemoveLines(hdrLine.Index, end);
-      }
+      controller.RemoveLines(hdrLine.Index, end);
     }
   }
 }
