@@ -4,6 +4,7 @@ namespace Zalnovel.Generator.Core
     using System.Collections.Generic;
     using System.Globalization;
     using System.IO;
+    using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
     using System.Xml;
 
@@ -18,7 +19,7 @@ namespace Zalnovel.Generator.Core
         IRegistryKey
     {
         private static readonly byte[] FEmpty = new byte[] { };
-        private static readonly BinaryFormatter FFormatter = new BinaryFormatter();
+        private static readonly BinaryFormatter FFormatter = new BinaryFormatter { Binder = new PlainValuesBinder() };
 
         /// <summary>
         /// Initializes a new instance of the <see cref="RegistryKey"/> class.
@@ -505,6 +506,21 @@ namespace Zalnovel.Generator.Core
             using (var ms = new MemoryStream(bytes))
             {
                 return FFormatter.Deserialize(ms);
+            }
+        }
+
+        /// <summary>
+        /// Key values are strings, numbers and flags. Any other type named in a file is refused, so
+        /// the file can't make the formatter build objects.
+        /// </summary>
+        private sealed class PlainValuesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = typeof(object).Assembly.GetType(typeName);
+                if (type == null || !(type.IsPrimitive || type == typeof(string)))
+                    throw new SerializationException("Недопустимый тип значения: " + typeName);
+                return type;
             }
         }
 

@@ -1124,7 +1124,7 @@ namespace Zalnovel.Generator.Core
                         break;
 
                     case TokenKind.Variable:
-                        s += (string) t.Param;
+                        s += "%" + (string) t.Param + "%";
                         break;
 
                     // Re-emits an if tag for verbatim output. The condition text comes from
@@ -1806,7 +1806,7 @@ namespace Zalnovel.Generator.Core
 
         private static void UpdateViews(IRegistryKey main, IRegistryKey data)
         {
-            if (main == null)
+            if (main == null || data == null)
                 return;
 
             var views = main.QueryNode("Views");
@@ -1835,7 +1835,7 @@ namespace Zalnovel.Generator.Core
 
         private static void ClearViews(IRegistryKey main, IRegistryKey data)
         {
-            if (main == null)
+            if (main == null || data == null)
                 return;
 
             var views = main.QueryNode("Views");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using Xunit;
 using Zalnovel.Diagnostics;
 using Zalnovel.Generator.Core;
@@ -58,6 +59,7 @@ namespace GeneratorCore.Tests
             Assert.Equal("", ti.Preprocess("%ifdefatleastone(Items.Name){%F%}%"));
             Assert.Equal("x", ti.Preprocess("%ifdef(Main[0].Debug){%%}%x"));
             Assert.Equal("dbg\r", ti.Preprocess("%ifdef(Main[0].Debug){%dbg%}%\r"));
+            Assert.Equal("x%Name%y", ti.Preprocess("%asis{%x%Name%y%}%"));
         }
     }
 
@@ -100,6 +102,8 @@ namespace GeneratorCore.Tests
             repo.SetKey("Main\\Collections\\Items\\Files\\0", "src\\%Name%");
             repo.SetKey("Main\\Collections\\Items\\Files\\0\\Content", "Item.cs");
             repo.SetKey("Main\\Collections\\Items\\Files\\0\\Preprocess", true);
+            // A collection with views that the model holds no data for.
+            repo.SetKey("Main\\Collections\\Parts\\Views\\Part\\Selector", "Name");
 
             var descriptor = new TemplateDescriptor { RootPath = FTemplates, Repository = repo };
             FInstance = new TemplateInstance(descriptor, Registry.LoadFromXgproj(TemplateTests.WriteXgproj(dir, FOutput)));
@@ -157,6 +161,11 @@ namespace GeneratorCore.Tests
             Assert.Equal(2, root.ToInt("Count"));
             Assert.True(root.ToBool("Flag"));
             Assert.Equal(3, root.NodesCount);
+
+            // A value of any other type is not built back from the file.
+            key.SetKey("Version", new Version(1, 2));
+            registry.Save();
+            Assert.Throws<SerializationException>(() => new Registry(dir).Mount("gen:data"));
         }
     }
 }
