@@ -365,19 +365,14 @@ namespace Zalnovel.Refactoring
     string result = UpdateValue(key, arguments);
     if (result != key)
     {
-     var oldnode = body.QueryNode(key);
-     body.RemoveNode(oldnode);
-     // A renamed node is removed and added again with its old value, so its children are not
-     // carried over.
-     body.AddChildren(result, oldnode.KeyValue);
+     // Renamed in place, so the node keeps its place, value and children.
+     body.QueryNode(key).Key = result;
     }
     else
     {
      if (setblock && arguments.ContainsKey(key))
      {
-      var oldnode = body.QueryNode(key);
-      body.RemoveNode(oldnode);
-      body.AddChildren(arguments[key], oldnode.KeyValue);
+      body.QueryNode(key).Key = arguments[key];
      }
     }
    }

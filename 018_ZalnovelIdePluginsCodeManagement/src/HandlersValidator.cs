@@ -486,21 +486,13 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 key = UpdateValue(k, arguments);
                 if (key != k)
                 {
-                    MetaTextLine ch = body.QueryNode(k);
-                    // Renamed children are appended at the end, so their order in the body
-                    // changes.
-                    MetaTextLine newKid = new MetaTextLine(key,ch.KeyValue,ch.Parent);
-                    body.RemoveNode(ch);
-                    body.AddChild(newKid);
+                    // Renamed in place, so the child keeps its place, value and children.
+                    body.QueryNode(k).Key = key;
                     continue;
                 }
                 if (bSet && arguments.ContainsKey(k))
                 {
-                    MetaTextLine ch = body.QueryNode(k);
-                    MetaTextLine newKid = new MetaTextLine(arguments[k],ch.KeyValue,ch.Parent);
-                    body.RemoveNode(ch);
-                    body.AddChild(newKid);
-
+                    body.QueryNode(k).Key = arguments[k];
                 }
             }
         }
@@ -2944,6 +2936,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
         {
             FActivators.Clear();
             FSuccessors.Clear();
+            FMachineHandler.Clear();
             var states = sm.QueryNode("States");
             if (states == null)
                 reporter.RegisterMessage(Severity.Error, GetErrorText("Error", "02000002"));
@@ -3276,8 +3269,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             }
             foreach (var h in FMachineHandler)
             {
-                // Machine handlers with no section in the file are reported; FMachineHandler is
-                // never cleared, so it accumulates across checks.
+                // Machine handlers with no section in the file are reported.
                 if (FHandlers.Count <= 0 || FHandlers.Find(x => x.Name == h) == null)
                 {
                     if (FRoot != null)

@@ -353,9 +353,22 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
                 // constructor throw.
                 if (MetaText.IsString(role1))
                     role1 = role1.Substring(1, role1.Length - 2);
-                // Add throws if two links share the same key. ClearLinks in BeforeCheck prevents a
-                // clash with links from a previous check.
-                FDescriptor.FLinks.Add(rule.Key, new Regex(role1));
+                // A second link with the same key, or a role that is not a valid pattern, is
+                // reported. ClearLinks in BeforeCheck prevents a clash with links from a previous
+                // check.
+                if (FDescriptor.FLinks.ContainsKey(rule.Key))
+                    reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Key, rule, GetErrorText("Error", "05000021"));
+                else
+                {
+                    try
+                    {
+                        FDescriptor.FLinks.Add(rule.Key, new Regex(role1));
+                    }
+                    catch (ArgumentException)
+                    {
+                        reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.Value, role, GetErrorText("Error", "05000022"));
+                    }
+                }
             }
             else
             {

@@ -81,6 +81,9 @@ namespace CodeManagement.Tests
         public void ModuleDescriptor_ReportsEmptyPropertyType()
         {
             Check(new ModuleDescriptorValidator(), Module, ModuleText, "      Type : int\n", "      Type :\n", "E05000011");
+            // A link key given twice, or a role that is not a pattern, is reported.
+            var links = ModuleText.Replace("  Properties\n", "  Links\n    up\n      Role : kernel\n    up\n      Role : kernel\n    down\n      Role : (\n  Properties\n");
+            Assert.Equal(new[] { (14, "E05000021"), (17, "E05000022") }, Validate(new ModuleDescriptorValidator(), Module, links).Messages.Select(m => (m.Line, m.Message.Substring(0, 9))));
         }
 
         [Fact]
@@ -103,6 +106,16 @@ namespace CodeManagement.Tests
         public void Handlers_ReportsUnknownInstruction()
         {
             Check(new HandlersValidator(), Handlers, HandlersText, "      Timeout : <Rate>\n", "      Timeout : <Rate>\n    Jump\n", "E08000003");
+            // A handler that the machine gains has no section here, and is no longer missing once
+            // the machine drops it again.
+            var machine = Path.Combine(Component, "modules", "Pump", "Pump.utx");
+            var text = File.ReadAllText(machine);
+            var validator = new HandlersValidator();
+            File.WriteAllText(machine, text + "        Kernel.Stop : Idle\n          Handler : OnStop\n");
+            Assert.StartsWith("E08000050 ", Assert.Single(Validate(validator, Handlers, HandlersText).Messages).Message);
+            File.WriteAllText(machine, text);
+            File.SetLastWriteTime(machine, System.DateTime.Now.AddMinutes(1));
+            Assert.Empty(Validate(validator, Handlers, HandlersText).Messages);
         }
 
         [Fact]

@@ -45,6 +45,14 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void ProcedureBodyRenamesKeysInPlace()
+        {
+            var body = MetaTextParser.Parse("Template\n  Send : <to>\n    <msg> : 1\n      Id : <id>\n  1 : Set\n    x : 2\n  End\n", null).Nodes[0];
+            Refactor.UpdateProcedureBody(body, new System.Collections.Generic.Dictionary<string, string> { ["to"] = "Host", ["msg"] = "Ping", ["id"] = "7", ["x"] = "y" });
+            Assert.Equal("Template\n  Send : Host\n    Ping : 1\n      Id : 7\n  1 : Set\n    y : 2\n  End\n", body.Serialize("").Replace("\r", ""));
+        }
+
+        [Fact]
         public void LoadsTypedDescriptor()
         {
             var file = Path.GetTempFileName();
