@@ -40,14 +40,16 @@ namespace Zalnovel.Ide.Plugins.DocumentationManagement
           t.Line = l.Index;
           break;
 
-        // The Value mode declares a new top-level target under Main. Dictionary.Add throws if the
-        // same name was already registered, so a name declared twice or referenced earlier fails
-        // here.
+        // The Value mode declares a top-level target under Main. As in Key mode, a target already
+        // referenced or declared is reused and gets this line.
         case MetaTextSelectionMode.Value:
-          t = new Target(l.KeyValue, l.Index);
-          FTargets.Add(t);
+          if (!FIndex.TryGetValue(l.KeyValue, out t)) {
+            t = new Target(l.KeyValue, l.Index);
+            FTargets.Add(t);
+            FIndex.Add(l.KeyValue, t);
+            }
+          t.Line = l.Index;
           FMain.AddChildren(t);
-          FIndex.Add(l.KeyValue, t);
           break;
         }
       return true;

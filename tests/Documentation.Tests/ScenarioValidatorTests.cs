@@ -41,6 +41,10 @@ namespace Documentation.Tests
             Assert.Equal(1, main.Line);
             Assert.Same(validator.QueryTarget("Авторизация"), Assert.Single(main.SubTargets));
             Assert.Equal(8, main.SubTargets[0].Line);
+
+            // A sub-goal may also be a numbered goal of its own, declared after it is referenced.
+            Assert.Empty(Validate(validator, Main + "  02 : Авторизация\r\n").Messages);
+            Assert.Equal(8, validator.QueryTarget("Авторизация").Line);
         }
 
         [Fact]
