@@ -80,7 +80,8 @@ namespace Zalnovel.Tools.Upc.Zaltavex
         }
 
         /// <summary>
-        /// Blocks until a full reply arrives; with no reply it never returns.
+        /// Blocks until a full reply arrives, or until Close, which ends the wait with
+        /// InvalidOperationException.
         /// </summary>
         public override IProtocolResponse ReadAnswer()
         {
@@ -100,6 +101,7 @@ namespace Zalnovel.Tools.Upc.Zaltavex
         {
             FPort.Close();
             FPollThread.Join();
+            BlockingResponses.CompleteAdding();
         }
 
         protected override void WriteByte(int b)

@@ -258,7 +258,8 @@ namespace Zalnovel.Tools.Upc.Eftpos
         public override IProtocolResponse ReadAnswer()
         {
             IProtocolResponse resp = null;
-            // Blocks until the poll thread queues a response; no timeout.
+            // Blocks until the poll thread queues a response; no timeout. After Close, a wait ends
+            // with InvalidOperationException.
             resp =  FBlockingResponses.Take();
             return resp;
         }
@@ -282,6 +283,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
             // would wait forever.
             FPort.Close();
             FPollThread.Join();
+            FBlockingResponses.CompleteAdding();
         }
     }
 }

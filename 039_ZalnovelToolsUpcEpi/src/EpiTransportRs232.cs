@@ -119,7 +119,8 @@ namespace Zalnovel.Tools.Upc.Epi
     public override IProtocolResponse ReadAnswer()
     {
       IProtocolResponse result = null;
-      // Blocks until the poll thread delivers a frame; frames come out in arrival order.
+      // Blocks until the poll thread delivers a frame; frames come out in arrival order. After
+      // Close, a wait ends with InvalidOperationException.
       result = FBlockingResponses.Take();
       return result;
     }
@@ -134,6 +135,7 @@ namespace Zalnovel.Tools.Upc.Epi
       FPort.Close();
       // Join waits for the poll loop to see the closed port and return.
       FPollThread.Join();
+      FBlockingResponses.CompleteAdding();
     }
   }
 }

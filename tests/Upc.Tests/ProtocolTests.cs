@@ -38,6 +38,14 @@ namespace Upc.Tests
             return task.Result;
         }
 
+        /// <summary>Closing the transport ends a wait for an answer with an error.</summary>
+        private static void CloseWhileWaiting(IProtocolTransport t)
+        {
+            var task = t.ReadAnswerAsync();
+            t.Close();
+            Assert.Throws<AggregateException>(() => task.Wait(5000));
+        }
+
         private static T Command<T>(string protocol, params string[] parameters) where T : IProtocolCommand
         {
             var cmd = Plugin(protocol).GetCommandInstance();
@@ -184,7 +192,7 @@ namespace Upc.Tests
             port.Send(new byte[] { DLE, STX }.Concat(Bytes("57000000000000ZZ")).ToArray());
             port.Send(ENQ);
             Assert.Equal(new[] { ACK }, port.Receive(1));
-            t.Close();
+            CloseWhileWaiting(t);
         }
 
         [Fact]
@@ -200,7 +208,7 @@ namespace Upc.Tests
             port.Send(ACK, STX, (byte)'O', (byte)'K', ETX);
             Assert.Equal(new[] { ACK }, port.Receive(1));
             Assert.Equal(new[] { "Data:OK" }, Log(Answer(t)));
-            t.Close();
+            CloseWhileWaiting(t);
         }
 
         [Fact]
@@ -228,7 +236,7 @@ namespace Upc.Tests
             Assert.Equal(32, port.Receive(13)[1]);
             port.Send(NAK);
             Assert.Equal(new[] { TransportState.Pending, TransportState.Idle }, new[] { notify.Next(), notify.Next() });
-            t.Close();
+            CloseWhileWaiting(t);
         }
 
         [Fact]
