@@ -35,6 +35,9 @@ namespace Zalnovel.Tools.Upc.SmartCards
                 var apdu = parameters[0] as String;
                 if (apdu == null)
                     throw new PluginInteropException($"Неправильный тип параметра для {name} в плагине {Name}");
+                // The reader is chosen in the tool window, so the window has to be open.
+                if (FFormPcsc == null || FFormPcsc.IsDisposed)
+                    throw new PluginInteropException($"Окно плагина {Name} не открыто");
                 return FFormPcsc.SendApdu(apdu);
             }
             else

@@ -12,6 +12,7 @@ using Zalnovel.Ide.Plugins.Upc.Config;
 using Zalnovel.Tools.Syretia.Scripter;
 using Zalnovel.Tools.Syretia.ScriptRunner;
 using Zalnovel.Tools.Upc.Common;
+using Zalnovel.Tools.Upc.Common.Exceptions;
 using Zalnovel.Tools.Upc.Common.Protocol;
 
 // Windows Forms and GDI+ under Mono are not safe across threads: the test classes run one at a time.
@@ -94,6 +95,8 @@ namespace Upc2.Tests
         {
             var tool = new PluginLoader<IPluginTool>().Plugins.Single(t => t.Name == "SmartCard");
             var endpoint = new Endpoint();
+            // The reader is chosen in the tool's window, which is not open yet.
+            Assert.Throws<PluginInteropException>(() => tool.ExecuteAction("SendApdu", new object[] { "00A4040000" }));
             tool.ExecutePlugin(endpoint, endpoint);
             Assert.Equal("9000", tool.ExecuteAction("SendApdu", new object[] { "00A4040000" }));
             Assert.Equal("6D00", tool.ExecuteAction("SendApdu", new object[] { "00B0000000" }));

@@ -167,6 +167,7 @@ namespace Zalnovel.Tools.Upc.Eftpos
                 FCurrentCommand.RemoveParameters(p => true);
                 FCurrentCommand.AddEmptyParameter();
                 listParams.BuildList();
+                UpdateCommand();
             }
         }
 
