@@ -88,11 +88,11 @@ namespace Zalnovel.Ai.Validator
       MetaTextLine result = null;
       foreach (MetaTextLine tn in l.Nodes)
       {
-        // When isExplicit is false every child is accepted, so result ends up as the last child
-        // whatever its key.
+        // Only a child with the pattern's name is matched. Other children are reported when
+        // isExplicit is set, and skipped otherwise.
         if (tn.Key != entityPattern.Name && isExplicit)
           Reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.All, tn, message, action);
-        else result = tn;
+        else if (tn.Key == entityPattern.Name) result = tn;
       }
       switch (entityPattern.CheckMode)
       {

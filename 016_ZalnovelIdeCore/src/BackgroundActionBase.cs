@@ -182,11 +182,11 @@ namespace Zalnovel.Ide.Core
 		}
 
 		/// <summary>
-		/// Valid only after Start. After StartSync there is no thread, and the field is still null.
+		/// Aborts the thread that Start made. After StartSync there is no thread, and nothing is stopped.
 		/// </summary>
 		public void Stop()
 		{
-			if (State == BackgroundActionState.Running)
+			if (State == BackgroundActionState.Running && FThread != null)
 			{
 				State = BackgroundActionState.Canceled;
 				// Aborting raises ThreadAbortException in Run, which RunThread catches and reports

@@ -134,9 +134,8 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
             if (Status == GoalStatus.Initial)
                 return;
 
-            // The stored status text is compared with enum member names. When no branch matches,
-            // Status keeps its current value, which for a new descriptor is Completed, the enum
-            // value 0.
+            // The stored status text is compared with enum member names. A stage whose text is
+            // still empty stays at the stored stage.
             if(Acceptance != null && status == GoalStatus.Acceptance.ToString())
                 Status = GoalStatus.Completed;
             else if(Review != null && status == GoalStatus.Review.ToString())
@@ -157,6 +156,8 @@ namespace Zalnovel.Ide.Plugins.TaskManagement
                 Status = GoalStatus.Paused;
             else if(status == GoalStatus.Initial.ToString())
                 Status = GoalStatus.Initial;
+            else
+                Enum.TryParse(status, out Status);
 
             x = line.QueryNode("author");
             if(x != null)
