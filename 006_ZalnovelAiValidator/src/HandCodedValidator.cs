@@ -90,9 +90,9 @@ namespace Zalnovel.Ai.Validator
       {
         // Only a child with the pattern's name is matched. Other children are reported when
         // isExplicit is set, and skipped otherwise.
-        if (tn.Key != entityPattern.Name && isExplicit)
+        if (tn.Key == entityPattern.Name) result = tn;
+        else if (isExplicit)
           Reporter.RegisterMessage(Severity.Error, MetaTextSelectionMode.All, tn, message, action);
-        else if (tn.Key == entityPattern.Name) result = tn;
       }
       switch (entityPattern.CheckMode)
       {

@@ -349,8 +349,7 @@ namespace Zalnovel.Ide.Plugins.CodeManagement
             {
                 string role1 = role.KeyValue;
                 // A quoted role has its first and last characters removed before it is compiled as
-                // a regular expression. A role that is not a valid pattern makes the Regex
-                // constructor throw.
+                // a regular expression.
                 if (MetaText.IsString(role1))
                     role1 = role1.Substring(1, role1.Length - 2);
                 // A second link with the same key, or a role that is not a valid pattern, is
