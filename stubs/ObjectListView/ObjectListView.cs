@@ -173,11 +173,7 @@ namespace BrightIdeasSoftware
         private void Editor_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Escape)
-            {
-                var editor = FEditor;
-                FEditor = null;
-                Controls.Remove(editor);
-            }
+                FinishCellEdit(true);
             else if (e.KeyCode == Keys.Enter)
                 FinishCellEdit();
             else if (CellEditKeyEngine.Behaviours.ContainsKey(e.KeyCode))
@@ -195,14 +191,17 @@ namespace BrightIdeasSoftware
             e.Handled = e.SuppressKeyPress = true;
         }
 
-        private void FinishCellEdit()
+        /// <summary>
+        /// Escape finishes with Cancel set; a cancelled edit, or one a handler cancels, writes nothing.
+        /// </summary>
+        private void FinishCellEdit(bool cancel = false)
         {
             if (FEditor == null) return;
             var editor = FEditor;
             FEditor = null;
-            var args = new CellEditEventArgs(FEditModel, FEditColumn, editor.Text);
+            var args = new CellEditEventArgs(FEditModel, FEditColumn, editor.Text) { Cancel = cancel };
             CellEditFinishing?.Invoke(this, args);
-            FEditColumn.PutValue(FEditModel, args.NewValue);
+            if (!args.Cancel) FEditColumn.PutValue(FEditModel, args.NewValue);
             Controls.Remove(editor);
             editor.Dispose();
             RefreshObject(FEditModel);
@@ -286,6 +285,7 @@ namespace BrightIdeasSoftware
         public object RowObject { get; }
         public OlvColumn Column { get; }
         public object NewValue { get; set; }
+        public bool Cancel { get; set; }
     }
 
     public class SubItemCheckingEventArgs : EventArgs

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -252,6 +253,21 @@ namespace Upc.Tests
             Assert.Equal("10000000000001C", text);
             // The list keeps a blank last row for typing a new parameter.
             Assert.Equal(2, cmd.Parameters.Count);
+
+            // Escape in the value cell abandons the typed text.
+            var list = editor.Control.Controls.OfType<ParametersList>().Single();
+            var grid = list.Controls.OfType<BrightIdeasSoftware.ObjectListView>().Single();
+            list.EditFirstParam();
+            PressKey(grid.Controls.OfType<TextBox>().Single(), Keys.Tab);
+            var cell = grid.Controls.OfType<TextBox>().Single();
+            cell.Text = "X";
+            text = null;
+            PressKey(cell, Keys.Escape);
+            Assert.Null(text);
+            Assert.Equal("10000000000001C", cmd.ToString());
         }
+
+        private static void PressKey(Control control, Keys key) =>
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(key) });
     }
 }

@@ -187,6 +187,8 @@ namespace Zalnovel.Tools.Upc.Eftpos
 
         private void listParams_CellEditFinishing(object sender, BrightIdeasSoftware.CellEditEventArgs e)
         {
+            // Escape cancels the edit: the typed text is dropped and nothing changes.
+            if (e.Cancel) return;
             IProtocolParameter rowObject = (IProtocolParameter) e.RowObject;
             // Editing the blank last row appends a new blank one, even if the edit left it empty.
             if ((object)FCurrentCommand.ParametersEnumerable.Last() == e.RowObject) {
